@@ -1,0 +1,62 @@
+// Engine stand-in: UnityEngine.Events. A UnityEvent keeps the listeners added at run time and calls them in order;
+// listeners added while it is invoked take effect from the next Invoke.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [NonSerialized] readonly List<Delegate> m_Listeners = new List<Delegate>();
+        protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
+        protected void Remove(Delegate d) { m_Listeners.Remove(d); }
+        protected IEnumerable<Delegate> Snapshot() { return m_Listeners.ToArray(); }
+        public void RemoveAllListeners() { m_Listeners.Clear(); }
+        public int GetPersistentEventCount() { return 0; }
+        /// <summary>Engine stand-in: the number of listeners added at run time.</summary>
+        public int listenerCount { get { return m_Listeners.Count; } }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { Add(call); }
+        public void RemoveListener(UnityAction call) { Remove(call); }
+        public void Invoke() { foreach (Delegate d in Snapshot()) ((UnityAction)d)(); }
+    }
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+        public void Invoke(T0 arg0) { foreach (Delegate d in Snapshot()) ((UnityAction<T0>)d)(arg0); }
+    }
+    [Serializable]
+    public abstract class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
+    }
+    [Serializable]
+    public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
+    }
+    [Serializable]
+    public abstract class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2, T3> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3); }
+    }
+}

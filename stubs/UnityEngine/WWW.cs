@@ -1,0 +1,364 @@
+// Engine stand-in: WWW, WWWForm, UnityWebRequest, AssetBundle and Caching. Requests do real work: file:// URLs and
+// jar:file://<dataPath>!/assets/<rel> (read from Assets/StreamingAssets/<rel>) are read from disk; http(s) goes
+// through HttpClient. The UNITY_HOST_MAP setting ("https://name.example=http://127.0.0.1:8123,...") rewrites a URL's
+// scheme and host; a request to a host outside this machine is refused with an error, never sent.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    /// <summary>Engine stand-in only: where URLs go, and the fetch itself.</summary>
+    public static class HostMap
+    {
+        static readonly Dictionary<string, string> s_Map = new Dictionary<string, string>();
+        static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+        static HostMap()
+        {
+            string setting = Environment.GetEnvironmentVariable("UNITY_HOST_MAP");
+            if (string.IsNullOrEmpty(setting)) return;
+            foreach (string pair in setting.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                if (eq > 0) Set(pair.Substring(0, eq), pair.Substring(eq + 1));
+            }
+        }
+
+        /// <summary>Sends requests for "scheme://host[:port]" to another "scheme://host:port".</summary>
+        public static void Set(string from, string to) { s_Map[from.TrimEnd('/')] = to.TrimEnd('/'); }
+        public static void Remove(string from) { s_Map.Remove(from.TrimEnd('/')); }
+
+        public static string Rewrite(string url)
+        {
+            foreach (KeyValuePair<string, string> e in s_Map)
+                if (url.StartsWith(e.Key, StringComparison.OrdinalIgnoreCase) && (url.Length == e.Key.Length || "/?#".IndexOf(url[e.Key.Length]) >= 0))
+                    return e.Value + url.Substring(e.Key.Length);
+            return url;
+        }
+
+        /// <summary>A local file path for a file:// or jar:file://...!/assets/ URL, else null.</summary>
+        internal static string LocalPath(string url)
+        {
+            if (url.StartsWith("jar:file://"))
+            {
+                string rest = url.Substring("jar:file://".Length);
+                int bang = rest.IndexOf("!/assets/");
+                if (bang < 0) return rest;
+                return System.IO.Path.Combine(rest.Substring(0, bang), "StreamingAssets", Uri.UnescapeDataString(rest.Substring(bang + "!/assets/".Length)));
+            }
+            if (url.StartsWith("file://")) return Uri.UnescapeDataString(url.Substring("file://".Length));
+            if (!url.Contains("://")) return url;
+            return null;
+        }
+
+        internal class Response
+        {
+            public byte[] Data = new byte[0];
+            public string Error;
+            public long Code;
+            public Dictionary<string, string> Headers = new Dictionary<string, string>();
+        }
+
+        /// <summary>Starts a fetch; a file is read at once, a loopback HTTP request runs on the thread pool.</summary>
+        internal static Task<Response> Fetch(string url, string method, byte[] body, IDictionary<string, string> headers)
+        {
+            string local = LocalPath(url);
+            if (local != null)
+            {
+                Response r = new Response();
+                if (File.Exists(local)) { r.Data = File.ReadAllBytes(local); r.Code = 200; }
+                else { r.Error = "Couldn't open file " + local; r.Code = 404; }
+                return Task.FromResult(r);
+            }
+            string target = Rewrite(url);
+            Uri uri;
+            if (!Uri.TryCreate(target, UriKind.Absolute, out uri) || !(uri.IsLoopback))
+                return Task.FromResult(new Response { Error = "Cannot resolve destination host " + (uri == null ? target : uri.Host) + " (stand-in: only this machine is reached)" });
+            return Task.Run(async () =>
+            {
+                Response r = new Response();
+                try
+                {
+                    HttpRequestMessage msg = new HttpRequestMessage(new HttpMethod(method), uri);
+                    if (body != null) msg.Content = new ByteArrayContent(body);
+                    if (headers != null)
+                        foreach (KeyValuePair<string, string> h in headers)
+                            if (!msg.Headers.TryAddWithoutValidation(h.Key, h.Value) && msg.Content != null)
+                            {
+                                msg.Content.Headers.Remove(h.Key);
+                                msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                            }
+                    HttpResponseMessage resp = await s_Client.SendAsync(msg);
+                    r.Code = (long)resp.StatusCode;
+                    r.Data = await resp.Content.ReadAsByteArrayAsync();
+                    foreach (var h in resp.Headers.Concat(resp.Content.Headers)) r.Headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+                    if (!resp.IsSuccessStatusCode) r.Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                }
+                catch (Exception e) { r.Error = e.Message; }
+                return r;
+            });
+        }
+    }
+
+    public class WWWForm
+    {
+        readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
+        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
+        public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
+        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+        public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
+        public Dictionary<string, string> headers { get { return m_Headers; } }
+        public byte[] data
+        {
+            get { return Encoding.UTF8.GetBytes(string.Join("&", m_Fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? "")))); }
+        }
+    }
+
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        readonly string m_Url;
+        readonly Task<HostMap.Response> m_Task;
+
+        public WWW(string url) : this(url, null, null) { }
+        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            m_Url = url;
+            m_Task = HostMap.Fetch(url, postData == null ? "GET" : "POST", postData, headers);
+        }
+
+        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) { return new WWW(url); }
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url); }
+        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
+        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
+        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
+
+        HostMap.Response Result { get { return m_Task.IsCompleted ? m_Task.Result : null; } }
+        public override bool keepWaiting { get { return !isDone; } }
+        public string url { get { return m_Url; } }
+        public bool isDone { get { return m_Task.IsCompleted; } }
+        public float progress { get { return isDone ? 1f : 0.5f; } }
+        public float uploadProgress { get { return isDone ? 1f : 0f; } }
+        public string error { get { return Result == null ? null : Result.Error; } }
+        public byte[] bytes { get { return Result == null ? new byte[0] : Result.Data; } }
+        public int bytesDownloaded { get { return bytes.Length; } }
+        public string text { get { return Encoding.UTF8.GetString(bytes); } }
+        public Dictionary<string, string> responseHeaders { get { return Result == null ? new Dictionary<string, string>() : Result.Headers; } }
+        public Texture2D texture { get { return new Texture2D(2, 2) { name = m_Url }; } }
+        public AudioClip GetAudioClip() { return new AudioClip { name = m_Url }; }
+        public AssetBundle assetBundle { get { return error == null ? AssetBundle.LoadFromMemory(bytes) : null; } }
+        public void Dispose() { }
+    }
+
+    [Serializable]
+    public struct Hash128
+    {
+        readonly string m_Value;
+        Hash128(string value) { m_Value = value; }
+        public bool isValid { get { return !string.IsNullOrEmpty(m_Value); } }
+        public static Hash128 Parse(string hashString) { return new Hash128(hashString); }
+        public override string ToString() { return m_Value ?? "00000000000000000000000000000000"; }
+    }
+
+    /// <summary>An asset bundle of the stand-in: its file's bytes; an asset taken from it is a blank placeholder
+    /// named as asked (a prefab comes blank unless Resources has a descriptor of that name).</summary>
+    public class AssetBundle : Object
+    {
+        static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
+        byte[] m_Data;
+        internal AssetBundle() { }
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+            AssetBundle b = LoadFromMemory(File.ReadAllBytes(path));
+            b.name = System.IO.Path.GetFileName(path);
+            return b;
+        }
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            AssetBundle b = new AssetBundle { m_Data = binary };
+            s_Loaded.Add(b);
+            return b;
+        }
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            AssetBundleCreateRequest r = new AssetBundleCreateRequest { m_Bundle = LoadFromFile(path) };
+            r.Complete();
+            return r;
+        }
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return s_Loaded.Where(b => b != null).ToList(); }
+        public byte[] bytes { get { return m_Data; } }
+        public bool isStreamedSceneAssetBundle { get; set; }
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+        public Object LoadAsset(string name, Type type)
+        {
+            if (type == typeof(Object) || type == typeof(GameObject)) return Resources.Load(name, typeof(GameObject));
+            return Resources.Load(name, type);
+        }
+        public AssetBundleRequest LoadAssetAsync(string name, Type type)
+        {
+            AssetBundleRequest r = new AssetBundleRequest { m_Asset = LoadAsset(name, type) };
+            r.Complete();
+            return r;
+        }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
+        public string[] GetAllAssetNames() { return new string[0]; }
+        public string[] GetAllScenePaths() { return new string[0]; }
+        public void Unload(bool unloadAllLoadedObjects) { s_Loaded.Remove(this); m_Destroyed = true; }
+    }
+
+    public class AssetBundleRequest : ResourceRequest
+    {
+        public Object[] allAssets { get { return asset == null ? new Object[0] : new[] { asset }; } }
+    }
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        internal AssetBundle m_Bundle;
+        public AssetBundle assetBundle { get { return m_Bundle; } }
+    }
+
+    /// <summary>The download cache: a folder under persistentDataPath.</summary>
+    public static class Caching
+    {
+        static string Folder { get { return System.IO.Path.Combine(Application.persistentDataPath, "Cache"); } }
+        public static bool ready { get { return true; } }
+        public static bool CleanCache()
+        {
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+            return true;
+        }
+        public static bool ClearCache() { return CleanCache(); }
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler : IDisposable
+    {
+        internal byte[] m_Data = new byte[0];
+        public byte[] data { get { return m_Data; } }
+        public string text { get { return Encoding.UTF8.GetString(m_Data); } }
+        public bool isDone { get; internal set; }
+        public void Dispose() { }
+    }
+    public class DownloadHandlerBuffer : DownloadHandler { }
+    public class DownloadHandlerAssetBundle : DownloadHandler
+    {
+        public AssetBundle assetBundle { get { return isDone ? AssetBundle.LoadFromMemory(m_Data) : null; } }
+        public static AssetBundle GetContent(UnityWebRequest www) { return ((DownloadHandlerAssetBundle)www.downloadHandler).assetBundle; }
+    }
+    public class UploadHandler : IDisposable
+    {
+        internal byte[] m_Data;
+        public byte[] data { get { return m_Data; } }
+        public string contentType { get; set; }
+        public void Dispose() { }
+    }
+    public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { m_Data = data; } }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
+        Task<HostMap.Response> m_Task;
+        HostMap.Response m_Result;
+
+        public UnityWebRequest() { }
+        public UnityWebRequest(string url) { this.url = url; }
+        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
+        {
+            this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
+        }
+
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null); }
+        public static UnityWebRequest GetAssetBundle(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerAssetBundle(), null); }
+        public static UnityWebRequest GetAssetBundle(string uri, uint crc) { return GetAssetBundle(uri); }
+        public static UnityWebRequest Post(string uri, string postData)
+        {
+            UnityWebRequest r = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
+            r.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+            return r;
+        }
+        public static UnityWebRequest Post(string uri, WWWForm form)
+        {
+            UnityWebRequest r = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data));
+            foreach (KeyValuePair<string, string> h in form.headers) r.SetRequestHeader(h.Key, h.Value);
+            return r;
+        }
+
+        public string url { get; set; }
+        public string method { get; set; } = "GET";
+        public DownloadHandler downloadHandler { get; set; }
+        public UploadHandler uploadHandler { get; set; }
+        public int timeout { get; set; }
+        public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
+        public string GetResponseHeader(string name) { string v; return m_Result != null && m_Result.Headers.TryGetValue(name.ToUpperInvariant(), out v) ? v : null; }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            m_Task = HostMap.Fetch(url, method, uploadHandler == null ? null : uploadHandler.data, m_Headers);
+            PollUntilDone(op);
+            return op;
+        }
+        [Obsolete("use SendWebRequest")] public AsyncOperation Send() { return SendWebRequest(); }
+
+        void PollUntilDone(UnityWebRequestAsyncOperation op)
+        {
+            if (Finish()) { op.Complete(); return; }
+            s_Pending.Add(new KeyValuePair<UnityWebRequest, UnityWebRequestAsyncOperation>(this, op));
+            EnsurePoller();
+        }
+
+        static readonly List<KeyValuePair<UnityWebRequest, UnityWebRequestAsyncOperation>> s_Pending = new List<KeyValuePair<UnityWebRequest, UnityWebRequestAsyncOperation>>();
+        static void EnsurePoller()
+        {
+            if (Object.FindObjectOfType<Poller>() != null) return;
+            GameObject go = new GameObject("UnityWebRequestPoller");
+            Object.DontDestroyOnLoad(go);
+            go.AddComponent<Poller>();
+        }
+        /// <summary>Completes pending requests' operations on the main thread, in the frame loop.</summary>
+        sealed class Poller : MonoBehaviour
+        {
+            void Update()
+            {
+                foreach (var p in s_Pending.ToList())
+                    if (p.Key.Finish()) { s_Pending.Remove(p); p.Value.Complete(); }
+            }
+        }
+
+        bool Finish()
+        {
+            if (m_Result != null) return true;
+            if (m_Task == null || !m_Task.IsCompleted) return false;
+            m_Result = m_Task.Result;
+            if (downloadHandler != null) { downloadHandler.m_Data = m_Result.Data; downloadHandler.isDone = true; }
+            return true;
+        }
+
+        public bool isDone { get { return Finish(); } }
+        public bool isNetworkError { get { return isDone && m_Result.Code == 0 && m_Result.Error != null; } }
+        public bool isHttpError { get { return isDone && m_Result.Code >= 400; } }
+        public string error { get { return isDone ? m_Result.Error : null; } }
+        public long responseCode { get { return isDone ? m_Result.Code : -1; } }
+        public float downloadProgress { get { return isDone ? 1f : 0f; } }
+        public float uploadProgress { get { return isDone ? 1f : 0f; } }
+        public ulong downloadedBytes { get { return isDone ? (ulong)m_Result.Data.Length : 0; } }
+        public void Abort() { }
+        public void Dispose() { }
+    }
+}
