@@ -1,6 +1,6 @@
+using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Video;
 using GalriVo.Utility;
 using UniRx;
 using FrontEnd.DWU;

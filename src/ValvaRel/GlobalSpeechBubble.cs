@@ -45,7 +45,7 @@ namespace ValvaRel
         /// </summary>
         /// <param name="talker">the game object that is talking</param>
         /// <param name="others">others involved in the speaking</param>
-        public UniRx.IObservable<Unit> RxDoPopup(GameObject talker, GameObject[] others)
+        public IObservable<Unit> RxDoPopup(GameObject talker, GameObject[] others)
         {
             bubble.color = new Color(1,1,1,0);
             text.text =  string.Empty;
@@ -111,7 +111,7 @@ namespace ValvaRel
         /// per tick, the typed part in black and the rest in white, and shows
         /// the whole text in black when done.
         /// </summary>
-        public UniRx.IObservable<Unit> RxDoTickerText(float updateRate, int charsPerTick, string toSay)
+        public IObservable<Unit> RxDoTickerText(float updateRate, int charsPerTick, string toSay)
         {
             return Observable
                 .Interval(TimeSpan.FromMilliseconds(updateRate))

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using UniRx;
-using Bayat.Json;
 using System;
-using SimpleJSON;
 
 namespace ValvaRel {
 	/// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UniRx;
-using Bayat.Json;
 using System;
-using SimpleJSON;
 
 namespace ValvaRel {
 	public class NVEmpty : NVBase,INVCommand {

@@ -1,3 +1,4 @@
+using System;
 using Miverix.Panoply;
 using UnityEngine;
 using UniRx;

@@ -5,7 +5,6 @@ using System.Linq;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace ValvaRel

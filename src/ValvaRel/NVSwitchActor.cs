@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 using System.Linq;
 using UniRx;
 using UniRx.Triggers;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Fabric;
-using GalriVo.Fabric;
 using GalriVo.Utility;
 using UniRx;
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using GalriVo.Utility;
-using GalriVo.Fabric;
 using TMPro;
 
 namespace FrontEnd.DWU

@@ -1,14 +1,13 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using GalriVo.Utility;
-using GalriVo.Fabric;
 using GalriVo.DWU;
 using TMPro;
 using UniRx;
-using DG.Tweening;
 
 namespace FrontEnd.DWU
 {

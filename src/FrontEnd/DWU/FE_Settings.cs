@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using GalriVo.DWU;
-using GalriVo.DWU.Camera;
 using GalriVo.DWU.UI;
 using System.Linq;
 using UniRx;

@@ -5,7 +5,6 @@ using UnityEngine;
 using GalriVo.Utility;
 using GalriVo.DWU;
 using UniRx;
-using UnityEngine.Rendering;
 
 namespace FrontEnd.DWU
 {

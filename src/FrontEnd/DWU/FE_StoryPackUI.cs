@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GalriVo.DWU.UI;
 using GalriVo.Utility;
-using DG.Tweening;
-using Jungle.PlayMaker.GalriVo.DWU;
 namespace FrontEnd.DWU
 {
 	/// <summary>

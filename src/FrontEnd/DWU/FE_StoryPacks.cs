@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using _Base.Globals;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI.Extensions;

@@ -1,4 +1,3 @@
-using _Base.Utils.ObjectMap;
 using GalriVo.DWU.UI;
 using GalriVo.Utility;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using AStar;
@@ -16,7 +17,7 @@ namespace GalriVo.DWU
         protected int abilityID = 0;
         protected bool moveBlock = false;
 
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             // Parameter 0 is step, 1 is abilityID, 2 is moveBlock; with moveBlock true, blocking
             // gems are neither obstacles nor a reason to stop.
@@ -26,7 +27,7 @@ namespace GalriVo.DWU
             return null;
         }
 
-        UniRx.IObservable<UniRx.Unit> IAbilityInterface.Cast(GameObject caster, List<GameObject> targets)
+        System.IObservable<UniRx.Unit> IAbilityInterface.Cast(GameObject caster, List<GameObject> targets)
         {
             // A null caster or a step of 0 finishes at once without moving.
             if (caster == null || step == 0) return UniRx.Observable.ReturnUnit();

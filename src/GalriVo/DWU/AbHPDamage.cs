@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
@@ -15,7 +16,7 @@ namespace GalriVo.DWU
         protected bool delayEnabled = false;
         protected float delayTime = 1f;
         
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             // Parameters in order: damage, effectEnabled, delayEnabled, delayTime in seconds.
             attribute.InitParameter<int>(0, ref damage);
@@ -25,7 +26,7 @@ namespace GalriVo.DWU
             return null;
         }
 
-        UniRx.IObservable<UniRx.Unit> IAbilityInterface.Cast(GameObject caster, List<GameObject> targets)
+        System.IObservable<UniRx.Unit> IAbilityInterface.Cast(GameObject caster, List<GameObject> targets)
         {
             /* 拷贝 targets，避免 remove 操作影响到了原队列 */
             targets = new List<GameObject>(targets.ToArray());

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 using GalriVo.Utility;
-using GalriVo.GridMatchWorkshop;
 using Debug = GalriVo.DWU.Debug;
 using GalriVo.DWU.UI;
-using GalriVo.MatchMotion;
 using System.Linq;
-using DG.Tweening;
 using UniRx.Triggers;
 
 namespace GalriVo.DWU

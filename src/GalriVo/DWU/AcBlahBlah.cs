@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 using GalriVo.Utility;
-using GalriVo.GridMatchWorkshop;
 using Debug = GalriVo.DWU.Debug;
 using GalriVo.DWU.UI;
-using GalriVo.MatchMotion;
 
 namespace GalriVo.DWU
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 using GalriVo.Utility;
-using GalriVo.GridMatchWorkshop;
 
 namespace GalriVo.DWU
 {

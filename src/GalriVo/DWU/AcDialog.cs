@@ -4,7 +4,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using GalriVo.Utility;
-using GalriVo.GridMatchWorkshop;
 using ValvaRel;
 using UniRx.Triggers;
 

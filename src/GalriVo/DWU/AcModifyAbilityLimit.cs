@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 using GalriVo.Utility;
-using GalriVo.GridMatchWorkshop;
 using Debug = GalriVo.DWU.Debug;
 using GalriVo.DWU.UI;
 

@@ -1,4 +1,3 @@
-using GalriVo.AudioBank;
 using GalriVo.Utility;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,4 @@
 using System;
-using PlayMaker.Actions;
-using GalriVo.Quiz;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -123,7 +121,7 @@ namespace GalriVo.DWU
                 .Subscribe();
         }
 
-        UniRx.IObservable<Unit> IGameConditionInterface.Complete()
+        IObservable<Unit> IGameConditionInterface.Complete()
         {
             return complete.AsObservable();
         }

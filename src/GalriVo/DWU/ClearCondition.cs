@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using PlayMaker.Actions;
-using PolyReality;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -126,17 +124,17 @@ namespace GalriVo.DWU
             .Subscribe().AddTo(this);
         }
 
-        UniRx.IObservable<Unit> IGameConditionInterface.Complete()
+        IObservable<Unit> IGameConditionInterface.Complete()
         {
             return this.complete.AsObservable();
         }
         
-        UniRx.IObservable<Unit> IGameStatusAtWaveBegin.Trigger()
+        IObservable<Unit> IGameStatusAtWaveBegin.Trigger()
         {
             return Observable.ReturnUnit();
         }
 
-        UniRx.IObservable<Unit> IGameStatusAtPlayerPhaseBegin.Trigger()
+        IObservable<Unit> IGameStatusAtPlayerPhaseBegin.Trigger()
         {
             // In clear-all mode the board is recounted at both phase boundaries, so the goal can
             // complete even without a destroy event.
@@ -147,7 +145,7 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit();
         }
 
-        UniRx.IObservable<Unit> IGameStatusAtPlayerPhaseFinish.Trigger()
+        IObservable<Unit> IGameStatusAtPlayerPhaseFinish.Trigger()
         {
             if (clearQty <= 0)
             {
@@ -156,7 +154,7 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit();
         }
 
-        UniRx.IObservable<Unit> IGameStatusAtGemBoardOneMatch.Trigger(OneMatchData matchData)
+        IObservable<Unit> IGameStatusAtGemBoardOneMatch.Trigger(OneMatchData matchData)
         {
             return Observable.ReturnUnit();
         }
@@ -218,7 +216,7 @@ namespace GalriVo.DWU
             }
         }
 
-        UniRx.IObservable<Unit> IGameStatusAtGemChanged.Trigger(GameObject obj)
+        IObservable<Unit> IGameStatusAtGemChanged.Trigger(GameObject obj)
         {
             if (this.changeMode == true)
             {
@@ -227,7 +225,7 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit();
         }
 
-        UniRx.IObservable<Unit> IGameStatusAtDestroyDone.Trigger(GameObject obj)
+        IObservable<Unit> IGameStatusAtDestroyDone.Trigger(GameObject obj)
         {
             if (this.changeMode == false)
             {
@@ -246,7 +244,7 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit();
         }
 
-        protected UniRx.IObservable<Unit> CheckOne(GameObject obj)
+        protected IObservable<Unit> CheckOne(GameObject obj)
         {
             // Only counting mode with an unfinished goal sends a piece to the goal; other pieces
             // pass through with no effect.
@@ -346,7 +344,7 @@ namespace GalriVo.DWU
             return false;
         }
 
-        protected UniRx.IObservable<Unit> PlayToCondition(GameObject obj)
+        protected IObservable<Unit> PlayToCondition(GameObject obj)
         {
             return Observable.Return(obj)
                 .Where(_ => isDone == false)

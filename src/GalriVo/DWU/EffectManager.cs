@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using AdvancedAI;
-using AdvancedAI.GameData;
 using UniRx;
 
 namespace GalriVo.DWU {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
@@ -20,14 +21,14 @@ namespace GalriVo.DWU
         }
         private List<AbilitySet> abilities;
 
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             attribute.InitParameter<List<AbilitySet>>(0, ref abilities);
             /* 监听棋子阶段的变化 */
             return NotifyOnMyPhase.Init(this.gameObject);
         }
 
-        UniRx.IObservable<UniRx.Unit> IGameStatusAtMyPhase.Trigger()
+        System.IObservable<UniRx.Unit> IGameStatusAtMyPhase.Trigger()
         {
             return DoCountDown();
         }

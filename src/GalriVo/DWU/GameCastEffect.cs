@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UniRx;
 
@@ -10,13 +11,13 @@ namespace GalriVo.DWU
     {
         protected EffectConfig effectConfig = null;
 
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             attribute.InitParameter<EffectConfig>(0, ref effectConfig);
             return null;
         }
 
-        public UniRx.IObservable<UniRx.Unit> Cast(GameObject obj)
+        public System.IObservable<UniRx.Unit> Cast(GameObject obj)
         {
             IObservable<Unit> iob = Observable.ReturnUnit()
             .Do(_ => {

@@ -11,7 +11,7 @@ namespace GalriVo.DWU
     {
         protected List<string> colors;
         
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             attribute.InitParameter<List<string>>(0, ref colors);
             return null;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
@@ -21,7 +22,7 @@ namespace GalriVo.DWU
         private int repeatCount;
         private ReactiveProperty<int> currentRepeatCount;
 
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             attribute.InitParameter<int>(0, ref abilityID);
             attribute.InitParameter<int> (1, ref countDown);
@@ -83,7 +84,7 @@ namespace GalriVo.DWU
             return NotifyOnMyPhase.Init(this.gameObject);
         }
 
-        UniRx.IObservable<UniRx.Unit> IGameStatusAtMyPhase.Trigger()
+        System.IObservable<UniRx.Unit> IGameStatusAtMyPhase.Trigger()
         {
             return DoCountDown();
         }

@@ -12,7 +12,7 @@ namespace GalriVo.DWU
     {
         public List<string> flags = new List<string>();
         
-        UniRx.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
+        System.IObservable<UniRx.Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             attribute.InitParameter<List<string>>(0, ref flags);
             return null;

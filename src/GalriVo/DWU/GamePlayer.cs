@@ -3,14 +3,10 @@ using System.Collections.Generic;
 
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Core.Easing;
 
 using UnityEngine;
 using UniRx;
 using GalriVo.Utility;
-using GalriVo.DragonWars;
 
 namespace GalriVo.DWU {
 	/// <summary>

@@ -6,11 +6,9 @@ using System.Linq;
 using UnityEngine;
 using UniRx;
 using UnityEngine.UI;
-using DG.Tweening;
 using UniRx.Triggers;
 
 using GalriVo.Utility;
-using GalriVo.DragonWars;
 
 namespace GalriVo.DWU {
 	public class GameRxUtil {

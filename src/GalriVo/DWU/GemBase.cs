@@ -1,5 +1,6 @@
 namespace GalriVo.DWU
 {
+using System;
     using System.Collections.Generic;
     using UnityEngine;
     using UnityEngine.UI;

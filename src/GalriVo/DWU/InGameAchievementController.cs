@@ -1,3 +1,4 @@
+using System;
 using GalriVo;
 using GalriVo.DWU;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Linq;
 using FrontEnd.DWU;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using AssemblyCSharp;
 using GalriVo.Utility;
 using UnityEngine.SceneManagement;
 using GalriVo.DWU.UI;
@@ -14,12 +13,9 @@ using GalriVo.DWU.Analytics;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
-using InAppPurchasing;
 using UnityEngine.Events;
 using UniRx;
-using Stores;
 using UnityEngine.UI;
-using SimpleJSON;
 
 namespace GalriVo.DWU
 {

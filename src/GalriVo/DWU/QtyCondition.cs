@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PlayMaker.Actions;
 using TMPro;
 using UniRx;
 using UnityEngine;
@@ -75,12 +74,12 @@ namespace GalriVo.DWU
             });
         }
 
-        UniRx.IObservable<Unit> IGameConditionInterface.Complete()
+        IObservable<Unit> IGameConditionInterface.Complete()
         {
             return this.complete.AsObservable();
         }
 
-        UniRx.IObservable<Unit> IGameStatusAtCheckGemBoard.Trigger()
+        IObservable<Unit> IGameStatusAtCheckGemBoard.Trigger()
         {
             return CheckQty();
         }
@@ -143,7 +142,7 @@ namespace GalriVo.DWU
         /// <summary>
         /// 检查数量
         /// </summary>
-        protected UniRx.IObservable<Unit> CheckQty()
+        protected IObservable<Unit> CheckQty()
         {
             return Observable.ReturnUnit()
                 .SelectMany(_ =>
@@ -195,9 +194,9 @@ namespace GalriVo.DWU
                 .AsUnitObservable();
         }
 
-        protected UniRx.IObservable<Unit> PlayToCondition(List<GameObject> objs)
+        protected IObservable<Unit> PlayToCondition(List<GameObject> objs)
         {
-            List<UniRx.IObservable<Unit>> observables = new List<IObservable<Unit>>();
+            List<IObservable<Unit>> observables = new List<IObservable<Unit>>();
             foreach (var obj in objs)
             {
                 var ob = PlayToCondition(obj);
@@ -236,7 +235,7 @@ namespace GalriVo.DWU
                 });
         }
 
-        protected UniRx.IObservable<Unit> PlayToCondition(GameObject obj)
+        protected IObservable<Unit> PlayToCondition(GameObject obj)
         {
             return Observable.Return(obj)
                 .SelectMany(o =>

@@ -3,7 +3,6 @@ using UnityEngine;
 using Debug = GalriVo.DWU.Debug;
 using UniRx;
 using System.Linq;
-using GalriVo.Debug;
 
 namespace GalriVo.DWU
 {

@@ -3,7 +3,6 @@ using GalriVo.Utility;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using CustomUnityUtils;
 using OldMoatGames;
 namespace GalriVo.DWU.UI
 {

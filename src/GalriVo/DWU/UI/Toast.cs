@@ -1,5 +1,4 @@
 using System;
-using CustomUnityUtils;
 using ValvaRel;
 using UniRx;
 using UnityEngine;
