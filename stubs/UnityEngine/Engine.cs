@@ -30,9 +30,11 @@ namespace UnityEngine
         class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Repeat; }
         enum Phase { Fixed, Update, EndOfFrame }
 
-        /// <summary>Advances one frame.</summary>
+        /// <summary>Advances one frame. While an HTTP request is on its way, the frame also waits a millisecond of
+        /// real time, so the answer can arrive within a number of frames.</summary>
         public static void Frame()
         {
+            if (HostMap.inFlight > 0) System.Threading.Thread.Sleep(1);
             Time.Advance(FrameTime);
             Input.NextFrame();
             RunStarts();

@@ -17,6 +17,10 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, string> s_Map = new Dictionary<string, string>();
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        static int s_InFlight;
+
+        /// <summary>HTTP requests sent and not yet answered (the frame loop waits for them in real time).</summary>
+        public static int inFlight { get { return s_InFlight; } }
 
         static HostMap()
         {
@@ -79,6 +83,7 @@ namespace UnityEngine
             Uri uri;
             if (!Uri.TryCreate(target, UriKind.Absolute, out uri) || !(uri.IsLoopback))
                 return Task.FromResult(new Response { Error = "Cannot resolve destination host " + (uri == null ? target : uri.Host) + " (stand-in: only this machine is reached)" });
+            System.Threading.Interlocked.Increment(ref s_InFlight);
             return Task.Run(async () =>
             {
                 Response r = new Response();
@@ -100,6 +105,7 @@ namespace UnityEngine
                     if (!resp.IsSuccessStatusCode) r.Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
                 }
                 catch (Exception e) { r.Error = e.Message; }
+                finally { System.Threading.Interlocked.Decrement(ref s_InFlight); }
                 return r;
             });
         }
