@@ -9,7 +9,6 @@ using UnityEngine.SocialPlatforms;
 using GalriVo.Utility;
 using UnityEngine.SceneManagement;
 using GalriVo.DWU.UI;
-using GalriVo.DWU.Analytics;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;

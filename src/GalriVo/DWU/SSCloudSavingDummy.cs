@@ -6,7 +6,6 @@ using GooglePlayGames;
 using GooglePlayGames.BasicApi.SavedGame;
 using GooglePlayGames.BasicApi;
 using UniRx;
-using GooglePlayGames.BasicApi.Events;
 
 namespace GalriVo.DWU
 {

@@ -9,7 +9,7 @@ using GooglePlayGames;
 using GooglePlayGames.BasicApi.SavedGame;
 using GooglePlayGames.BasicApi;
 using UniRx;
-using GooglePlayGames.BasicApi.Events;
+using System.Threading;
 using System.Diagnostics;
 
 namespace GalriVo.DWU
