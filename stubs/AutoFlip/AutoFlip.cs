@@ -1,0 +1,29 @@
+// Stand-in for AutoFlip, the page-flip animation of a book: a flip takes PageFlipTime seconds of frames, then the
+// book shows the next (right) or previous (left) page. Nothing is drawn; a flip asked for during a flip is ignored.
+using System.Collections;
+using UnityEngine;
+
+public class AutoFlip : MonoBehaviour
+{
+    public float PageFlipTime = 1f;
+    /// <summary>The page the book is open at.</summary>
+    public int currentPage;
+    bool m_Flipping;
+
+    public void FlipRightPage() { Flip(1); }
+    public void FlipLeftPage() { Flip(-1); }
+
+    void Flip(int pages)
+    {
+        if (m_Flipping || !isActiveAndEnabled) return;
+        StartCoroutine(Flipping(pages));
+    }
+
+    IEnumerator Flipping(int pages)
+    {
+        m_Flipping = true;
+        yield return new WaitForSeconds(PageFlipTime);
+        currentPage += pages;
+        m_Flipping = false;
+    }
+}

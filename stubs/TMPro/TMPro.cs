@@ -1,0 +1,21 @@
+// Stand-in for TextMesh Pro (TMPro): the UI text and input field the game names, keeping their text; nothing is drawn.
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    /// <summary>A UI text graphic (colour, raycast and GetComponent as any Graphic) holding its text.</summary>
+    public class TextMeshProUGUI : MaskableGraphic
+    {
+        [UnityEngine.SerializeField] protected string m_text = "";
+
+        public string text { get { return m_text; } set { if (m_text != (value ?? "")) { m_text = value ?? ""; SetVerticesDirty(); SetLayoutDirty(); } } }
+    }
+
+    /// <summary>An input field holding its text.</summary>
+    public class TMP_InputField : Selectable
+    {
+        [UnityEngine.SerializeField] protected string m_Text = "";
+
+        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+    }
+}
