@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UniRx;
@@ -281,7 +282,7 @@ public class PanoPlayer : MonoBehaviour
         // from the list, becomes false.
         return Observable.ReturnUnit().Do(_ => {
             // Set the source to the builds folder in the project root
-            AssetBundleManager.SetSourceAssetBundleDirectory("/AssetBundles/" + Utility.GetPlatformName());
+            AssetBundleManager.SetSourceAssetBundleDirectory("/AssetBundles/" + AssetBundles.Utility.GetPlatformName());
         })
         .SelectMany(_ => 
         {

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace GalriVo
+namespace GalriVo.Utility
 {
     public class Path
     {

@@ -16,6 +16,8 @@ namespace ValvaRel
             return "NVMoveActor";
         }
 
+        public string StageName { get { return ActorName; } }
+
         public enum Version
         {
             V1_0,

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 using TMPro;
 using GalriVo.DWU;
@@ -46,7 +47,7 @@ namespace FrontEnd.DWU
 		public static event subtitleChange subtitleChanged;
 
 		FE_AlertDialog m_QuitDialog;
-		public LanguageCodes.Country m_CurrentLanguage = LanguageCodes.Country.UnitedStates;
+		public LanguageCodes.Country m_CurrentLanguage = LanguageCodes.Country.EnglishUS;
 
 		[SerializeField] private Slider m_MusicVolumeSlider;
 		[SerializeField] private Slider m_FXVolumeSlider;

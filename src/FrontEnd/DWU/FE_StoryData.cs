@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using Path = System.IO.Path;
 using UnityEngine;
 using GalriVo.Utility;
 using GalriVo.DWU;

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 namespace GalriVo.DWU
 {
     public class AttributeConfig {
+        public const int PARAMETER_0 = 0, PARAMETER_1 = 1, PARAMETER_2 = 2, PARAMETER_3 = 3, PARAMETER_4 = 4;
         public string name;
         public List<object> parameters;
 
@@ -14,7 +15,7 @@ namespace GalriVo.DWU
             parameters = new List<object>();
         }
 
-        public AttributeConfig(string name, object[] parameters = null) 
+        public AttributeConfig(string name, params object[] parameters) 
         {
             this.name = name;
             if (parameters == null) {

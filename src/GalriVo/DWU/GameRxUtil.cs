@@ -11,12 +11,12 @@ using UniRx.Triggers;
 using GalriVo.Utility;
 
 namespace GalriVo.DWU {
-	public class GameRxUtil {
+	public static class GameRxUtil {
 		/// <summary>
 		/// The attribute name is resolved as a type in GalriVo.DWU and added as a component. Two
 		/// legacy names are rewritten in the config in place. An unknown name yields an empty unit.
 		/// </summary>
-		public static IObservable<Unit> DoRxInitAttribute(GameObject gameObject, AttributeConfig attribute)
+		public static IObservable<Unit> DoRxInitAttribute(this GameObject gameObject, AttributeConfig attribute)
 		{
 			if (attribute.name == "TriggerOnWaveInit") {
 				attribute.name = "TriggerOnWaveBeginForStory";
@@ -44,7 +44,7 @@ namespace GalriVo.DWU {
 		/// When GameObjEffect is present, the other effect attributes are removed from the caller's
 		/// list before any of them are added.
 		/// </summary>
-		public static IObservable<Unit> DoRxInitAttributes(GameObject gameObject, List<AttributeConfig> attributes)
+		public static IObservable<Unit> DoRxInitAttributes(this GameObject gameObject, List<AttributeConfig> attributes)
 		{
 			if (attributes == null) {
 				return Observable.ReturnUnit ();
@@ -172,7 +172,7 @@ namespace GalriVo.DWU {
 		/// Each component's call is deferred, so it runs only after the previous one completes. It
 		/// is skipped when the object has been destroyed by then.
 		/// </summary>
-		public static IObservable<Unit> DoRxComponentsBySequence<ComponentT, ReturnT>(GameObject gameObject, string funcName, object[] funcParams = null)
+		public static IObservable<Unit> DoRxComponentsBySequence<ComponentT, ReturnT>(this GameObject gameObject, string funcName, params object[] funcParams)
 		{
 			ComponentT[] components = (ComponentT[])(gameObject.GetComponents<ComponentT> ());
 			List<IObservable<Unit>> tasks = new List<IObservable<Unit>> ();
@@ -222,7 +222,7 @@ namespace GalriVo.DWU {
 		/// Calls every matching component at once. Calls that return null are dropped, and the
 		/// result emits once all have finished.
 		/// </summary>
-		public static IObservable<Unit> DoRxComponents<ComponentT, ReturnT>(GameObject gameObject, string funcName, object[] funcParams = null)
+		public static IObservable<Unit> DoRxComponents<ComponentT, ReturnT>(this GameObject gameObject, string funcName, object[] funcParams = null)
 		{
 			ComponentT[] components = (ComponentT[])(gameObject.GetComponents<ComponentT> ());
 			List<IObservable<ReturnT>> tasks = new List<IObservable<ReturnT>> ();
@@ -310,7 +310,7 @@ namespace GalriVo.DWU {
 		/// Objects that are inactive in the hierarchy are skipped, so their components are left
 		/// untouched by DestroyComponents.
 		/// </summary>
-		protected static List<ComponentT> GetCompoents<ComponentT>(GameObjectType gameObjectType)
+		static List<ComponentT> GetCompoents<ComponentT>(GameObjectType gameObjectType)
 		{
 			List<ComponentT> components = new List<ComponentT> ();
 

@@ -3,6 +3,7 @@ namespace GalriVo.DWU
 using System;
     using System.Collections.Generic;
     using UnityEngine;
+    using Random = UnityEngine.Random;
     using UnityEngine.UI;
     using UniRx;
     using Newtonsoft.Json;

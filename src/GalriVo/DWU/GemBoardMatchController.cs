@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Random = UnityEngine.Random;
 using UniRx;
 using System.Collections.Generic;
 using System.Linq;

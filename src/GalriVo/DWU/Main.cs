@@ -681,7 +681,7 @@ namespace GalriVo.DWU
 		/// </summary>
 		public enum OneTimeSettings
 		{
-			ShowBBCFundingDialog = 0,
+			ShowEVLEDEXFundingDialog = 0,
 			ViewedMissyOpeningScene = 1,
 		}
 		static string[] OneTimeSettingStrings = {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System;

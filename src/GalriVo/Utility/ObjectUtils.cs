@@ -43,7 +43,7 @@ namespace GalriVo.Utility
         /// Same as CallFunc, but the method is looked up on T rather than on the runtime type of
         /// instance.
         /// </summary>
-        public static object CallFunc<T>(object instance, string funcName, object[] funcParams = null)
+        public static object CallFunc<T>(this object instance, string funcName, object[] funcParams = null)
         {
             Type instanceType = typeof(T);
 
@@ -70,7 +70,7 @@ namespace GalriVo.Utility
         /// <summary>
         /// Despite the name, reads only public fields; a property or an unknown name gives null.
         /// </summary>
-        public static object GetProperty(object instance, string property)
+        public static object GetProperty(this object instance, string property)
         {
             Type instanceType = instance.GetType();
             
@@ -105,7 +105,7 @@ namespace GalriVo.Utility
         /// adds this object and its descendants, and "self" counts only when "children" is absent.
         /// With "parent,children" the object's own components appear twice.
         /// </summary>
-        public static List<IObservable<ReturnT>> CallComponentsFuncAsObservables<ComponentT,ReturnT>(GameObject gameObject, string funcName, object[] funcParams = null, string level="self")
+        public static List<IObservable<ReturnT>> CallComponentsFuncAsObservables<ComponentT,ReturnT>(this GameObject gameObject, string funcName, object[] funcParams = null, string level="self")
         {
 
             List<ComponentT> components = new List<ComponentT>();

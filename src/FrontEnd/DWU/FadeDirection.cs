@@ -1,0 +1,4 @@
+namespace FrontEnd.DWU
+{
+    public enum FadeDirection { In, Out }
+}
