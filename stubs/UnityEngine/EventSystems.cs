@@ -114,7 +114,11 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseInputModule : UIBehaviour { }
     public class StandaloneInputModule : BaseInputModule { }
-    public abstract class BaseRaycaster : UIBehaviour { }
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        public virtual int sortOrderPriority { get { return int.MinValue; } }
+        public virtual int renderOrderPriority { get { return int.MinValue; } }
+    }
     public class PhysicsRaycaster : BaseRaycaster { }
     public class Physics2DRaycaster : BaseRaycaster { }
 
