@@ -118,7 +118,7 @@ namespace UnityEngine
         static void Write(LogType type, string message, string stackTrace)
         {
             string prefix = type == LogType.Log ? "" : type + ": ";
-            Console.WriteLine(prefix + message);
+            Console.WriteLine(prefix + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
             Application.RaiseLog(message, stackTrace, type);
         }
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
