@@ -70,7 +70,7 @@ namespace UnityEngine
         }
         public static string temporaryCachePath { get { return System.IO.Path.Combine(persistentDataPath, "cache"); } }
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }

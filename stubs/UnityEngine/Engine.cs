@@ -24,6 +24,8 @@ namespace UnityEngine
         static readonly Dictionary<string, MethodInfo> s_Messages = new Dictionary<string, MethodInfo>();
         static int s_Stamp;
 
+        static Engine() { UniRx.Scheduler.DefaultSchedulers.TimeBasedOperations = new FrameClockScheduler(); }
+
         [ThreadStatic] static GameObject s_ConstructingFor;
         internal static GameObject ConstructingFor { get { return s_ConstructingFor; } }
 

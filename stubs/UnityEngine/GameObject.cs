@@ -148,7 +148,13 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+            return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? BlankComponent(type);
+        }
+        /// <summary>On a blank-backed object a component looked for in its children or parents and found nowhere
+        /// is added to the object itself, as the unwritten prefab or scene would have had it.</summary>
+        Component BlankComponent(Type type)
+        {
+            return m_BlankBacked && !type.IsInterface && !type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? GetComponent(type) : null;
         }
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
@@ -162,7 +168,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component GetComponentInParent(Type type) { return GetComponentsInParent(type, false).FirstOrDefault(); }
+        public Component GetComponentInParent(Type type) { return GetComponentsInParent(type, false).FirstOrDefault() ?? BlankComponent(type); }
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
         {
