@@ -16,20 +16,11 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
     static int Main()
     {
-        Engine.RegisterScene("FE_LoadingScreen", typeof(FE_LoadingScreen));
-        Engine.RegisterScene("FE_StartingPanoply", typeof(FE_StartingPanoply));
-        Engine.RegisterScene("FE_OpeningPanoply", typeof(Tardis));
-        Engine.RegisterScene("FE_HomeView", typeof(FE_Manager), typeof(EventSystem));
-        Engine.RegisterScene("FE_GameLoadingScreen", typeof(FE_GameLoader));
-        Engine.RegisterScene("SeedPanoPlayer", typeof(PanoPlayer));
-        string packs = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "storypacks.json"));
-        foreach (string scene in StartScenes(JToken.Parse(packs)))
-            Engine.RegisterScene(scene, typeof(GameWorld), typeof(AbilityManager), typeof(DevGameplayMenu), typeof(EventSystem));
-
+        RegisterScenes();
         UnityEngine.SceneManagement.SceneManager.LoadScene("FE_LoadingScreen");
         Engine.Frame();
         string line;
@@ -51,6 +42,20 @@ static class Program
             }
         }
         return 0;
+    }
+
+    /// <summary>Which of the game's components each scene starts (the tests use the same registry).</summary>
+    public static void RegisterScenes()
+    {
+        Engine.RegisterScene("FE_LoadingScreen", typeof(FE_LoadingScreen));
+        Engine.RegisterScene("FE_StartingPanoply", typeof(FE_StartingPanoply));
+        Engine.RegisterScene("FE_OpeningPanoply", typeof(Tardis));
+        Engine.RegisterScene("FE_HomeView", typeof(FE_Manager), typeof(EventSystem));
+        Engine.RegisterScene("FE_GameLoadingScreen", typeof(FE_GameLoader));
+        Engine.RegisterScene("SeedPanoPlayer", typeof(PanoPlayer));
+        string packs = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "storypacks.json"));
+        foreach (string scene in StartScenes(JToken.Parse(packs)))
+            Engine.RegisterScene(scene, typeof(GameWorld), typeof(AbilityManager), typeof(DevGameplayMenu), typeof(EventSystem));
     }
 
     /// <summary>Every "startScene" the story packs name.</summary>
@@ -85,17 +90,21 @@ static class Program
         string[] parts = rest.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
         GameObject go = parts.Length >= 2 ? Find(parts[0]) : null;
         if (go == null) return;
-        if (parts.Length > 2) go.SendMessage(parts[1], Arg(parts[2]));
+        if (parts.Length > 2) go.SendMessage(parts[1], Arg(go, parts[1], parts[2]));
         else go.SendMessage(parts[1]);
         Run(1);
     }
 
-    static object Arg(string text)
+    /// <summary>The argument as the handler's parameter type (bool, number, enum name or text).</summary>
+    static object Arg(GameObject go, string method, string text)
     {
-        int i;
-        float f;
-        if (int.TryParse(text, out i)) return i;
-        if (float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f)) return f;
+        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            foreach (System.Reflection.MethodInfo m in mb.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                if (m.Name == method && m.GetParameters().Length == 1)
+                {
+                    Type t = m.GetParameters()[0].ParameterType;
+                    return t.IsEnum ? Enum.Parse(t, text) : Convert.ChangeType(text, t, System.Globalization.CultureInfo.InvariantCulture);
+                }
         return text;
     }
 

@@ -108,7 +108,7 @@ namespace GalriVo.DWU
 				.SelectMany(_ =>
 				{
 					if (!didInit) {
-						// These six loads start together and the chain continues only when all of
+						// These seven loads start together and the chain continues only when all of
 						// them have emitted, so no step below may depend on the order among them.
 						return Observable.WhenAll(new List<IObservable<bool>>() {
 							Observable.Start(() => LoadFabricPrefab(), Scheduler.MainThread).Select(x => true),
@@ -116,7 +116,8 @@ namespace GalriVo.DWU
 							StoryPackManager.LoadFromFile("storypacks.json"),
 							SoundManager.GetInstance().Init().Select(x => true),
 							LocaleTable.GetInstance().Refresh().Select(x => true),
-							StageManager.GetInstance().InitWithStageList(false).Select(x => true)
+							StageManager.GetInstance().InitWithStageList(false).Select(x => true),
+							DevUtility.GetInstance().Init().Select(x => true)
 						}).AsUnitObservable();
 					}
 					else {
