@@ -21,6 +21,7 @@ namespace Game.Tests
         {
             Engine.Reset();
             ResetGameStatics();
+            Log.Clear();
             Program.RegisterScenes();
             SceneManager.sceneLoaded += (scene, mode) => Scenes.Add(scene.name);
             Application.logMessageReceived += (condition, stack, type) => Log.Add(type + ": " + condition);
@@ -114,6 +115,103 @@ namespace Game.Tests
             Object.FindObjectOfType<FE_LoadingScreen>().onClickStartButton();
             RunUntil(() => FE_Manager.instance != null);
             Assert.Equal(new[] { "FE_LoadingScreen", "FE_StartingPanoply", "FE_HomeView" }, Scenes);
+        }
+    
+        static Text Label(string path)
+        {
+            GameObject go = Active(path);
+            return go == null ? null : go.GetComponent<Text>();
+        }
+
+        const string IapAlert = "FE_Manager/m_Canvas/m_DialogAlertPrefab(Clone)/";
+
+        [Fact]
+        public void HomeDeskShowsACoverPerDisplayablePackAndOnlyTheTutorialBeforeItIsPassed()
+        {
+            StartAtHome(save => { });
+            Assert.Single(Object.FindObjectsOfType<FE_StoryCover>());
+            RunUntil(() => FE_Manager.instance.CoverOpened);
+
+            Application.persistentDataPath = System.IO.Path.Combine(DataDir, "passed");
+            StartAtHome(save => save.IsPassTutorial = true);
+            Assert.Equal(2, Object.FindObjectsOfType<FE_StoryCover>().Length);
+            Assert.False(FE_Manager.instance.CoverOpened);
+        }
+
+        [Fact]
+        public void PlayOnAFreeLevelLoadsTheGameAndOnAPaidLevelAsksToPay()
+        {
+            StartAtHome(save => { save.IsPassTutorial = true; save.SetProgress("story_pack_002", "Story2Level", "Story2_02"); });
+            FE_Manager.instance.selectStory(1);
+            FE_Manager.instance.continueGame();
+            RunUntil(() => Label("BootStrapCanvas/m_alert/m_Title") != null && Label("BootStrapCanvas/m_alert/m_Title").text.Contains("IAP_CONTINUE_PAY_TITLE"));
+            Assert.DoesNotContain("FE_GameLoadingScreen", Scenes);
+
+            FE_Manager.instance.selectStory(0);
+            FE_Manager.instance.continueGame();
+            RunUntil(() => Scenes.Contains("Story1"));
+            Assert.Equal(new[] { "FE_HomeView", "FE_GameLoadingScreen", "Story1" }, Scenes);
+        }
+
+        [Fact]
+        public void BuyingFailsWithTheUnpaidStoreAndSucceedsAfterATestPurchase()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            FE_Manager.instance.selectStory(1);
+            FE_Manager.instance.purchaseStoryPack(1);
+            RunUntil(() => Label(IapAlert + "m_ErrorCode") != null);
+            Assert.Equal("Code (PUR-001)", Label(IapAlert + "m_ErrorCode").text);
+            Assert.Equal(Purchaser.DLCState.NotPurchased, Purchaser.Instance.IsPurchased("story_pack_002"));
+
+            // An index past the last pack is refused with the PUR-003 alert, for a purchase and a download alike.
+            FE_Manager.instance.purchaseStoryPack(2);
+            Assert.Equal("Code (PUR-003)", Label(IapAlert + "m_ErrorCode").text);
+            FE_Manager.instance.hideAlertDialog();
+            RunUntil(() => Active(IapAlert) == null);
+            FE_Manager.instance.downloadStoryPack(2);
+            Assert.Equal("Code (PUR-003)", Label(IapAlert + "m_ErrorCode").text);
+
+            UnityEngine.Purchasing.StoreLedger.Record("story_pack_002");
+            FE_Manager.instance.purchaseStoryPack(1);
+            RunUntil(() => Label(IapAlert + "m_Message").text.Contains("id_paymodal_purchase_successful"));
+            Assert.Equal(Purchaser.DLCState.Downloaded, Purchaser.Instance.IsPurchased("story_pack_002"));
+        }
+
+        [Fact]
+        public void StoryDetailsShowTheAskedPack()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            FE_Manager.instance.selectStory(0);
+            FE_Manager.instance.showStoryDetails(1);
+            RunUntil(() => Object.FindObjectOfType<FE_StoryDetails_Header>() != null);
+            Assert.Equal(StoryPackManager.GetPack("story_pack_002").locName,
+                Object.FindObjectOfType<FE_StoryDetails_Header>().transform.Find("m_Title").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AnExceptionLoggedAnywhereIsShownInTheAlert()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            UnityEngine.Debug.LogException(new System.InvalidOperationException("boom"));
+            Assert.Equal("EXCEPTION THROWN", Label("BootStrapCanvas/m_alert/m_Title").text);
+            Assert.StartsWith("InvalidOperationException: boom", Label("BootStrapCanvas/m_alert/m_Message").text);
+        }
+
+        [Fact]
+        public void ToastsShowOneAtATimeAndTellTheirCallerOnceGone()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            Text text = Bootstrap.Instance.transform.Find("m_toast/m_Text").GetComponent<Text>();
+            float start = Time.time, first = 0f, second = 0f;
+            string firstText = null, secondText = null;
+            Bootstrap.Instance.RxShowToast("first", 1f).Subscribe(_ => { first = Time.time; firstText = text.text; });
+            Bootstrap.Instance.RxShowToast("second", 1f).Subscribe(_ => { second = Time.time; secondText = text.text; });
+            RunUntil(() => second > 0f);
+            Assert.Equal("first", firstText);
+            Assert.Equal("second", secondText);
+            // Up 0.35 s, held 1 s, down 0.35 s, each in turn.
+            Assert.InRange(first - start, 1.7f, 1.8f);
+            Assert.InRange(second - first, 1.7f, 1.8f);
         }
     }
 }

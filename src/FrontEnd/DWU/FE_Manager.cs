@@ -376,16 +376,13 @@ namespace FrontEnd.DWU
                 .Subscribe(); // fade in
         }
 
-        /// <summary>
-        /// storyPackIndex is ignored; the details always show the last opened pack.
-        /// </summary>
         public void showStoryDetails(int storyPackIndex)
         {
             GalriVo.DWU.UI.CanvasGroupUtil.Appear(m_StoryDetails.GetComponent<CanvasGroup>())
                 .DoOnSubscribe(() =>
                 {
                     m_StoryDetails.gameObject.SetActive(true);
-                    m_StoryDetails.gameObject.GetComponent<FE_StoryDetails>().populateStoryDetails(GetStoryPackItemAtIndex(m_LastOpenedStoryPackIndex));
+                    m_StoryDetails.gameObject.GetComponent<FE_StoryDetails>().populateStoryDetails(GetStoryPackItemAtIndex(storyPackIndex));
                     FE_FabricEventManager.Post("openStoryDetails");
                 })
                 .Subscribe(); // fade in
@@ -508,8 +505,7 @@ namespace FrontEnd.DWU
         // Downloading index 0 is Stage 2 (it starts off the front page at Stage 1)
         public void downloadStoryPack(int storyPackIndex)
         {
-            // An index equal to Count still passes this check.
-            if (m_StoryPackItems == null || storyPackIndex < 0 || storyPackIndex > m_StoryPackItems.Count)
+            if (m_StoryPackItems == null || storyPackIndex < 0 || storyPackIndex >= m_StoryPackItems.Count)
             {
                 PurchaseFailed(PurchaseFailureReason.PurchasingUnavailable);
                 return;
@@ -537,7 +533,7 @@ namespace FrontEnd.DWU
             showIAPAlert(LocaleTable.GetInstance().LanguageForced("id_fe_iap_alert_start_purchase"));
             m_ShowDialog = ShowDialog.PurchaseStoryPack;
 
-            if (m_StoryPackItems == null || storyPackIndex < 0 || storyPackIndex > m_StoryPackItems.Count)
+            if (m_StoryPackItems == null || storyPackIndex < 0 || storyPackIndex >= m_StoryPackItems.Count)
             {
                 PurchaseFailed(PurchaseFailureReason.PurchasingUnavailable);
                 return;

@@ -88,16 +88,9 @@ namespace GalriVo.DWU.UI
             // Sequence: 0.35 seconds up, hold for current.time seconds, 0.35 seconds down, then
             // notify the observer.
             m_lastAnim = Observable.Return(Unit.Default)
-                .SelectMany(_=>PopUp())
+                .SelectMany(_=>PopUp().Last())
                 .Delay(TimeSpan.FromSeconds(current.time))
                 .SelectMany(_=> PopDown())
-                .Do(_=>{
-                    if (current.observer != null)
-                    {
-                        current.observer.OnNext(Unit.Default);
-                        current.observer.OnCompleted();
-                    }
-                })
                 .Subscribe();
         }
 
@@ -171,6 +164,8 @@ namespace GalriVo.DWU.UI
                 if (m_MessageQueue.Count > 0)
                 {
                     if (m_MessageQueue[0].observer != null) {
+                        m_MessageQueue[0].observer.OnNext(Unit.Default);
+                        m_MessageQueue[0].observer.OnCompleted();
                         m_MessageQueue[0].observer.Dispose();
                         m_MessageQueue[0].observer = null;
                     }
