@@ -213,5 +213,72 @@ namespace Game.Tests
             Assert.InRange(first - start, 1.7f, 1.8f);
             Assert.InRange(second - first, 1.7f, 1.8f);
         }
+    
+        [Fact]
+        public void SettingsVolumeGoesToTheMixerAndTheSave()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            FE_Manager.instance.ShowSettings();
+            FE_Settings settings = Object.FindObjectOfType<FE_Settings>();
+            settings.ShowSettingsControlPanel("volume");
+            settings.transform.Find("m_MusicVolumeSlider").GetComponent<Slider>().value = 0.5f;
+            settings.setMusicVolume(0.5f);
+            float volume;
+            Assert.True(FE_Manager.instance.MasterMixer.GetFloat("PlayerVolMusic", out volume));
+            Assert.Equal(0.875f, volume, 3);
+
+            settings.HideSettingsControlPanel();
+            RunUntil(() => SaveManager.Decode(System.Convert.FromBase64String(PlayerPrefs.GetString("savegame"))).sound.bgm == 0.5f);
+        }
+
+        [Fact]
+        public void DisplayModeListsKnownAspectRatiosAndEveryQualityAndRevertsAnUnconfirmedTest()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            FE_Manager.instance.ShowSettings();
+            FE_Settings settings = Object.FindObjectOfType<FE_Settings>();
+            settings.ShowSettingsControlPanel("display");
+            Engine.Frame();
+            FE_ResolutionModal modal = Object.FindObjectOfType<FE_ResolutionModal>();
+            Text resolution = modal.transform.Find("m_SelectedResolution").GetComponent<Text>();
+            List<string> listed = new List<string>();
+            for (int i = 0; i < 12 && !listed.Contains(resolution.text); i++)
+            {
+                listed.Add(resolution.text);
+                modal.SelectNextResolution();
+            }
+            listed.Sort();
+            Assert.Equal(new[] { "1024x768", "1280x720", "1280x800", "1600x900", "1680x1050", "1920x1080", "1920x1200", "2560x1440", "800x600" }, listed);
+
+            modal.SetNextQualitySetting();
+            modal.SetNextQualitySetting();
+            Assert.EndsWith("id_fe_settings_render_quality_option_5", modal.transform.Find("m_SelectedQuality").GetComponent<Text>().text);
+
+            modal.SelectNextResolution();
+            modal.EnterTestState();
+            Assert.Equal(1200, Screen.height);
+            Assert.Equal(5, QualitySettings.GetQualityLevel());
+            Engine.Run(14 * 60);
+            Assert.Equal(1200, Screen.height);
+            RunUntil(() => Screen.height == 1080, 70);
+            Assert.Equal(3, QualitySettings.GetQualityLevel());
+        }
+
+        [Fact]
+        public void LevelSelectShowsALevelWithItsAchievementsAndEntersIt()
+        {
+            StartAtHome(save => { save.IsPassTutorial = true; save.SetAchievementStatus("Story1Level/Story1_01/1", true); });
+            FE_Manager.instance.selectStory(0);
+            FE_Manager.instance.ShowLevelSelect();
+            AchievementDetailView view = Object.FindObjectOfType<AchievementDetailView>();
+            Transform items = view.transform.Find("m_AchievementItemTarget");
+            Assert.Equal(2, items.childCount);
+            Assert.EndsWith("id_level_story1_01_description", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
+            Assert.EndsWith("  1/2", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
+
+            view.OnClickeEnterLevel();
+            RunUntil(() => Scenes.Contains("Story1"));
+            Assert.True(StageManager.GetInstance().IsDirectMode());
+        }
     }
 }

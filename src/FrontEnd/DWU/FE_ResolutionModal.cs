@@ -100,12 +100,12 @@ namespace FrontEnd.DWU
 			List<int> resHashes = new List<int> ();
 			for (int i = 0; i < resolutions.Length; ++i) 
 			{
-				float ratio = resolutions[i].width / resolutions[i].height;
+				float ratio = (float)resolutions[i].width / resolutions[i].height;
 
-				if (Mathf.Approximately (ratio, 16 / 9) || 
-					Mathf.Approximately (ratio, 16 / 10) ||
-					Mathf.Approximately (ratio, 3 / 2) ||
-					Mathf.Approximately (ratio, 4 / 3)) 
+				if (Mathf.Approximately (ratio, 16f / 9) || 
+					Mathf.Approximately (ratio, 16f / 10) ||
+					Mathf.Approximately (ratio, 3f / 2) ||
+					Mathf.Approximately (ratio, 4f / 3)) 
 				{
 					// The "WxH" format must match the Split('x') parse in EnterTestState.
 					string res = string.Format ("{0}x{1}", resolutions [i].width, resolutions [i].height);
@@ -146,7 +146,7 @@ namespace FrontEnd.DWU
 			// labels are added below.
 			m_WindowModeIndex = m_CurrentIsFullscreen ? (int)WindowStyle.FullScreen : (int)WindowStyle.Windowed;
 
-			for( int i=LowestQuality; i<HighestQuality; ++i)
+			for( int i=LowestQuality; i<=HighestQuality; ++i)
 			{
 				m_AvailableQualitySettings.Add(LocaleTable.GetInstance().LanguageForced("id_fe_settings_render_quality_option_" +i));
 			}
