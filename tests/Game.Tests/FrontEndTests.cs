@@ -144,7 +144,7 @@ namespace Game.Tests
             StartAtHome(save => { save.IsPassTutorial = true; save.SetProgress("story_pack_002", "Story2Level", "Story2_02"); });
             FE_Manager.instance.selectStory(1);
             FE_Manager.instance.continueGame();
-            RunUntil(() => Label("BootStrapCanvas/m_alert/m_Title") != null && Label("BootStrapCanvas/m_alert/m_Title").text.Contains("IAP_CONTINUE_PAY_TITLE"));
+            RunUntil(() => Label("BootStrapCanvas/m_alert/m_Title") != null && Label("BootStrapCanvas/m_alert/m_Title").text == "Continue the story");
             Assert.DoesNotContain("FE_GameLoadingScreen", Scenes);
 
             FE_Manager.instance.selectStory(0);
@@ -173,7 +173,7 @@ namespace Game.Tests
 
             UnityEngine.Purchasing.StoreLedger.Record("story_pack_002");
             FE_Manager.instance.purchaseStoryPack(1);
-            RunUntil(() => Label(IapAlert + "m_Message").text.Contains("id_paymodal_purchase_successful"));
+            RunUntil(() => Label(IapAlert + "m_Message").text == "Purchase complete. Thank you!");
             Assert.Equal(Purchaser.DLCState.Downloaded, Purchaser.Instance.IsPurchased("story_pack_002"));
         }
 
@@ -184,7 +184,7 @@ namespace Game.Tests
             FE_Manager.instance.selectStory(0);
             FE_Manager.instance.showStoryDetails(1);
             RunUntil(() => Object.FindObjectOfType<FE_StoryDetails_Header>() != null);
-            Assert.Equal(StoryPackManager.GetPack("story_pack_002").locName,
+            Assert.Equal("The Second Story",
                 Object.FindObjectOfType<FE_StoryDetails_Header>().transform.Find("m_Title").GetComponent<Text>().text);
         }
 
@@ -252,7 +252,7 @@ namespace Game.Tests
 
             modal.SetNextQualitySetting();
             modal.SetNextQualitySetting();
-            Assert.EndsWith("id_fe_settings_render_quality_option_5", modal.transform.Find("m_SelectedQuality").GetComponent<Text>().text);
+            Assert.Equal("Ultra", modal.transform.Find("m_SelectedQuality").GetComponent<Text>().text);
 
             modal.SelectNextResolution();
             modal.EnterTestState();
@@ -273,7 +273,7 @@ namespace Game.Tests
             AchievementDetailView view = Object.FindObjectOfType<AchievementDetailView>();
             Transform items = view.transform.Find("m_AchievementItemTarget");
             Assert.Equal(2, items.childCount);
-            Assert.EndsWith("id_level_story1_01_description", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
+            Assert.Equal("Clear the gems before time runs out.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
             Assert.EndsWith("  1/2", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
 
             view.OnClickeEnterLevel();
