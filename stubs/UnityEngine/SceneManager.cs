@@ -161,8 +161,7 @@ namespace UnityEngine.SceneManagement
                 List<GameObject> roots = new List<GameObject>();
                 foreach (Type t in s_Registry[index].Value)
                 {
-                    GameObject go = new GameObject(t.Name, true);
-                    go.m_BlankBacked = true;
+                    GameObject go = Blanks.MakePrefab(t.Name);
                     go.m_SceneHandle = scene.m_Handle;
                     roots.Add(go);
                 }

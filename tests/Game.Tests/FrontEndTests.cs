@@ -17,10 +17,11 @@ namespace Game.Tests
         protected readonly List<string> Scenes = new List<string>();
 
         /// <summary>Starts the program as a fresh process would (the persistent data stays).</summary>
-        protected void StartGame(string firstScene = "FE_LoadingScreen")
+        protected void StartGame(string firstScene = "FE_LoadingScreen", System.Action setUp = null)
         {
             Engine.Reset();
             ResetGameStatics();
+            if (setUp != null) setUp();
             Log.Clear();
             Program.RegisterScenes();
             SceneManager.sceneLoaded += (scene, mode) => Scenes.Add(scene.name);
@@ -58,10 +59,10 @@ namespace Game.Tests
             Main.SetOnetimeEvent(Main.OneTimeSettings.ViewedMissyOpeningScene);
         }
 
-        protected void StartAtHome(System.Action<SaveData> edit)
+        protected void StartAtHome(System.Action<SaveData> edit, System.Action setUp = null)
         {
             SaveBeforeStart(edit);
-            StartGame("FE_HomeView");
+            StartGame("FE_HomeView", setUp);
             RunUntil(() => FE_Manager.instance != null && Main.ActiveSave != null && Log.Contains("Warning: could not find front-end event 'startFEMusic'. Please check fe_events.json"));
         }
 
@@ -171,10 +172,18 @@ namespace Game.Tests
             FE_Manager.instance.downloadStoryPack(2);
             Assert.Equal("Code (PUR-003)", Label(IapAlert + "m_ErrorCode").text);
 
+            FE_Manager.instance.showPayModal("story_pack_002");
+            FE_PayModal window = Object.FindObjectOfType<FE_PayModal>();
+            Assert.True(window.transform.Find("m_BuyButton").gameObject.activeSelf);
+            Assert.False(window.transform.Find("m_ContinueButton").gameObject.activeSelf);
+
             UnityEngine.Purchasing.StoreLedger.Record("story_pack_002");
             FE_Manager.instance.purchaseStoryPack(1);
             RunUntil(() => Label(IapAlert + "m_Message").text == "Purchase complete. Thank you!");
             Assert.Equal(Purchaser.DLCState.Downloaded, Purchaser.Instance.IsPurchased("story_pack_002"));
+            Active(IapAlert + "m_SingleDismissButton").GetComponent<Button>().onClick.Invoke();
+            Assert.False(window.transform.Find("m_BuyButton").gameObject.activeSelf);
+            Assert.True(window.transform.Find("m_ContinueButton").gameObject.activeSelf);
         }
 
         [Fact]
@@ -279,6 +288,15 @@ namespace Game.Tests
             view.OnClickeEnterLevel();
             RunUntil(() => Scenes.Contains("Story1"));
             Assert.True(StageManager.GetInstance().IsDirectMode());
+        }
+    
+        [Fact]
+        public void AFinishedPackShowsTheCompletedDialogOnce()
+        {
+            StartAtHome(save => save.IsPassTutorial = true, () => FE_Model.m_Completed = true);
+            FE_UnlockedDialog dialog = Object.FindObjectOfType<FE_UnlockedDialog>();
+            Assert.Equal("Story complete!", dialog.transform.Find("m_Title").GetComponent<Text>().text);
+            Assert.False(FE_Model.m_Completed);
         }
     }
 }
