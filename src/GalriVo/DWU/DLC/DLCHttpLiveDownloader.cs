@@ -117,8 +117,8 @@ namespace GalriVo.DWU.DLC {
         public IObservable<byte[]> DownloadFile(string token, string filename, Action<float> progress = null) {
             Debug.Log("Download...");
             var req = UnityWebRequest.GetAssetBundle(Host + "/download?token=" + token +"&file="+filename);
-            return Observable.ReturnUnit().Do((_)=> {
-                req.Send();
+            return Observable.ReturnUnit().SelectMany((_)=> {
+                return req.Send().AsAsyncOperationObservable();
             }).Select((_) => { return req.isDone;}).Select((_)=> {return req.downloadHandler.data;});
         }
 
