@@ -63,7 +63,7 @@ namespace Game.Tests
         {
             SaveBeforeStart(edit);
             StartGame("FE_HomeView", setUp);
-            RunUntil(() => FE_Manager.instance != null && Main.ActiveSave != null && Log.Contains("Warning: could not find front-end event 'startFEMusic'. Please check fe_events.json"));
+            RunUntil(() => FE_Manager.instance != null && Main.ActiveSave != null && Log.Exists(l => l.StartsWith("Log: Fabric event PlaySound: mus/fe/default")));
         }
 
         [Fact]
