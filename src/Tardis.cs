@@ -222,8 +222,11 @@ public class Tardis : MonoBehaviour
 		}
 		else
 		{
-			// isWaiting is not checked on this path, but inProgress stays false during the wait,
-			// so each frame starts another coroutine.
+			// inProgress stays false during the wait, so isWaiting keeps this to one coroutine.
+			if (isWaiting)
+			{
+				return;
+			}
 			StartCoroutine(stepAfterWait(waitTime));
 		}
 	}

@@ -35,7 +35,8 @@ namespace ValvaRel
             go = GameObject.Instantiate<GameObject>(Resources.Load<GameObject>("SDE/Core/image"));
             go.SetActive(false);
             go.name = ActorName;
-            Image imgobj = go.GetComponentInChildren<Image>();
+            // The copy was just deactivated, so the search must include inactive objects.
+            Image imgobj = go.GetComponentInChildren<Image>(true);
             imgobj.color = color;
 
             NVStageHandler.AddToLayer(Layer.ToString().ToLower(), go);

@@ -107,8 +107,10 @@ namespace ValvaRel
                     // -960 gives x 0.
                     _endlocalpos = new Vector3(stage.rect.xMin+ Delta.x * stage.rect.width, _startlocalpos.y, _startlocalpos.z);
                     break;
-                // Custom matches no case here, so the end position stays at the start and the
-                // actor does not move.
+                // Custom moves on both axes, to fractions of the stage rect from its bottom-left.
+                case StagePosition.Custom:
+                    _endlocalpos = new Vector3(stage.rect.xMin + Delta.x * stage.rect.width, stage.rect.yMin + Delta.y * stage.rect.height, _startlocalpos.z);
+                    break;
                 case StagePosition.CustomYOnly:
                     _endlocalpos = new Vector3(_startlocalpos.x , stage.rect.yMin+ Delta.y * stage.rect.height, _startlocalpos.z);
                     break;

@@ -98,11 +98,11 @@ namespace ValvaRel {
 
             for (var i = 0; i < actorLayerGO.transform.childCount; i++) {
                 var actorGO = actorLayerGO.transform.GetChild(i).gameObject;
-                var imageGO = SDEUtility.Find(actorGO, "image");
+                var imageGO = SDEUtility.Find(actorGO, "Image");
                 var img = imageGO != null ? imageGO.GetComponent<UnityEngine.UI.Image>() : null;
                 if (img == null) { continue; }
                 // The compare is exact and ordinal, so a name differing only in case turns grey.
-                // Children without an "image" child holding an Image are left as they are.
+                // Children without an "Image" child holding an Image are left as they are.
                 img.color = String.Compare(actorGO.name, actorname) == 0 ? Color.white : Color.grey;
             }
         }
