@@ -178,7 +178,7 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract) return false;
             if (t.Namespace == "UnityEngine" && t.IsValueType) return true;
-            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition && !t.Namespace.StartsWith("System");
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericTypeDefinition && !(t.Namespace ?? "").StartsWith("System");
         }
 
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
