@@ -49,7 +49,7 @@ public static class Program
     {
         Engine.RegisterScene("FE_LoadingScreen", typeof(FE_LoadingScreen));
         Engine.RegisterScene("FE_StartingPanoply", typeof(FE_StartingPanoply));
-        Engine.RegisterScene("FE_OpeningPanoply", typeof(Tardis));
+        Engine.RegisterScene("FE_OpeningPanoply", typeof(Miverix.Panoply.PanoplyController), typeof(Tardis));
         Engine.RegisterScene("FE_HomeView", typeof(FE_Manager), typeof(EventSystem));
         Engine.RegisterScene("FE_GameLoadingScreen", typeof(FE_GameLoader));
         Engine.RegisterScene("SeedPanoPlayer", typeof(PanoPlayer));

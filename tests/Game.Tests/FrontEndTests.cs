@@ -105,7 +105,7 @@ namespace Game.Tests
             RunUntil(() => Active("FE_LoadingScreen/m_EVLEDEXFundingDialog/m_SingleDismissButton") != null);
             Active("FE_LoadingScreen/m_EVLEDEXFundingDialog/m_SingleDismissButton").GetComponent<Button>().onClick.Invoke();
             Object.FindObjectOfType<FE_LoadingScreen>().onClickStartButton();
-            RunUntil(() => FE_Manager.instance != null);
+            RunUntil(() => FE_Manager.instance != null, 6000);
             Assert.Equal(new[] { "FE_LoadingScreen", "FE_StartingPanoply", "FE_OpeningPanoply", "FE_HomeView" }, Scenes);
 
             Scenes.Clear();
