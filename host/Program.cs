@@ -47,7 +47,7 @@ public static class Program
     /// <summary>Which of the game's components each scene starts (the tests use the same registry).</summary>
     public static void RegisterScenes()
     {
-        Engine.RegisterScene("FE_LoadingScreen", typeof(FE_LoadingScreen));
+        Engine.RegisterScene("FE_LoadingScreen", typeof(FE_LoadingScreen), typeof(EventSystem));
         Engine.RegisterScene("FE_StartingPanoply", typeof(FE_StartingPanoply));
         Engine.RegisterScene("FE_OpeningPanoply", typeof(Miverix.Panoply.PanoplyController), typeof(Tardis));
         Engine.RegisterScene("FE_HomeView", typeof(FE_Manager), typeof(EventSystem));
