@@ -70,7 +70,7 @@ namespace UnityEngine
             {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
-                if (m_GameObject != null && m_GameObject.m_Live) Engine.RefreshComponent(this, true);
+                if (m_GameObject != null && m_GameObject.m_Live) Engine.RefreshComponent(this);
             }
         }
         public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.m_Live && !m_Destroyed; } }

@@ -139,11 +139,11 @@ namespace UnityEngine
                 bool live = !g.m_IsAsset && !g.m_Destroyed && g.activeInHierarchy;
                 if (live == g.m_Live) continue;
                 g.m_Live = live;
-                foreach (Component c in g.m_Components.ToList()) RefreshComponent(c, live);
+                foreach (Component c in g.m_Components.ToList()) RefreshComponent(c);
             }
         }
 
-        internal static void RefreshComponent(Component c, bool objectLive)
+        internal static void RefreshComponent(Component c)
         {
             GameObject g = c.m_GameObject;
             bool live = g.m_Live && !c.m_Destroyed;
@@ -370,7 +370,7 @@ namespace UnityEngine
                 {
                     if (!g.m_Live) continue;
                     g.m_Live = false;
-                    foreach (Component c in g.m_Components.ToList()) RefreshComponent(c, false);
+                    foreach (Component c in g.m_Components.ToList()) RefreshComponent(c);
                 }
                 foreach (GameObject g in all)
                     foreach (Component c in g.m_Components.ToList())
@@ -387,9 +387,7 @@ namespace UnityEngine
             if (comp != null)
             {
                 comp.m_Destroyed = true;
-                RefreshComponent(comp, false);
-                Behaviour b = comp as Behaviour;
-                if (b != null && b.m_OnEnableCalled) { b.m_OnEnableCalled = false; Call(b, "OnDisable"); }
+                RefreshComponent(comp);
                 if (comp.m_Awoken) Call(comp, "OnDestroy");
                 if (comp.m_GameObject != null) comp.m_GameObject.m_Components.Remove(comp);
                 Kill(comp);

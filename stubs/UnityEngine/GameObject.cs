@@ -108,7 +108,7 @@ namespace UnityEngine
             if (typeof(EventSystems.UIBehaviour).IsAssignableFrom(componentType)) UseRectTransform();
             Component added = CreateComponent(componentType);
             if (m_BlankBacked) Blanks.FillFields(added, m_BlankDepth);
-            if (m_Live) Engine.RefreshComponent(added, true);
+            if (m_Live) Engine.RefreshComponent(added);
             return added;
         }
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
