@@ -63,6 +63,7 @@ namespace Game.Tests
         public static void Load(string pack = null, string path = "", SaveData save = null)
         {
             Application.dataPath = DataPath();
+            UnityEngine.Random.InitState(1);
             Main.ActiveSave = save ?? new SaveData();
             StoryPackItem item = null;
             if (pack != null)

@@ -82,5 +82,15 @@ namespace Game.Tests
             Round(3);
             Assert.Equal("2", LastAbility());
         }
+    
+        [Fact]
+        public void AMeteorSlidesTowardTheNearestGapBesideWhereItLands()
+        {
+            Start("story_pack_002");
+            Engine.Run(120);
+            GemGrid meteor = GemBoard.GetInstance().gems.Single(g => g.GetComponent<GemBase>().flags.Contains("meteor")).GetComponent<GemGrid>();
+            Assert.Equal("5,3", meteor.colIndex + "," + meteor.rowIndex);
+            Assert.Equal(64, GemBoard.GetInstance().gems.Count);
+        }
     }
 }

@@ -196,8 +196,8 @@ namespace GalriVo.DWU
                         && checkRowIndex < GemBoard.GetInstance().numRows)
                     {
                         GameObject tmpGem = null;
-                        // 99 stands for "no gap found on this side". Each side keeps the farthest
-                        // qualifying column it reaches before it is blocked.
+                        // 99 stands for "no gap found on this side". Each side keeps the nearest
+                        // qualifying column.
                         int rightMinGemOffset = 99;
                         var tmpChkCol = gemGrid.colIndex;
                         while (true)
@@ -216,6 +216,7 @@ namespace GalriVo.DWU
                             if (tmpGem == null)
                             {
                                 rightMinGemOffset = tmpChkCol - gemGrid.colIndex;
+                                break;
                             }
                         }
                         int leftMinGemOffset = 99;
@@ -236,6 +237,7 @@ namespace GalriVo.DWU
                             if (tmpGem == null)
                             {
                                 leftMinGemOffset = tmpChkCol - gemGrid.colIndex;
+                                break;
                             }
                         }
                         // The meteor steps one column toward the side with the smaller offset. On
