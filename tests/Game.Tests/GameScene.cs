@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Path = System.IO.Path;
 using GalriVo.DWU;
 using LocaleText = GalriVo.Utility.LocaleText;
@@ -58,12 +59,17 @@ namespace Game.Tests
             return s_DataPath = dir;
         }
 
-        /// <summary>Builds the scene for a story pack (null: development mode; with a path: direct mode) and a save;
-        /// its components wake as they are added, the game's world last.</summary>
+        /// <summary>Starts the game as its loading screen does (Main.Init), then builds the scene for a story pack
+        /// (null: development mode; with a path: direct mode) and a save; its components wake as they are added, the
+        /// game's world last.</summary>
         public static void Load(string pack = null, string path = "", SaveData save = null)
         {
             Application.dataPath = DataPath();
+            Engine.RegisterScene("FE_HomeView");
             UnityEngine.Random.InitState(1);
+            bool started = false;
+            Main.Init(false).Subscribe(_ => started = true);
+            Assert.True(Engine.RunUntil(() => started, 3000), "the game's start did not finish");
             Main.ActiveSave = save ?? new SaveData();
             StoryPackItem item = null;
             if (pack != null)
@@ -104,6 +110,14 @@ namespace Game.Tests
             GameObject.Find("DevGameplayMenu").AddComponent<DevGameplayMenu>();
             new GameObject("EventSystem").AddComponent<EventSystem>();
             world.AddComponent<GameWorld>();
+        }
+
+        /// <summary>Drops the stage manager (a singleton that outlives scenes and keeps the pack and stage), as a new
+        /// run of the game would start without it.</summary>
+        public static void Unload()
+        {
+            typeof(StageManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            FE_Model.m_Completed = FE_Model.m_FinishedLevel = false;
         }
 
         /// <summary>Presses a button once it is shown (a dialog's after its opening animation).</summary>

@@ -2,6 +2,7 @@ using System.Linq;
 using GalriVo.DWU;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -10,6 +11,12 @@ namespace Game.Tests
     /// <summary>A level played through the game scene: GameWorld, StageManager, GemBoard and its controllers.</summary>
     public class PlayTests : EngineTest
     {
+        public override void Dispose()
+        {
+            GameScene.Unload();
+            base.Dispose();
+        }
+
         static string Condition(string side) { return GameObject.Find("UI/Wave" + side + "Condition").GetComponentInChildren<TextMeshProUGUI>().text; }
 
         static string LastAbility() { return GameObject.Find("LastAbilityID").GetComponent<Text>().text; }
@@ -21,14 +28,30 @@ namespace Game.Tests
             Engine.Run(60);
         }
 
-        static int Count(string flag) { return GemBoard.GetInstance().gems.Count(g => g.GetComponent<GemBase>().flags.Contains(flag)); }
+        /// <summary>Runs until a wave built anew is filled and its first turn waits for the player.</summary>
+        static void Ready()
+        {
+            Assert.True(Engine.RunUntil(() => GemBoard.GetInstance().GetComponent<CanvasGroup>().alpha == 1f, 1200));
+            Engine.Run(120);
+        }
+
+        static int Count(string flag) { return GemBoard.GetInstance().gems.Count(g => g.GetComponent<GameFlags>().HasFlag(flag)); }
+
+        static SaveData At(string pack, string folder, string level)
+        {
+            SaveData save = new SaveData();
+            save.SetProgress(pack, folder, level);
+            return save;
+        }
+
+        static void Home() { Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "FE_HomeView", 1200)); }
 
         /// <summary>Starts the level and closes the objective dialog; the player's turn waits for a gem.</summary>
         static void Start(string pack = null, string path = "", SaveData save = null)
         {
             GameScene.Load(pack, path, save);
             GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
-            Engine.Run(30);
+            Ready();
         }
 
         [Fact]
@@ -91,6 +114,67 @@ namespace Game.Tests
             GemGrid meteor = GemBoard.GetInstance().gems.Single(g => g.GetComponent<GemBase>().flags.Contains("meteor")).GetComponent<GemGrid>();
             Assert.Equal("5,3", meteor.colIndex + "," + meteor.rowIndex);
             Assert.Equal(64, GemBoard.GetInstance().gems.Count);
+        }
+    
+        [Fact]
+        public void TriggersAndAbilitiesMarkPiecesTheQtyConditionWinsAndTheLastStageClearsThePack()
+        {
+            SaveData save = At("story_pack_001", "Story1Level", "Story1_02");
+            Start("story_pack_001", "", save);
+            Assert.Equal("Stages/Story1Level/Story1_02.json", StageManager.GetInstance().CurrentPath.Value);
+            Assert.Contains(GemBoard.GetInstance().GetGems(4, 4), g => g.GetComponent<GemBoss>() != null);
+            Assert.NotNull(GameScene.Gem(5, 5).GetComponent<GemDummy>());
+            Assert.Equal(1, Count("marked"));
+            Assert.Equal("1/3", Condition("Success"));
+            GameObject bomb = GameScene.Gem(5, 0);
+            Assert.Equal(2, bomb.GetComponent<GameHP>().hp.Value);
+
+            GameScene.Click("PlayerAbilityButton");
+            Engine.Run(300);
+            Assert.True(bomb == null);
+            Assert.Equal(0, Count("bomb"));
+
+            GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
+            GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
+            Home();
+            Assert.Equal(new[] { "Story1_02" }, save.GetProgress("story_pack_001").clearLevels);
+            Assert.Contains("Story1Level/Story1_02", save.ClearLevelList);
+            Assert.True(save.IsPackCleared("story_pack_001"));
+            Assert.True(FrontEnd.DWU.FE_Model.m_Completed);
+        }
+
+        [Fact]
+        public void APieceCountdownHurtsThePlayerUntilTheHPConditionLosesAndAnAbilityCastsOncePerWave()
+        {
+            Start("story_pack_001", "", At("story_pack_001", "Story1Level", "Story1_02"));
+            GameHP hp = GameObject.Find("GameWorld/Player").GetComponent<GameHP>();
+            Transform portrait = GameObject.Find("Player1").transform;
+            float x = portrait.localPosition.x, shake = 0;
+            Assert.Equal(2, GameObject.Find("UI/WaveFailureCondition").transform.childCount);
+
+            GameScene.Drag(GameScene.Gem(0, 1), GameScene.Gem(0, 2));
+            Assert.True(Engine.RunUntil(() => { shake = Mathf.Max(shake, Mathf.Abs(portrait.localPosition.x - x)); return hp.hp.Value < 2; }, 600));
+            for (int i = 0; i < 20; i++) { Engine.Frame(); shake = Mathf.Max(shake, Mathf.Abs(portrait.localPosition.x - x)); }
+            Assert.Equal(1, hp.hp.Value);
+            Assert.True(shake > 2, "the hurt portrait shakes by " + shake);
+            Round(2);
+            Assert.Equal(1, Count("marked"));
+
+            GameScene.Drag(GameScene.Gem(0, 1), GameScene.Gem(0, 2));
+            GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
+            Ready();
+            Assert.Equal(2, GameObject.Find("GameWorld/Player").GetComponent<GameHP>().hp.Value);
+            Assert.Equal(1, Count("marked"));
+            Assert.Equal(2, GameObject.Find("UI/WaveFailureCondition").transform.childCount);
+            Assert.Equal(1, GameObject.Find("UI/WaveSuccessCondition").transform.childCount);
+
+            GameObject.Find("LoseButton").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog") != null, 600));
+            Assert.False(GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null);
+            GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
+            Ready();
+            GameObject.Find("LoseButton").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null, 600));
         }
     }
 }

@@ -288,23 +288,22 @@ namespace GalriVo.DWU
                 {
                     //clear hint
                     GameObject hintUI = GameWorld.Find("HintUI");
-                    // Destroy per child while counting up by index. DestroyImmediate reparents
-                    // nothing, but the child count shrinks, so some children may be kept.
-                    for (int i = 0; i < hintUI.transform.childCount; i++)
+                    // Counts down, as DestroyImmediate shrinks the child count at once.
+                    for (int i = hintUI.transform.childCount - 1; i >= 0; i--)
                     {
                         Transform child = hintUI.transform.GetChild (i);
                         DestroyImmediate(child.gameObject);
                     }
 
                     GameObject successUI = GameWorld.GetInstance().WaveSuccessCondition;
-                    for (int i = 0; i < successUI.transform.childCount; i++)
+                    for (int i = successUI.transform.childCount - 1; i >= 0; i--)
                     {
                         Transform child = successUI.transform.GetChild (i);
                         DestroyImmediate(child.gameObject);
                     }
 
                     GameObject failureUI = GameWorld.GetInstance().WaveFailureCondition;
-                    for (int i = 0; i < failureUI.transform.childCount; i++)
+                    for (int i = failureUI.transform.childCount - 1; i >= 0; i--)
                     {
                         Transform child = failureUI.transform.GetChild (i);
                         DestroyImmediate(child.gameObject);

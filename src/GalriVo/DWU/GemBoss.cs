@@ -216,8 +216,8 @@ namespace GalriVo.DWU
                             List<GameObject> objs = GemBoard.GetInstance().GetGems(col, row);
                             foreach (GameObject obj in objs)
                             {
-                                // Dummies stand for the boss itself and are kept.
-                                if (obj.GetComponent<GemDummy>() != null)
+                                // The boss and the dummies that stand for it are kept.
+                                if (obj == gameObject || obj.GetComponent<GemDummy>() != null)
                                 {
                                     continue;
                                 }

@@ -42,7 +42,7 @@ namespace GalriVo.DWU
 
                 shakeObserver = observer;
 
-                iTween.ShakePosition(gameObject, iTween.Hash("time", time, "x", 1, "y", 1,
+                iTween.ShakePosition(gameObject, iTween.Hash("time", time, "x", x, "y", y,
                     "islocal", true, "oncomplete", (Action)(() =>
                     {
 
