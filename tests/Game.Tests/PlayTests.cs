@@ -14,6 +14,7 @@ namespace Game.Tests
         public override void Dispose()
         {
             GameScene.Unload();
+            UnityEngine.Purchasing.StoreLedger.Clear();
             base.Dispose();
         }
 
@@ -43,6 +44,8 @@ namespace Game.Tests
             save.SetProgress(pack, folder, level);
             return save;
         }
+
+        static void Press(string name) { GameObject.Find(name).GetComponent<Button>().onClick.Invoke(); }
 
         static void Home() { Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "FE_HomeView", 1200)); }
 
@@ -175,6 +178,76 @@ namespace Game.Tests
             Ready();
             GameObject.Find("LoseButton").GetComponent<Button>().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null, 600));
+        }
+    
+        [Fact]
+        public void TheSettingsDialogsRetryAndQuitReachTheLevelAsRetryAndExit()
+        {
+            Start(null, "", new SaveData { IsPassTutorial = true });
+            GameObject gem = GameScene.Gem(2, 0);
+            GameScene.Click("SettingButton");
+            GameScene.Click("DialogUI/SettingDialog/ReplayButton");
+            GameScene.Click("DialogUI/ConfirmCancelDialog/m_ConfirmButton");
+            Ready();
+            Assert.True(gem == null);
+            Assert.Equal(36, GemBoard.GetInstance().gems.Count);
+            Assert.Contains(Log, l => l.Contains("Wave.Retry"));
+            Assert.True(GameObject.Find("DialogUI/ObjectiveDialog") == null);
+
+            GameScene.Click("SettingButton");
+            GameScene.Click("DialogUI/SettingDialog/QuitButton");
+            GameScene.Click("DialogUI/ConfirmCancelDialog/m_ConfirmButton");
+            Home();
+        }
+
+        [Fact]
+        public void TheDevelopmentMenusNextWaveAndWinClearTheStageInTheSaveWithItsAchievementAndMoveToTheNextStage()
+        {
+            SaveData save = new SaveData();
+            Start("story_pack_001", "", save);
+            Press("NextWaveButton");
+            Ready();
+            Assert.Equal(1, GemBoard.GetInstance().currentWaveIndex.Value);
+            Assert.Equal("0/5", Condition("Success"));
+
+            Press("WinButton");
+            GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
+            Assert.True(Engine.RunUntil(() => StageManager.GetInstance().CurrentPath.Value == "Stages/Story1Level/Story1_02.json", 600));
+            Assert.Equal(new[] { "Story1_01" }, save.GetProgress("story_pack_001").clearLevels);
+            Assert.Equal("Story1_02", save.GetProgress("story_pack_001").level);
+            Assert.Contains("Story1Level/Story1_01", save.ClearLevelList);
+            var details = LevelAndAchievementSystem.Instance.GetLevelInfoByStoryPackNameAndLevelName("Story1Level", "Story1_01").achievementList;
+            Assert.True(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[0]));
+            Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
+            GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
+            Ready();
+            Assert.Equal("1/3", Condition("Success"));
+        }
+
+        [Fact]
+        public void ThePurchaseGateStopsAPaidLevelWhileTheStoreAnswersUnpaid()
+        {
+            GameScene.Load("story_pack_002", "", At("story_pack_002", "Story2Level", "Story2_02"));
+            GameScene.Click("DialogUI/ConfirmCancelDialog/m_ConfirmButton");
+            GameScene.Click("DialogUI/ConfirmCancelDialog/m_CancelButton");
+            Assert.Empty(GemBoard.GetInstance().gems);
+            GameScene.Click("DialogUI/ConfirmDialog/m_OkButton");
+            Home();
+        }
+
+        [Fact]
+        public void ABoughtLevelPlaysItsRoundConditionLosesTheWaveAndItsClearConditionWinsIt()
+        {
+            UnityEngine.Purchasing.StoreLedger.Record("story_pack_002");
+            SaveData save = At("story_pack_002", "Story2Level", "Story2_02");
+            Start("story_pack_002", "", save);
+            GameScene.Drag(GameScene.Gem(0, 1), GameScene.Gem(0, 2));
+            GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
+            Ready();
+            GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
+            GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
+            Home();
+            Assert.True(save.IsPackCleared("story_pack_002"));
         }
     }
 }
