@@ -249,5 +249,24 @@ namespace Game.Tests
             Home();
             Assert.True(save.IsPackCleared("story_pack_002"));
         }
+    
+        [Fact]
+        public void ALevelEnteredDirectlyKeepsTheStoryProgressOffersNoSkipAndQuitsToTheAchievementPage()
+        {
+            SaveData save = At("story_pack_001", "Story1Level", "Story1_01");
+            Start("story_pack_001", "Stages/Story1Level/Story1_02", save);
+            Assert.Equal("Stages/Story1Level/Story1_02.json", StageManager.GetInstance().CurrentPath.Value);
+            for (int loss = 1; loss <= 3; loss++)
+            {
+                Press("LoseButton");
+                Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog") != null, 600));
+                Assert.False(GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null);
+                if (loss < 3) { GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton"); Ready(); }
+            }
+            GameScene.Click("DialogUI/DefeatedDialog/m_QuitButton");
+            Home();
+            Assert.True(FrontEnd.DWU.FE_Model.m_FinishedLevel);
+            Assert.Equal("Story1_01", save.GetProgress("story_pack_001").level);
+        }
     }
 }
