@@ -1,0 +1,51 @@
+using FrontEnd.DWU;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SmallComponentTests : EngineTest
+    {
+        [Fact]
+        public void ADesktopButtonGrowsUnderThePointerAndPlaysItsClickSound()
+        {
+            RuntimePlatform platform = Application.platform;
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            try
+            {
+                SceneParts.Fabric();
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+                canvas.AddComponent<Canvas>();
+                GameObject button = new GameObject("Play", typeof(RectTransform));
+                button.transform.SetParent(canvas.transform, false);
+                button.AddComponent<Image>();
+                button.AddComponent<Button>();
+                button.SetActive(false);
+                typeof(FE_ButtonAudioTrigger).GetField("OnClickUIEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(button.AddComponent<FE_ButtonAudioTrigger>(), "buttonClick");
+                typeof(FE_MouseEffects).GetField("button", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(button.AddComponent<FE_MouseEffects>(), button);
+                button.SetActive(true);
+                Engine.Frame();
+
+                Vector2 centre = button.transform.position;
+                Input.QueuePointer(centre, false);
+                Engine.Run(30);
+                Assert.Equal(1.05f, button.transform.localScale.x, 3);
+
+                Input.QueuePointer(centre, true);
+                Input.QueuePointer(centre, false);
+                Engine.Run(2);
+                Assert.Contains("Log: Fabric event PlaySound: ui/feSelect on PF_FabricMAnager(Clone)", Log);
+
+                Input.QueuePointer(centre + new Vector2(0, 200), false);
+                Engine.Run(30);
+                Assert.Equal(1f, button.transform.localScale.x, 3);
+            }
+            finally { Application.platform = platform; }
+        }
+    }
+}
