@@ -50,8 +50,7 @@ namespace Game.Tests
             m_Downloader.DownloadFinishEvent += () => finished();
             Observable.FromCoroutine(() => ((IDLCDownloader)m_Downloader).StartDownload((count, index, p) => progress.Add(index + p), () => { }))
                 .Subscribe(_ => { }, e => { error = e; done = true; }, () => done = true);
-            // Each frame lasts a millisecond of real time: the pause after each file (UniRx Delay) tells real time.
-            RunUntil(() => { System.Threading.Thread.Sleep(1); return done; }, 3000);
+            RunUntil(() => done);
             return error;
         }
 

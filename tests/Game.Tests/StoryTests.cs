@@ -19,10 +19,6 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        /// <summary>UniRx's Delay (the speech bubble's pop-up, NVWait) waits for wall-clock time as well, however fast
-        /// frames run here: this many frames covers it.</summary>
-        const int Delays = 100000;
-
         /// <summary>Stands in for a value set in the inspector.</summary>
         static void Set(object target, string field, object value)
         {
@@ -50,7 +46,7 @@ namespace Game.Tests
             Assert.Equal(Color.grey, SdeScene.Find("stage/actor/alice/Image").GetComponent<Image>().color);
 
             Text subtitle = runner.Subtitler.GetComponentInChildren<Text>(true);
-            RunUntil(() => subtitle.text == "id_sde_sample_subtitle", Delays);
+            RunUntil(() => subtitle.text == "id_sde_sample_subtitle");
             float shown = Time.time;
             Assert.Null(SdeScene.Find("stage/actor/bob"));
             Assert.Equal("<color=#000000>id_sde_sample_hello</color>", SdeScene.Find("Resources").transform.Find("global-speech-bubble/text").GetComponent<Text>().text);
@@ -58,10 +54,10 @@ namespace Game.Tests
             Assert.Equal(new Vector3(0, -125, 1), SdeScene.Find("stage/actor/alice").transform.localPosition);
 
             GameObject box = null;
-            RunUntil(() => (box = SdeScene.Find("Resources/global-dialog-box")) != null, Delays);
+            RunUntil(() => (box = SdeScene.Find("Resources/global-dialog-box")) != null);
             Assert.True(Time.time - shown >= 1f);
             Assert.Equal("id_sde_sample_narrator", box.transform.Find("talkerName").GetComponent<Text>().text);
-            RunUntil(() => done, Delays);
+            RunUntil(() => done);
             Assert.Equal("id_sde_sample_narration", box.transform.Find("text").GetComponent<Text>().text);
             Assert.False(box.activeSelf);
             Assert.False(skip.activeSelf);
