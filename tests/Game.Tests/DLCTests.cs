@@ -26,7 +26,6 @@ namespace Game.Tests
             m_Server = StandIn.DLCServer.Start(Path.Combine(Application.dataPath, "..", "tests", "Game.Tests", "DLC"), 0);
             HostMap.Set("https://dlc-server.example", m_Server.Url);
             HostMap.Set("http://localhost:8000", m_Server.Url);
-            SceneParts.SetStatic(typeof(DLCDownloader), "downloader", null);
             m_Downloader = (DLCHttpPackDownloader)DLCDownloader.GetInstance(DLCDownloader.Type.Live);
         }
 

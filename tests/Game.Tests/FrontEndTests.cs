@@ -223,13 +223,20 @@ namespace Game.Tests
             Assert.InRange(second - first, 1.7f, 1.8f);
         }
     
-        [Fact]
-        public void SettingsVolumeGoesToTheMixerAndTheSave()
+        /// <summary>The home view's settings, opened at a panel.</summary>
+        FE_Settings SettingsPanel(string panel)
         {
             StartAtHome(save => save.IsPassTutorial = true);
             FE_Manager.instance.ShowSettings();
             FE_Settings settings = Object.FindObjectOfType<FE_Settings>();
-            settings.ShowSettingsControlPanel("volume");
+            settings.ShowSettingsControlPanel(panel);
+            return settings;
+        }
+
+        [Fact]
+        public void SettingsVolumeGoesToTheMixerAndTheSave()
+        {
+            FE_Settings settings = SettingsPanel("volume");
             settings.transform.Find("m_MusicVolumeSlider").GetComponent<Slider>().value = 0.5f;
             settings.setMusicVolume(0.5f);
             float volume;
@@ -243,10 +250,7 @@ namespace Game.Tests
         [Fact]
         public void DisplayModeListsKnownAspectRatiosAndEveryQualityAndRevertsAnUnconfirmedTest()
         {
-            StartAtHome(save => save.IsPassTutorial = true);
-            FE_Manager.instance.ShowSettings();
-            FE_Settings settings = Object.FindObjectOfType<FE_Settings>();
-            settings.ShowSettingsControlPanel("display");
+            SettingsPanel("display");
             Engine.Frame();
             FE_ResolutionModal modal = Object.FindObjectOfType<FE_ResolutionModal>();
             Text resolution = modal.transform.Find("m_SelectedResolution").GetComponent<Text>();

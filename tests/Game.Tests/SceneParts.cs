@@ -1,26 +1,20 @@
-using System;
-using System.Reflection;
 using FrontEnd.DWU;
 using GalriVo.DWU.UI;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
 using UniRx;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Game.Tests
 {
     /// <summary>What the start chain or a scene holds, set up by a test: the shared UI canvas, the Fabric manager,
-    /// a fresh Play Games platform, and the game's singletons set back to unmade.</summary>
+    /// a fresh Play Games platform.</summary>
     static class SceneParts
     {
-        /// <summary>The shared UI canvas, with a label on each of the alert's A/B buttons.</summary>
+        /// <summary>The shared UI canvas.</summary>
         public static Bootstrap BootstrapCanvas()
         {
-            Bootstrap bootstrap = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Bootstrap/BootstrapCanvas")).GetComponent<Bootstrap>();
-            foreach (string button in new[] { "m_ButtonA", "m_ButtonB" })
-                new GameObject("Text").AddComponent<Text>().transform.SetParent(bootstrap.transform.Find("m_alert/" + button), false);
-            return bootstrap;
+            return UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Bootstrap/BootstrapCanvas")).GetComponent<Bootstrap>();
         }
 
         /// <summary>The Fabric manager prefab and the front-end event table.</summary>
@@ -39,12 +33,6 @@ namespace Game.Tests
             PlayGamesPlatform.InitializeInstance(new PlayGamesClientConfiguration.Builder().EnableSavedGames().Build());
             PlayGamesPlatform.Activate();
             if (signIn) Social.localUser.Authenticate(ok => { });
-        }
-
-        /// <summary>Sets a static field of a game class (a singleton back to null between tests).</summary>
-        public static void SetStatic(Type type, string field, object value)
-        {
-            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
         }
 
         /// <summary>Presses a button of the shared alert dialog by its field name (m_ButtonA, m_ButtonB, ...).</summary>

@@ -14,7 +14,6 @@ namespace Game.Tests
 
         public SoundTests()
         {
-            SceneParts.SetStatic(typeof(SoundManager), "instance", null);
             SceneParts.Fabric();
             m_Sound = SoundManager.GetInstance();
             bool loaded = false;
