@@ -32,11 +32,12 @@ namespace UnityEngine
         class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Repeat; }
         enum Phase { Fixed, Update, EndOfFrame }
 
-        /// <summary>Advances one frame. While an HTTP request is on its way, the frame also waits a millisecond of
-        /// real time, so the answer can arrive within a number of frames.</summary>
+        /// <summary>Advances one frame. While an HTTP request is on its way, the frame lasts up to a frame's worth of real
+        /// time (as Unity's frames keep wall-clock pace), so the answer arrives within a like number of frames.</summary>
         public static void Frame()
         {
-            if (HostMap.inFlight > 0) System.Threading.Thread.Sleep(1);
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (HostMap.inFlight > 0 && waited.Elapsed.TotalSeconds < FrameTime) System.Threading.Thread.Sleep(1);
             Time.Advance(FrameTime);
             Input.NextFrame();
             RunStarts();
