@@ -49,8 +49,6 @@ namespace UnityEngine.Events
                 catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
         }
-        /// <summary>Engine stand-in: the number of listeners added at run time.</summary>
-        public int listenerCount { get { return m_Listeners.Count; } }
     }
 
     [Serializable]

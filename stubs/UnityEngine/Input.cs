@@ -56,8 +56,6 @@ namespace UnityEngine
         public static void QueueKeys(params KeyCode[] keys) { Queue(new InputFrame { Keys = keys }); }
         /// <summary>Engine stand-in: queues a frame in which this text is typed ("\n" is Return).</summary>
         public static void QueueText(string text) { Queue(new InputFrame { Text = text }); }
-        /// <summary>Engine stand-in: queued frames not yet taken.</summary>
-        public static int pendingFrames { get { return s_Queue.Count; } }
 
         internal static void Clear()
         {

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_RaycastTarget = true;
         [SerializeField] protected Material m_Material;
         [NonSerialized] UnityAction m_OnDirtyLayout, m_OnDirtyVertices, m_OnDirtyMaterial;
-        [NonSerialized] float m_FadeAlpha = 1f;
 
         public virtual Color color { get { return m_Color; } set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
@@ -46,11 +45,8 @@ namespace UnityEngine.UI
         public void UnregisterDirtyMaterialCallback(UnityAction action) { m_OnDirtyMaterial -= action; }
         public virtual void Rebuild(CanvasUpdate update) { }
         public virtual void SetNativeSize() { }
-        /// <summary>Nothing is drawn, so a fade is applied at once.</summary>
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { m_FadeAlpha = alpha; }
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { }
-        /// <summary>Engine stand-in: the alpha the last CrossFadeAlpha set.</summary>
-        public float fadeAlpha { get { return m_FadeAlpha; } }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled && raycastTarget; }
     }
 
