@@ -187,6 +187,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APurchaseAfterTheHomeViewLoadsAgainShowsItsSuccessOnce()
+        {
+            StartAtHome(save => save.IsPassTutorial = true);
+            Main.Restart();
+            RunUntil(() => Object.FindObjectOfType<FE_LoadingScreen>() != null);
+            Object.FindObjectOfType<FE_LoadingScreen>().onClickStartButton();
+            RunUntil(() => Log.FindAll(l => l.StartsWith("Log: Fabric event PlaySound: mus/fe/default")).Count == 2, 1200);
+
+            UnityEngine.Purchasing.StoreLedger.Record("story_pack_002");
+            FE_Manager.instance.selectStory(1);
+            FE_Manager.instance.purchaseStoryPack(1);
+            RunUntil(() => Label(IapAlert + "m_Message") != null && Label(IapAlert + "m_Message").text == "Purchase complete. Thank you!");
+            Assert.Single(Object.FindObjectsOfType<FE_AlertDialog>(), d => d.name == "m_DialogAlertPrefab(Clone)");
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
         public void StoryDetailsShowTheAskedPack()
         {
             StartAtHome(save => save.IsPassTutorial = true);

@@ -192,6 +192,20 @@ namespace FrontEnd.DWU
             });
         }
 
+        void OnDestroy()
+        {
+            // The events are static or outlive the scene: a destroyed manager must not answer them.
+            FE_Settings.languageChanged -= languageChanged;
+            GalriVo.DWU.Purchaser.PurchaseSuccessEvent -= PurchaseSuccess;
+            GalriVo.DWU.Purchaser.PurchaseFailedEvent -= PurchaseFailed;
+            var dlc = GalriVo.DWU.DLC.DLCDownloader.GetInstance(GalriVo.DWU.DLC.DLCDownloader.Type.Live) as GalriVo.DWU.DLC.DLCHttpPackDownloader;
+            if (dlc != null)
+            {
+                dlc.DownloadFinishEvent -= updatePayModal;
+                dlc.DownloadFinishEvent -= hideDownloadModal;
+            }
+        }
+
         void initUI(InitState state = InitState.Default)
         {
             m_StoryPackUI.gameObject.SetActive(false);
@@ -294,7 +308,7 @@ namespace FrontEnd.DWU
                 StartCoroutine(doDramaticCoverReveals());
             }
 
-            // These are static purchase events, and they are subscribed again on each initUI call.
+            // These are static purchase events; OnDestroy removes them, so only the live manager answers.
             GalriVo.DWU.Purchaser.PurchaseSuccessEvent += PurchaseSuccess;
             GalriVo.DWU.Purchaser.PurchaseFailedEvent += PurchaseFailed;
 
