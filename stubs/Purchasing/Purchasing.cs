@@ -1,6 +1,7 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing), as far as the game's Purchaser calls it. No store is reached and
-// nothing is paid: the store knows no prices, a product has a receipt only once a test's own call has recorded its
-// purchase (StoreLedger.Record), and a purchase the game starts fails with PaymentDeclined unless one was recorded.
+// nothing is paid: a product's price text comes from the stand-in store's own catalogue (StoreCatalogue), a product
+// has a receipt only once a test's own call has recorded its purchase (StoreLedger.Record), and a purchase the game
+// starts fails with PaymentDeclined unless one was recorded.
 // The store answers at once, inside the call.
 using System;
 using System.Collections.Generic;
@@ -51,13 +52,20 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        /// <summary>Empty: the stand-in store has no price list.</summary>
-        public string localizedPriceString { get { return string.Empty; } }
+        /// <summary>The catalogue's price text; empty for a product the catalogue does not list.</summary>
+        public string localizedPriceString { get; internal set; }
+    }
+
+    /// <summary>Stand-in only: the stand-in store's catalogue, product id to price text, for the game's products.</summary>
+    static class StoreCatalogue
+    {
+        static readonly Dictionary<string, string> s_Prices = new Dictionary<string, string> { { "story_pack_002", "$2.99" } };
+        public static string PriceOf(string id) { string price; return s_Prices.TryGetValue(id, out price) ? price : string.Empty; }
     }
 
     public class Product
     {
-        internal Product(string id) { definition = new ProductDefinition { id = id }; metadata = new ProductMetadata(); }
+        internal Product(string id) { definition = new ProductDefinition { id = id }; metadata = new ProductMetadata { localizedPriceString = StoreCatalogue.PriceOf(id) }; }
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
         public bool availableToPurchase { get { return true; } }

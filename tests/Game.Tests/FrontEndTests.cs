@@ -212,6 +212,8 @@ namespace Game.Tests
             RunUntil(() => Object.FindObjectOfType<FE_StoryDetails_Header>() != null);
             Assert.Equal("The Second Story",
                 Object.FindObjectOfType<FE_StoryDetails_Header>().transform.Find("m_Title").GetComponent<Text>().text);
+            // The price is the billing stand-in's catalogue price for the pack's product.
+            Assert.Equal("$2.99", Object.FindObjectOfType<FE_StoryDetails_Header>().transform.Find("m_BuyButtonLabel").GetComponent<Text>().text);
         }
 
         [Fact]
