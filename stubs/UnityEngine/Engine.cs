@@ -86,6 +86,9 @@ namespace UnityEngine
         /// <summary>Registers a scene the host may load: its root objects, one a component, named after it.</summary>
         public static void RegisterScene(string name, params Type[] rootComponents) { SceneManager.Register(name, rootComponents); }
 
+        /// <summary>Registers a scene whose objects a build step makes, run when it loads, with that scene active.</summary>
+        public static void RegisterScene(string name, Action build) { SceneManager.Register(name, new Type[0], build); }
+
         internal static Component Construct(Type type, GameObject owner)
         {
             GameObject previous = s_ConstructingFor;

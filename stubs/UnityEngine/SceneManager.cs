@@ -1,5 +1,6 @@
 // Engine stand-in: SceneManagement. Scenes are not written: the host registers which of the game's components a
-// scene starts (Engine.RegisterScene), and loading creates one blank-backed root object a component, named after it.
+// scene starts (Engine.RegisterScene), and loading creates one blank-backed root object a component, named after it;
+// or a build step the host gives makes the scene's objects.
 // Loads happen at the end of the frame; Single mode first destroys every object not kept by DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ namespace UnityEngine.SceneManagement
         class Pending { public string Name; public LoadSceneMode Mode; public AsyncOperation Operation; }
 
         static readonly List<KeyValuePair<string, Type[]>> s_Registry = new List<KeyValuePair<string, Type[]>>();
+        static readonly Dictionary<string, Action> s_Builds = new Dictionary<string, Action>();
         static readonly List<Scene> s_Loaded = new List<Scene>();
         static readonly List<Pending> s_Pending = new List<Pending>();
         static int s_NextHandle = 1, s_Active;
@@ -46,10 +48,12 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        internal static void Register(string name, Type[] rootComponents)
+        internal static void Register(string name, Type[] rootComponents, Action build = null)
         {
             s_Registry.RemoveAll(e => e.Key == name);
             s_Registry.Add(new KeyValuePair<string, Type[]>(name, rootComponents));
+            s_Builds.Remove(name);
+            if (build != null) s_Builds.Add(name, build);
         }
 
         internal static void ResetState()
@@ -169,6 +173,8 @@ namespace UnityEngine.SceneManagement
                 int active = s_Active;
                 s_Active = scene.m_Handle;
                 foreach (GameObject go in roots) Engine.Register(go);
+                Action build;
+                if (s_Builds.TryGetValue(p.Name, out build)) build();
                 s_Active = active;
                 Time.LevelLoaded();
                 p.Operation.Complete();
