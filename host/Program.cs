@@ -1,11 +1,14 @@
-// Does Unity's part for the game's scripts and no more: registers which of the game's components each scene starts,
-// loads FE_LoadingScreen, runs frames and feeds the input lines read from stdin to the engine stand-in.
+// Does Unity's part for the game's scripts and no more: registers which of the game's components each scene starts
+// (and, in Scenes.cs, what the home view's and a level's scenes hold), loads FE_LoadingScreen, runs frames and feeds
+// the input lines read from stdin to the engine stand-in.
 //   frames N                    run N frames (60 a second)
 //   click <object path>         press that Button (its onClick, if it is interactable)
 //   call <object path> <method> [arg]   SendMessage, standing in for a handler wired in the editor
 //   touch X Y / drag X1 Y1 X2 Y2        pointer input at screen points
 //   type <text>                 type into the focused InputField and press Return
+//   key <KeyCode>               press one key (e.g. key RightArrow)
 //   quit                        stop
+// A note after " #" on a line is left out.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +29,7 @@ public static class Program
         string line;
         while (!Application.quitRequested && (line = Console.ReadLine()) != null)
         {
+            if (line.Contains(" #")) line = line.Substring(0, line.IndexOf(" #"));
             string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
             string rest = words.Length > 1 ? words[1] : "";
@@ -37,6 +41,7 @@ public static class Program
                 case "touch": Touch(Floats(rest)); break;
                 case "drag": Drag(Floats(rest)); break;
                 case "type": Input.QueueText(rest + "\n"); Run(2); break;
+                case "key": Input.QueueKeys((KeyCode)Enum.Parse(typeof(KeyCode), rest)); Run(2); break;
                 case "quit": return 0;
                 default: Console.WriteLine("host: unknown command " + words[0]); break;
             }
@@ -50,12 +55,12 @@ public static class Program
         Engine.RegisterScene("FE_LoadingScreen", typeof(FE_LoadingScreen), typeof(EventSystem));
         Engine.RegisterScene("FE_StartingPanoply", typeof(FE_StartingPanoply));
         Engine.RegisterScene("FE_OpeningPanoply", typeof(Miverix.Panoply.PanoplyController), typeof(Tardis));
-        Engine.RegisterScene("FE_HomeView", typeof(FE_Manager), typeof(EventSystem));
+        Engine.RegisterScene("FE_HomeView", Scenes.HomeView);
         Engine.RegisterScene("FE_GameLoadingScreen", typeof(FE_GameLoader));
         Engine.RegisterScene("SeedPanoPlayer", typeof(PanoPlayer));
         string packs = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "storypacks.json"));
         foreach (string scene in StartScenes(JToken.Parse(packs)))
-            Engine.RegisterScene(scene, typeof(GameWorld), typeof(AbilityManager), typeof(DevGameplayMenu), typeof(EventSystem));
+            Engine.RegisterScene(scene, Scenes.Level);
     }
 
     /// <summary>Every "startScene" the story packs name.</summary>

@@ -127,7 +127,7 @@ namespace Game.Tests
         const string IapAlert = "FE_Manager/m_Canvas/m_DialogAlertPrefab(Clone)/";
 
         [Fact]
-        public void HomeDeskShowsACoverPerDisplayablePackAndOnlyTheTutorialBeforeItIsPassed()
+        public void HomeDeskShowsACoverPerDisplayablePackOnlyTheTutorialBeforeItIsPassedAndTheArrowKeysPageThem()
         {
             StartAtHome(save => { });
             Assert.Single(Object.FindObjectsOfType<FE_StoryCover>());
@@ -137,6 +137,16 @@ namespace Game.Tests
             StartAtHome(save => save.IsPassTutorial = true);
             Assert.Equal(2, Object.FindObjectsOfType<FE_StoryCover>().Length);
             Assert.False(FE_Manager.instance.CoverOpened);
+            Text title = Label("FE_Manager/m_StaticDeskUI/m_TitleText");
+            Assert.Equal("The First Story", title.text);
+            RunUntil(() => !FE_Manager.instance.MoveInProgress);
+            Input.QueueKeys(KeyCode.RightArrow);
+            Engine.Run(2);
+            Assert.Equal("The Second Story", title.text);
+            Input.QueueKeys(KeyCode.RightArrow);
+            Engine.Run(2);
+            Assert.Equal(1, FE_Model.m_SelectedStoryPackScrollSnapIndex);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
         }
 
         [Fact]
@@ -278,7 +288,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LevelSelectShowsALevelWithItsAchievementsAndEntersIt()
+        public void LevelSelectListsThePacksLevelsWithTheirAchievementsAndEntersThePickedOne()
         {
             StartAtHome(save => { save.IsPassTutorial = true; save.SetAchievementStatus("Story1Level/Story1_01/1", true); });
             FE_Manager.instance.selectStory(0);
@@ -288,10 +298,30 @@ namespace Game.Tests
             Assert.Equal(2, items.childCount);
             Assert.Equal("Clear the gems before time runs out.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
             Assert.EndsWith("  1/2", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
+            const string Page = "FE_Manager/m_LevelSelsetPage/";
+            Assert.Equal("Level 1", Label(Page + "LevelItem1/m_LevelName").text);
+            Assert.Equal("Level 2", Label(Page + "LevelItem2/m_LevelName").text);
+            Assert.Null(Active(Page + "LevelItem3"));
 
+            Active(Page + "LevelItem2").GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Defuse the bomb.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
             view.OnClickeEnterLevel();
             RunUntil(() => Scenes.Contains("Story1"));
             Assert.True(StageManager.GetInstance().IsDirectMode());
+            RunUntil(() => StageManager.GetInstance().CurrentPath.Value == "Stages/Story1Level/Story1_02.json");
+        }
+
+        [Fact]
+        public void BackFromALevelEnteredThereLevelSelectOpensAtThatLevel()
+        {
+            StartAtHome(save => save.IsPassTutorial = true, () =>
+            {
+                FE_Model.m_FinishedLevel = true;
+                FE_Model.m_LastStageNode = new StageNode { path = "Stages/Story1Level/Story1_02", name = "Story1_02" };
+            });
+            RunUntil(() => FE_Model.m_LastStageNode == null);
+            Assert.Equal("Defuse the bomb.", Object.FindObjectOfType<AchievementDetailView>().transform.Find("m_LevelDescription").GetComponent<Text>().text);
+            Assert.Equal("Level 2", Label("FE_Manager/m_LevelSelsetPage/LevelItem2/m_LevelName").text);
         }
     
         [Fact]

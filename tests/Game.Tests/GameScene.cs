@@ -1,10 +1,6 @@
-using System;
-using System.Reflection;
 using GalriVo.DWU;
-using LocaleText = GalriVo.Utility.LocaleText;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using FrontEnd.DWU;
 using UniRx;
@@ -12,37 +8,14 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Stands in for a pack's game scene, which is not written: the objects the game's code finds by name,
-    /// with the game's components on them, then the root components the host registers for a start scene
-    /// (GameWorld, AbilityManager, DevGameplayMenu, EventSystem). Widgets are blank-backed, as scene objects whose
-    /// engine components are not listed; objects the game's event groups walk are plain.</summary>
+    /// <summary>A pack's game scene loaded through the host's registry (Scenes.Level builds it), after the game's start.</summary>
     public static class GameScene
     {
-        static readonly string[] Widgets =
-        {
-            "UI/SceneMask", "UI/RoleSkill_Player/Top", "UI/RoleSkill_Enemy/Top", "UI/GridIndicator", "UI/HintUI",
-            "UI/EffectRoot", "UI/WaveMessage", "UI/RoundMessage", "UI/SettingButton", "UI/SceneBackground1",
-            "UI/SceneBackground2", "UI/PlayerAbility/PlayerAbilityProgress", "UI/PlayerAbility/PlayerAbilityResImage",
-            "UI/PlayerAbility/PlayerAbilityResProgress", "UI/PlayerAbility/PlayerAbilityDescription",
-            "UI/PlayerAbility/PlayerAbilityButton", "UI/EnemyAbility/EnemyAbilityProgress",
-            "UI/EnemyAbility/EnemyAbilityTurnProgress", "UI/EnemyAbility/EnemyAbilityButton",
-            "UI/EnemyAbility/EnemyAbilityDescription", "UI/Player1", "UI/Enemy1", "UI/LastAbilityID", "Pool",
-            "DevGameplayMenu/StageContent", "DevGameplayMenu/StagePath", "DevGameplayMenu/StageName",
-            "DevGameplayMenu/LocaleList", "DevGameplayMenu/ReloadLocaleButton", "DevGameplayMenu/ReloadStageListButton",
-            "DevGameplayMenu/NextWaveButton", "DevGameplayMenu/WinButton", "DevGameplayMenu/LoseButton", "DevGameplayMenu/KeepWave",
-        };
-        static readonly Type[] Dialogs =
-        {
-            typeof(ConfirmCancelDialog), typeof(ConfirmDialog), typeof(VictoryDialog), typeof(ObjectiveDialog),
-            typeof(SettingDialog), typeof(DefeatedDialog),
-        };
-
-        /// <summary>Starts the game as its loading screen does (Main.Init), then builds the scene for a story pack
-        /// (null: development mode; with a path: direct mode) and a save; its components wake as they are added, the
-        /// game's world last.</summary>
+        /// <summary>Starts the game as its loading screen does (Main.Init), then loads the start scene for a story pack
+        /// (null: development mode; with a path: direct mode) and a save, as Play does; its components are awake.</summary>
         public static void Load(string pack = null, string path = "", SaveData save = null)
         {
-            Engine.RegisterScene("FE_HomeView");
+            Program.RegisterScenes();
             UnityEngine.Random.InitState(1);
             bool started = false;
             Main.Init(false).Subscribe(_ => started = true);
@@ -58,35 +31,8 @@ namespace Game.Tests
             }
             FE_Model.m_SelectedStoryPack = pack;
             StageManager.GetInstance().SetStoryPack(item, path);
-            foreach (string widget in Widgets) Blank(widget);
-            Blank("UI/PlayerAbility/PlayerAbilityButton/Label").AddComponent<LocaleText>();
-            Blank("UI/LastAbilityID").AddComponent<Text>();
-            foreach (string label in new[] { "PlayerAbility/PlayerAbilityDescription", "EnemyAbility/EnemyAbilityDescription", "EnemyAbility/EnemyAbilityTurnProgress" })
-                Blank("UI/" + label + "/Text").AddComponent<Text>();
-            foreach (Type dialog in Dialogs)
-            {
-                GameObject go = Blank("DialogUI/" + dialog.Name);
-                go.AddComponent(dialog);
-                foreach (Button button in go.GetComponentsInChildren<Button>(true))
-                    button.transform.Find("Text").gameObject.AddComponent<Text>();
-                go.SetActive(false);
-            }
-            GameObject ui = GameObject.Find("UI");
-            Plain(ui, "WaveSuccessCondition");
-            Plain(ui, "WaveFailureCondition");
-            GameObject world = new GameObject("GameWorld");
-            GameObject board = Plain(world, "GemBoard");
-            board.AddComponent<RectTransform>().sizeDelta = new Vector2(620, 620);
-            foreach (string name in new[] { "GemRoot", "GemPool", "GridRoot", "SummonRoot" }) Plain(board, name).AddComponent<RectTransform>();
-            board.AddComponent<CanvasGroup>();
-            board.AddComponent<GemBoard>();
-            Plain(world, "Wave");
-            Plain(world, "Player").AddComponent<GamePlayer>();
-            Plain(world, "Enemy").AddComponent<GameEnemy>();
-            Blank("AbilityManager").AddComponent<AbilityManager>();
-            GameObject.Find("DevGameplayMenu").AddComponent<DevGameplayMenu>();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            world.AddComponent<GameWorld>();
+            SceneManager.LoadScene(item == null ? "Story1" : item.m_GameScene);
+            Engine.Frame();
         }
 
         /// <summary>Presses a button once it is shown (a dialog's after its opening animation).</summary>
@@ -107,26 +53,6 @@ namespace Game.Tests
             for (int i = 0; i < 24; i++) Input.QueuePointer(Vector2.Lerp(from, end, Mathf.Clamp01((i - 3) / 10f)), true);
             Input.QueuePointer(end, false);
             Engine.Run(25);
-        }
-
-        static GameObject Plain(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        /// <summary>A blank-backed object at the path (its missing parents made the same way).</summary>
-        static GameObject Blank(string path)
-        {
-            string[] parts = path.Split(new[] { '/' }, 2);
-            GameObject root = GameObject.Find(parts[0]);
-            if (root == null)
-            {
-                root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GameScene"));
-                root.name = parts[0];
-            }
-            return parts.Length == 1 ? root : root.transform.Find(parts[1]).gameObject;
         }
     }
 }

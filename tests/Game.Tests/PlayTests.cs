@@ -194,10 +194,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDevelopmentMenusNextWaveAndWinClearTheStageInTheSaveWithItsAchievementAndMoveToTheNextStage()
+        public void TheDevelopmentMenusLocaleSwitchNextWaveAndWinClearTheStageInTheSaveWithItsAchievementAndMoveToTheNextStage()
         {
             SaveData save = new SaveData();
             Start("story_pack_001", "", save);
+            Text wave = GameObject.Find("WaveMessage").GetComponent<Text>();
+            Assert.Equal("Wave 1", wave.text);
+            Dropdown locales = GameObject.Find("LocaleList").GetComponent<Dropdown>();
+            locales.value = 1;
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(locales.gameObject);
+            Engine.Frame();
+            Assert.Equal("fr", GalriVo.Utility.LocaleTable.GetInstance().code);
+            Assert.Equal("Vague 1", wave.text);
             Press("NextWaveButton");
             Ready();
             Assert.Equal(1, GemBoard.GetInstance().currentWaveIndex.Value);

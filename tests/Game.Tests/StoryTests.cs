@@ -30,9 +30,7 @@ namespace Game.Tests
         {
             TardisSubtitler.EnableSubtitles = true;
             ValvaRel.NVRunner runner = SdeScene.Build();
-            GameObject skip = new GameObject("SkipButton");
-            skip.transform.SetParent(new GameObject("OverlayUI").transform);
-            skip.AddComponent<Button>();
+            GameObject skip = GameObject.Find("OverlayUI").transform.Find("SkipButton").gameObject;
             AcDialog dialog = new GameObject("Dialog").AddComponent<AcDialog>();
             ((IGameAttributeInterface)dialog).Init(new AttributeConfig("AcDialog", SdeScene.Sample)).Subscribe();
             bool done = false;
