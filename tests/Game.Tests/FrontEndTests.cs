@@ -287,7 +287,7 @@ namespace Game.Tests
             Transform items = view.transform.Find("m_AchievementItemTarget");
             Assert.Equal(2, items.childCount);
             Assert.Equal("Clear the gems before time runs out.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
-            Assert.EndsWith("  1/2", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
+            Assert.EndsWith("  1/5", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
 
             view.OnClickeEnterLevel();
             RunUntil(() => Scenes.Contains("Story1"));

@@ -81,6 +81,7 @@ namespace Game.Tests
         {
             // Story1Level/Story1_01 (the stage manager's default): win within 10 turns; clear 30 gems.
             Main.ActiveSave = new SaveData();
+            foreach (string won in new[] { "Story1Level/Story1_02/1", "Story1Level/Story1_02/2", "Story1Level/Story1_03/1" }) Main.ActiveSave.SetAchievementStatus(won, true);
             Assert.Equal("Stages/Story1Level/Story1_01.json", StageManager.GetInstance().CurrentPath.Value);
             GemBoard.GetInstance().currentWaveIndex.Value = 0;
             board.AddComponent<InGameAchievementController>();
@@ -107,7 +108,7 @@ namespace Game.Tests
 
             int unlocked, amount;
             LevelAndAchievementSystem.Instance.TryGetAchievementAmountByStoryPackName("Story1Level", out unlocked, out amount);
-            Assert.Equal(2, unlocked);
+            Assert.Equal(5, unlocked);
             Assert.True(LevelAndAchievementSystem.Instance.IsAllAchievementUnlock("Story1Level"));
             Assert.False(LevelAndAchievementSystem.Instance.IsAllAchievementUnlock("Story2Level"));
         }

@@ -113,7 +113,7 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void TriggersAndAbilitiesMarkPiecesTheQtyConditionWinsAndTheLastStageClearsThePack()
+        public void TriggersAndAbilitiesMarkPiecesTheQtyConditionWinsAndTheStoryMovesToTheNextStage()
         {
             SaveData save = At("story_pack_001", "Story1Level", "Story1_02");
             Start("story_pack_001", "", save);
@@ -132,11 +132,10 @@ namespace Game.Tests
 
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
             GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
-            Home();
+            Assert.True(Engine.RunUntil(() => save.GetProgress("story_pack_001").level == "Story1_03", 600));
             Assert.Equal(new[] { "Story1_02" }, save.GetProgress("story_pack_001").clearLevels);
             Assert.Contains("Story1Level/Story1_02", save.ClearLevelList);
-            Assert.True(save.IsPackCleared("story_pack_001"));
-            Assert.True(FrontEnd.DWU.FE_Model.m_Completed);
+            Assert.False(save.IsPackCleared("story_pack_001"));
         }
 
         [Fact]
