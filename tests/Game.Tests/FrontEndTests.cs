@@ -316,11 +316,11 @@ namespace Game.Tests
             Transform items = view.transform.Find("m_AchievementItemTarget");
             Assert.Equal(2, items.childCount);
             Assert.Equal("Clear the gems before time runs out.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
-            Assert.EndsWith("  1/2", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
+            Assert.EndsWith("  1/5", Object.FindObjectOfType<LevelAchievementManager>().transform.Find("m_LevelSelectTitle").GetComponent<Text>().text);
             const string Page = "FE_Manager/m_LevelSelsetPage/";
             Assert.Equal("Level 1", Label(Page + "LevelItem1/m_LevelName").text);
             Assert.Equal("Level 2", Label(Page + "LevelItem2/m_LevelName").text);
-            Assert.Null(Active(Page + "LevelItem3"));
+            Assert.Equal("Level 3", Label(Page + "LevelItem3/m_LevelName").text);
 
             Active(Page + "LevelItem2").GetComponent<Button>().onClick.Invoke();
             Assert.Equal("Defuse the bomb.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
