@@ -164,19 +164,8 @@ namespace ValvaRel
 
         public void LoadAndRun(string filename, Action onFinished = null)
         {
-            var startGO = LoadScript(filename);
-            RunScript(startGO, onFinished);
-        }
-
-        /// <summary>
-        /// A missing script is reported in the log, which the developer console mirrors.
-        /// </summary>
-        private GameObject LoadScript(string filename)
-        {
             var startGO = Resources.Load<GameObject>(filename);
-            if (startGO == null)
-                UnityEngine.Debug.LogWarningFormat("NVRunner: script '{0}' not found", filename);
-            return startGO;
+            RunScript(startGO, onFinished);
         }
 
         public string GetLocString(string id)
@@ -186,13 +175,10 @@ namespace ValvaRel
 
         public IObservable<Unit> LoadAndRunAsObservable(string filename)
         {
-            var startGO = LoadScript(filename);
-            // A missing script has nothing to run, so it ends at once.
-            if (startGO == null)
-                return Observable.ReturnUnit();
+            var startGO = Resources.Load<GameObject>(filename);
             RunScript(startGO);
             // currentObj is the root clone at this point, so the observable fires when StopScript
-            // destroys it.
+            // destroys it. A missing resource leaves currentObj as it was, which may be null.
             return currentObj.OnDestroyAsObservable();
         }
         

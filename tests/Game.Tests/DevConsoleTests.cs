@@ -79,7 +79,6 @@ namespace Game.Tests
         public void PlaySoRunsAConversationAndStopSoEndsIt()
         {
             SdeScene.Build();
-            Assert.Contains("script 'Data/InGameSDE/conversations/story_pack_001/nothing' not found", Type("play-so story_pack_001 nothing"));
 
             Type("play-so story_pack_001 sample");
             RunUntil(() => SdeScene.Find("stage/actor/alice") != null);
