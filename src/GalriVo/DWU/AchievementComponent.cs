@@ -45,7 +45,7 @@ namespace GalriVo.DWU
             {
                 return true;
             }
-            GameFlags flags = obj == null ? null : obj.GetComponent<GameFlags>();
+            GameFlags flags = obj.GetComponent<GameFlags>();
             return flags != null && flags.HasFlag(m_Detail.flag);
         }
 
@@ -128,7 +128,7 @@ namespace GalriVo.DWU
             base.Init(detail);
             if (m_HpDispose != null) m_HpDispose.Dispose();
             GameHP hp = GameWorld.GetInstance().Player.GetComponent<GameHP>();
-            m_HpDispose = (hp == null || hp.hp == null) ? null : hp.hp.Pairwise()
+            m_HpDispose = hp == null ? null : hp.hp.Pairwise()
                 .Where(pair => pair.Current < pair.Previous)
                 .Subscribe(_ => m_Count++)
                 .AddTo(this);

@@ -47,7 +47,7 @@ namespace GalriVo.DWU
         {
             Dictionary<string, LevelInfo> pack;
             LevelInfo info;
-            if (packFolder == null || levelName == null || !levels.TryGetValue(packFolder, out pack) || !pack.TryGetValue(levelName, out info))
+            if (!levels.TryGetValue(packFolder, out pack) || !pack.TryGetValue(levelName, out info))
             {
                 return null;
             }
@@ -62,7 +62,7 @@ namespace GalriVo.DWU
             unlockedAmount = 0;
             amount = 0;
             Dictionary<string, LevelInfo> pack;
-            if (packFolder == null || !levels.TryGetValue(packFolder, out pack))
+            if (!levels.TryGetValue(packFolder, out pack))
             {
                 return false;
             }

@@ -106,7 +106,7 @@ namespace GalriVo.DWU
 		public DLCState GetPurchaseDLCStatus(string iapCode)
 		{
 			DLCState state;
-			return iapCode != null && m_DLCStatus.TryGetValue(iapCode, out state) ? state : DLCState.NotPurchased;
+			return m_DLCStatus.TryGetValue(iapCode, out state) ? state : DLCState.NotPurchased;
 		}
 
 		public void SetPurchaseDLCStatus(string iapCode, DLCState state)

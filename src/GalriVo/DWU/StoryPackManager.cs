@@ -38,7 +38,7 @@ namespace GalriVo.DWU
         public static StoryPack GetPack(string packName)
         {
             StoryPack pack;
-            if (string.IsNullOrEmpty(packName) || !catalogue.packs.TryGetValue(packName, out pack))
+            if (!catalogue.packs.TryGetValue(packName, out pack))
             {
                 return null;
             }
