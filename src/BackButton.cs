@@ -1,11 +1,10 @@
 /// <summary>
-/// Whether back navigation (Escape, the Android back key) is allowed; dialogs and overlays turn
-/// it off while they are shown.
+/// Back navigation (Escape, the Android back key): dialogs and overlays turn it off while they are
+/// shown. The scripts have no back-key handler, so nothing reads it.
 /// </summary>
 public class BackButton
 {
     private static BackButton s_Instance;
-    private bool m_Enabled = true;
 
     public static BackButton Instance
     {
@@ -21,6 +20,5 @@ public class BackButton
 
     public void EnableBackButton(bool enabled)
     {
-        m_Enabled = enabled;
     }
 }

@@ -1,6 +1,6 @@
 namespace GalriVo.DWU
 {
-using System;
+    using System;
     using System.Collections.Generic;
     using UnityEngine;
     using Random = UnityEngine.Random;
