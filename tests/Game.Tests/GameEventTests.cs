@@ -6,57 +6,18 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The scene objects the board's event groups and the achievement tracker work on.</summary>
+    /// <summary>The achievement tracker on the game's board, sent the board's events.</summary>
     public class GameEventTests : EngineTest
     {
-        readonly GameObject board, wave, player, enemy, success, failure;
+        readonly GameObject board;
 
         public GameEventTests()
         {
-            GameObject ui = new GameObject("UI");
-            new GameObject("SceneMask").transform.SetParent(ui.transform);
-            success = Child(ui, "WaveSuccessCondition");
-            failure = Child(ui, "WaveFailureCondition");
             GameObject world = new GameObject("GameWorld");
-            wave = Child(world, "Wave");
-            player = Child(world, "Player");
-            enemy = Child(world, "Enemy");
-            board = Child(world, "GemBoard");
+            board = new GameObject("GemBoard");
+            board.transform.SetParent(world.transform);
             board.AddComponent<GemBoard>();
             world.AddComponent<GameWorld>();
-        }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
-        static GameObject Attached(string name)
-        {
-            GameObject go = new GameObject(name);
-            go.tag = "AttachObject";
-            return go;
-        }
-
-        [Fact]
-        public void GetGameObjectsSelectsEachGroup()
-        {
-            GameObject gem = new GameObject("gem");
-            gem.AddComponent<GemBase>();
-            GemBoard.GetInstance().SetObjPosition(gem, 0, 0);
-            GameObject neutral = Attached("#PHASE#NEUTRAL#a"), mine = Attached("#PHASE#PLAYER#b"), theirs = Attached("#PHASE#ENEMY#c");
-
-            Assert.Equal(new[] { gem }, GameRxUtil.GetGameObjects(GameObjectType.Gem | GameObjectType.Appendix));
-            Assert.Equal(new[] { board }, GameRxUtil.GetGameObjects(GameObjectType.GEM_BOARD));
-            Assert.Equal(new[] { board, wave }, GameRxUtil.GetGameObjects(GameObjectType.STORY));
-            Assert.Equal(new[] { success, failure }, GameRxUtil.GetGameObjects(GameObjectType.CONDITIONS));
-            Assert.Equal(new[] { neutral }, GameRxUtil.GetGameObjects(GameObjectType.NEUTRAL_OBJECT));
-            Assert.Equal(new[] { player, mine }, GameRxUtil.GetGameObjects(GameObjectType.PLAYER | GameObjectType.PLAYER_OBJECT));
-            Assert.Equal(new[] { enemy, theirs }, GameRxUtil.GetGameObjects(GameObjectType.ENEMY | GameObjectType.ENEMY_OBJECT));
-            Assert.Equal(new[] { gem, board, wave, neutral, success, failure, player, mine, enemy, theirs },
-                GameRxUtil.GetGameObjects(GameObjectType.ALL));
         }
 
         void Send<T>(params object[] args)

@@ -73,7 +73,7 @@ namespace Game.Tests
             Image button = GameObject.Find("PlayerAbilityButton").GetComponent<Image>();
             Assert.Equal(Color.gray, button.color);
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
-            Engine.RunUntil(() => button.color == Color.white, 300);
+            Assert.True(Engine.RunUntil(() => button.color == Color.white, 300));
             Assert.Equal("3/3", GameObject.Find("PlayerAbilityResProgress").GetComponent<TextMeshProUGUI>().text);
             Round(2);
             int reds = Count("red"), blues = Count("blue");

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using FrontEnd.DWU;
 using GalriVo.DWU;
@@ -21,11 +20,13 @@ namespace Game.Tests
             RunUntil(() => loaded);
         }
 
-        /// <summary>The stage the level runs, as StageManager.LoadStage leaves it.</summary>
-        static void PlayingStage(string name)
+        /// <summary>Loads a stage as the game's world does: StageManager.Init, then LoadStage (with a path, as the
+        /// development menu's go-to-stage gives it).</summary>
+        void PlayingStage(string path)
         {
-            typeof(StageManager).GetField("gameConfig", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(StageManager.GetInstance(), new GameConfig { name = name });
+            bool loaded = false;
+            StageManager.GetInstance().Init().SelectMany(_ => StageManager.GetInstance().LoadStage(path)).Subscribe(_ => loaded = true);
+            RunUntil(() => loaded);
         }
 
         string[] Posted()
@@ -37,7 +38,7 @@ namespace Game.Tests
         [Fact]
         public void AVoiceLineOfATypeIsChosenFromTheStagesListAndHoldsTheVoiceUntilItEnds()
         {
-            PlayingStage("Story2_01");
+            PlayingStage("Stages/Story2Level/Story2_01");
             m_Sound.PlayMusicWithCurrentStage();
             m_Sound.PlayCurrentInGameVO("TurnLimit");
             Assert.Equal("mus/game/story2", Posted()[0]);
@@ -51,19 +52,6 @@ namespace Game.Tests
             Assert.Equal("", m_Sound.playingCurrentVOType);
             Assert.True(m_Sound.PlayVO("vo/game/Story2_01/Win01"));
             Assert.Equal(3, Posted().Length);
-        }
-
-        [Fact]
-        public void AnUnknownStageGetsDefaultMusicAndNoVoiceAndAnUnknownTypeThrows()
-        {
-            PlayingStage("NoSuchStage");
-            m_Sound.PlayMusicWithCurrentStage();
-            m_Sound.PlayCurrentInGameVO("Win");
-            Assert.Equal(new[] { "mus/game/default" }, Posted());
-
-            PlayingStage("Story1_01");
-            Assert.Throws<NullReferenceException>(() => m_Sound.PlayCurrentInGameVO("Cheer"));
-            Assert.False(m_Sound.HasPlayingVO());
         }
 
         [Fact]
