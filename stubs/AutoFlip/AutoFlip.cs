@@ -6,8 +6,6 @@ using UnityEngine;
 public class AutoFlip : MonoBehaviour
 {
     public float PageFlipTime = 1f;
-    /// <summary>The page the book is open at.</summary>
-    public int currentPage;
     bool m_Flipping;
 
     public void FlipRightPage() { Flip(1); }
@@ -23,7 +21,6 @@ public class AutoFlip : MonoBehaviour
     {
         m_Flipping = true;
         yield return new WaitForSeconds(PageFlipTime);
-        currentPage += pages;
         m_Flipping = false;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for TextMesh Pro (TMPro): the UI text and input field the game names, keeping their text; nothing is drawn.
+// Stand-in for TextMesh Pro (TMPro): the UI text (keeping its text) and input field the game names; nothing is drawn.
 using UnityEngine.UI;
 
 namespace TMPro
@@ -11,11 +11,8 @@ namespace TMPro
         public string text { get { return m_text; } set { if (m_text != (value ?? "")) { m_text = value ?? ""; SetVerticesDirty(); SetLayoutDirty(); } } }
     }
 
-    /// <summary>An input field holding its text.</summary>
+    /// <summary>An input field.</summary>
     public class TMP_InputField : Selectable
     {
-        [UnityEngine.SerializeField] protected string m_Text = "";
-
-        public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
     }
 }

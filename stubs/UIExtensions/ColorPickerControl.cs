@@ -1,4 +1,4 @@
-// Stand-in for Unity UI Extensions' ColorPickerControl: holds the picked colour and reports each change.
+// Stand-in for Unity UI Extensions' ColorPickerControl: its colour-change event.
 using System;
 using UnityEngine.Events;
 
@@ -9,12 +9,5 @@ namespace UnityEngine.UI.Extensions
         [Serializable] public class ColorChangedEvent : UnityEvent<Color> { }
 
         public ColorChangedEvent onValueChanged = new ColorChangedEvent();
-        Color m_Color = Color.white;
-
-        public Color CurrentColor
-        {
-            get { return m_Color; }
-            set { if (m_Color == value) return; m_Color = value; onValueChanged.Invoke(value); }
-        }
     }
 }
