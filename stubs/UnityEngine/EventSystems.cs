@@ -26,76 +26,40 @@ namespace UnityEngine.EventSystems
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
-    public enum MoveDirection { Left, Up, Right, Down, None }
-
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-        public virtual bool used { get { return m_Used; } }
-        public virtual void Use() { m_Used = true; }
-        public virtual void Reset() { m_Used = false; }
+        public virtual void Reset() { }
     }
 
     public class BaseEventData : AbstractEventData
     {
-        readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem == null ? null : m_EventSystem.currentSelectedGameObject; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
-        public int depth;
-        public int index;
-        public Vector3 worldPosition;
-        public Vector2 screenPosition;
-        public bool isValid { get { return gameObject != null; } }
-        public void Clear() { this = new RaycastResult(); }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { hovered = new List<GameObject>(); }
-        public GameObject pointerEnter { get; set; }
-        public GameObject lastPress { get; private set; }
-        public GameObject rawPointerPress { get; set; }
-        GameObject m_PointerPress;
-        public GameObject pointerPress { get { return m_PointerPress; } set { if (m_PointerPress != value) { lastPress = m_PointerPress; m_PointerPress = value; } } }
+        public GameObject pointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered;
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public bool useDragThreshold { get; set; } = true;
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
-        public Camera enterEventCamera { get { return null; } }
-        public Camera pressEventCamera { get { return null; } }
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -106,21 +70,12 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
-        protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnCanvasGroupChanged() { }
     }
 
-    public abstract class BaseInputModule : UIBehaviour { }
-    public class StandaloneInputModule : BaseInputModule { }
     public abstract class BaseRaycaster : UIBehaviour
     {
         public virtual int sortOrderPriority { get { return int.MinValue; } }
-        public virtual int renderOrderPriority { get { return int.MinValue; } }
     }
-    public class PhysicsRaycaster : BaseRaycaster { }
-    public class Physics2DRaycaster : BaseRaycaster { }
 
     public class EventSystem : UIBehaviour
     {
@@ -138,9 +93,6 @@ namespace UnityEngine.EventSystems
         protected override void OnDisable() { s_Systems.Remove(this); }
 
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
-        public GameObject firstSelectedGameObject { get; set; }
-        public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
         public bool alreadySelecting { get; private set; }
         public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -151,13 +103,6 @@ namespace UnityEngine.EventSystems
             m_Selected = selected;
             ExecuteEvents.Execute(m_Selected, pointer, ExecuteEvents.selectHandler);
             alreadySelecting = false;
-        }
-        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            List<RaycastResult> results = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
-            return results.Count > 0;
         }
 
         /// <summary>Every live RectTransform under the pointer, topmost (last drawn) first.</summary>
@@ -176,11 +121,7 @@ namespace UnityEngine.EventSystems
                 float minX = Mathf.Min(corners[0].x, corners[2].x), maxX = Mathf.Max(corners[0].x, corners[2].x);
                 float minY = Mathf.Min(corners[0].y, corners[2].y), maxY = Mathf.Max(corners[0].y, corners[2].y);
                 if (p.x < minX || p.x > maxX || p.y < minY || p.y > maxY) continue;
-                raycastResults.Add(new RaycastResult
-                {
-                    gameObject = drawOrder[i], depth = drawOrder.Count - i, index = raycastResults.Count,
-                    screenPosition = p, worldPosition = new Vector3(p.x, p.y, 0)
-                });
+                raycastResults.Add(new RaycastResult { gameObject = drawOrder[i] });
             }
         }
 
@@ -210,19 +151,15 @@ namespace UnityEngine.EventSystems
             p.delta = pos - p.position;
             p.position = pos;
             GameObject hit = TopHit(pos);
-            p.pointerCurrentRaycast = new RaycastResult { gameObject = hit, screenPosition = pos };
             UpdateHover(p, hit);
             if (Input.GetMouseButtonDown(0))
             {
                 p.Reset();
                 p.eligibleForClick = true;
                 p.pressPosition = pos;
-                p.pointerPressRaycast = p.pointerCurrentRaycast;
                 GameObject press = ExecuteEvents.ExecuteHierarchy(hit, p, ExecuteEvents.pointerDownHandler)
                                    ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit);
                 p.pointerPress = press;
-                p.rawPointerPress = hit;
-                p.clickTime = Time.unscaledTime;
                 p.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(hit);
                 if (p.pointerDrag != null) ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.initializePotentialDrag);
                 if (hit != null && ExecuteEvents.GetEventHandler<ISelectHandler>(hit) != null) SetSelectedGameObject(ExecuteEvents.GetEventHandler<ISelectHandler>(hit), p);
@@ -242,7 +179,6 @@ namespace UnityEngine.EventSystems
                 GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit);
                 if (p.pointerPress != null && p.pointerPress == clickHandler && p.eligibleForClick)
                 {
-                    p.clickCount = 1;
                     ExecuteEvents.Execute(p.pointerPress, p, ExecuteEvents.pointerClickHandler);
                 }
                 else if (p.pointerDrag != null && p.dragging)
@@ -250,14 +186,12 @@ namespace UnityEngine.EventSystems
                 if (p.pointerDrag != null && p.dragging) ExecuteEvents.Execute(p.pointerDrag, p, ExecuteEvents.endDragHandler);
                 p.eligibleForClick = false;
                 p.pointerPress = null;
-                p.rawPointerPress = null;
                 p.pointerDrag = null;
                 p.dragging = false;
             }
             Vector2 scroll = Input.mouseScrollDelta;
             if (scroll.sqrMagnitude > 0f)
             {
-                p.scrollDelta = scroll;
                 ExecuteEvents.ExecuteHierarchy(hit, p, ExecuteEvents.scrollHandler);
             }
             if (m_Selected != null) ExecuteEvents.Execute(m_Selected, new BaseEventData(this), ExecuteEvents.updateSelectedHandler);
@@ -277,7 +211,6 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(entered, p, ExecuteEvents.pointerEnterHandler);
                 p.hovered.Add(entered);
             }
-            p.pointerEnter = hit;
         }
     }
 
@@ -301,9 +234,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get { return (h, d) => h.OnUpdateSelected(d); } }
         public static EventFunction<ISelectHandler> selectHandler { get { return (h, d) => h.OnSelect(d); } }
         public static EventFunction<IDeselectHandler> deselectHandler { get { return (h, d) => h.OnDeselect(d); } }
-        public static EventFunction<IMoveHandler> moveHandler { get { return (h, d) => h.OnMove(Cast<AxisEventData>(d)); } }
-        public static EventFunction<ISubmitHandler> submitHandler { get { return (h, d) => h.OnSubmit(d); } }
-        public static EventFunction<ICancelHandler> cancelHandler { get { return (h, d) => h.OnCancel(d); } }
 
         static IEnumerable<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
         {

@@ -10,13 +10,10 @@ namespace UnityEngine
         public bool loop { get; set; }
         [System.Obsolete] public float startSize { get; set; } = 1f;
         public bool isPlaying { get { return m_Playing && (loop || Time.time - m_StartTime < duration); } }
-        public bool isStopped { get { return !isPlaying; } }
         public void Play() { Play(true); }
         public void Play(bool withChildren) { m_Playing = true; m_StartTime = Time.time; }
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { m_Playing = false; }
-        public void Pause() { m_Playing = false; }
-        public void Clear() { }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren) { return isPlaying; }
     }

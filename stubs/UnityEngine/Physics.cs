@@ -5,24 +5,14 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } }
-    public class Collision { public GameObject gameObject { get; internal set; } public Collider collider { get; internal set; } }
-    public class Rigidbody : Component { public Vector3 velocity { get; set; } public bool isKinematic { get; set; } }
-    public class Joint : Component { }
+    public class Collider : Component { }
+    public class Collision { }
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         public virtual Bounds bounds { get { return new Bounds(transform.position + (Vector3)offset, Vector3.Scale(Vector3.one, transform.lossyScale)); } }
-        public bool OverlapPoint(Vector2 point) { Bounds b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
     }
-    public class BoxCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = Vector2.one;
-        public override Bounds bounds { get { return new Bounds(transform.position + (Vector3)offset, Vector3.Scale(size, transform.lossyScale)); } }
-    }
-    public class CircleCollider2D : Collider2D { public float radius { get; set; } = 0.5f; }
     public class PolygonCollider2D : Collider2D
     {
         public Vector2[] points { get; set; } = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
@@ -36,18 +26,13 @@ namespace UnityEngine
             }
         }
     }
-    public class Collision2D { public GameObject gameObject { get; internal set; } public Collider2D collider { get; internal set; } }
-    public class Rigidbody2D : Component { public Vector2 velocity { get; set; } public bool isKinematic { get; set; } public float gravityScale { get; set; } = 1f; }
+    public class Collision2D { }
     public class Joint2D : Behaviour { }
 
     public struct RaycastHit2D
     {
         public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
-        public float distance { get; set; }
-        public float fraction { get; set; }
         public Collider2D collider { get; set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
@@ -64,7 +49,7 @@ namespace UnityEngine
                 float t;
                 if (!Enter(start, end, c.bounds, out t) || t >= bestT) continue;
                 bestT = t;
-                best = new RaycastHit2D { collider = c, point = Vector2.Lerp(start, end, t), fraction = t, distance = Vector2.Distance(start, end) * t };
+                best = new RaycastHit2D { collider = c, point = Vector2.Lerp(start, end, t) };
             }
             return best;
         }
