@@ -1,6 +1,6 @@
 // Engine stand-in only (no such class in Unity): the player loop that Unity runs. A host or a test calls
 // Engine.Frame() / Engine.Run(n) to advance frames with a fixed step; Engine.Reset() starts afresh.
-// Frame order: Start, fixed step, Update, coroutines (null, WaitForSeconds, ...), Invoke, LateUpdate,
+// Frame order: Start, fixed step, Update, coroutines (null, WaitForSeconds, ...), LateUpdate,
 // end of frame (WaitForEndOfFrame), pending Destroy, pending scene load.
 using System;
 using System.Collections;
@@ -20,7 +20,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_PendingStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly Dictionary<string, MethodInfo> s_Messages = new Dictionary<string, MethodInfo>();
         static int s_Stamp;
 
@@ -29,7 +28,6 @@ namespace UnityEngine
         [ThreadStatic] static GameObject s_ConstructingFor;
         internal static GameObject ConstructingFor { get { return s_ConstructingFor; } }
 
-        class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Repeat; }
         enum Phase { Fixed, Update, EndOfFrame }
 
         /// <summary>Advances one frame. While an HTTP request is on its way, the frame lasts up to a frame's worth of real
@@ -45,7 +43,6 @@ namespace UnityEngine
             CallAll("FixedUpdate");
             CallAll("Update");
             RunCoroutines(Phase.Update);
-            RunInvokes();
             CallAll("LateUpdate");
             RunCoroutines(Phase.EndOfFrame);
             ProcessDestroys();
@@ -74,7 +71,6 @@ namespace UnityEngine
             s_PendingStart.Clear();
             foreach (Coroutine c in s_Coroutines.ToList()) StopCoroutine(c);
             s_DestroyQueue.Clear();
-            s_Invokes.Clear();
             Time.ResetClock();
             Input.Clear();
             Application.ResetEvents();
@@ -104,7 +100,6 @@ namespace UnityEngine
         }
 
         internal static IEnumerable<GameObject> SceneObjects() { return s_Objects.Where(g => !g.m_Destroyed).ToList(); }
-        internal static int RootIndex(GameObject go) { return s_Objects.Where(g => g.m_Transform.m_Parent == null).ToList().IndexOf(go); }
 
         /// <summary>Brings an object and its children into the scene, then wakes them if active.</summary>
         internal static void Register(GameObject root)
@@ -235,7 +230,7 @@ namespace UnityEngine
                 object result = m.Invoke(target, args);
                 IEnumerator routine = result as IEnumerator;
                 MonoBehaviour mb = target as MonoBehaviour;
-                if (routine != null && mb != null && mb.m_GameObject.m_Live) StartCoroutine(mb, routine, null);
+                if (routine != null && mb != null && mb.m_GameObject.m_Live) StartCoroutine(mb, routine);
             }
             catch (TargetInvocationException e)
             {
@@ -245,10 +240,9 @@ namespace UnityEngine
 
         // --- coroutines ---
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Coroutine c = new Coroutine(owner, routine);
-            c.m_MethodName = methodName;
             owner.m_Coroutines.Add(c);
             s_Coroutines.Add(c);
             Step(c);
@@ -314,33 +308,6 @@ namespace UnityEngine
                 if (!c.m_Done && Ready(c, phase, stamp)) Step(c);
         }
 
-        // --- Invoke ---
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            s_Invokes.Add(new InvokeEntry { Owner = owner, Method = method, Time = Time.time + time, Repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            s_Invokes.RemoveAll(e => e.Owner == (object)owner && (method == null || e.Method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Any(e => e.Owner == (object)owner && (method == null || e.Method == method));
-        }
-        static void RunInvokes()
-        {
-            foreach (InvokeEntry e in s_Invokes.ToList())
-            {
-                if (e.Owner.m_Destroyed) { s_Invokes.Remove(e); continue; }
-                if (e.Time > Time.time || !e.Owner.m_GameObject.m_Live) continue;
-                if (e.Repeat > 0f) e.Time += e.Repeat; else s_Invokes.Remove(e);
-                MethodInfo m = FindMessage(e.Owner.GetType(), e.Method, null);
-                if (m == null) Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");
-                else Invoke(e.Owner, m, null);
-            }
-        }
-
         // --- Destroy ---
 
         internal static void QueueDestroy(Object obj, float delay)
@@ -403,7 +370,6 @@ namespace UnityEngine
             MonoBehaviour mb = c as MonoBehaviour;
             if (mb == null) return;
             foreach (Coroutine co in mb.m_Coroutines.ToList()) StopCoroutine(co);
-            s_Invokes.RemoveAll(e => e.Owner == (object)mb);
             s_PendingStart.Remove(mb);
         }
     }

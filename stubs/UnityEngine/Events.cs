@@ -34,7 +34,6 @@ namespace UnityEngine.Events
         protected IEnumerable<Delegate> Snapshot() { InvokePersistent(); return m_Listeners.ToArray(); }
         protected IEnumerable<Delegate> Snapshot(object arg0) { InvokePersistent(arg0); return m_Listeners.ToArray(); }
         public void RemoveAllListeners() { m_Listeners.Clear(); }
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
         internal void AddPersistentListener(Object target, string methodName) { m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName }); }
 
         void InvokePersistent(params object[] args)
@@ -70,20 +69,17 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) { Add(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
     }
     [Serializable]
     public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
         public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
     }
     [Serializable]
     public abstract class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) { Add(call); }
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { Remove(call); }
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (Delegate d in Snapshot()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3); }
     }
 }

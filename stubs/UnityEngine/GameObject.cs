@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public sealed class GameObject : Object
     {
@@ -48,7 +47,6 @@ namespace UnityEngine
         {
             get { return m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy); }
         }
-        [Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value) return;
@@ -56,10 +54,7 @@ namespace UnityEngine
             Engine.RefreshLive(this);
         }
         public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
-        public bool CompareTag(string t) { return m_Tag == t; }
         public int layer { get; set; }
-        public bool isStatic { get; set; }
-        public Scene scene { get { return SceneManager.SceneByHandle(m_SceneHandle); } }
 
         internal Component CreateComponent(Type type)
         {
@@ -125,18 +120,8 @@ namespace UnityEngine
             return null;
         }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(string type)
-        {
-            return m_Components.FirstOrDefault(c => !c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
-        }
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = (T)(object)m_Components.FirstOrDefault(c => Matches(c, typeof(T)));
-            return component != null;
-        }
         public Component[] GetComponents(Type type) { return m_Components.Where(c => Matches(c, type)).ToArray(); }
         public T[] GetComponents<T>() { return m_Components.Where(c => Matches(c, typeof(T))).Cast<T>().ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         internal IEnumerable<GameObject> SelfAndDescendants()
         {
@@ -145,7 +130,6 @@ namespace UnityEngine
                 foreach (GameObject g in child.gameObject.SelfAndDescendants()) yield return g;
         }
 
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             return GetComponentsInChildren(type, includeInactive).FirstOrDefault() ?? BlankComponent(type);
@@ -158,7 +142,6 @@ namespace UnityEngine
         }
         public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return new Component[0];
@@ -167,7 +150,6 @@ namespace UnityEngine
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component GetComponentInParent(Type type) { return GetComponentsInParent(type, false).FirstOrDefault() ?? BlankComponent(type); }
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
@@ -196,13 +178,10 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Engine.SceneObjects().Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
         }
-        public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
@@ -210,20 +189,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Deliver(new[] { this }, methodName, value) && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-        {
-            if (!Deliver(SelfAndDescendants().Where(g => g.activeInHierarchy).ToArray(), methodName, value) && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            List<GameObject> chain = new List<GameObject>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent) chain.Add(t.gameObject);
-            if (!Deliver(chain.ToArray(), methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 

@@ -8,8 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         static int s_NextInstanceID;
@@ -18,8 +16,6 @@ namespace UnityEngine
         string m_Name = "";
 
         public virtual string name { get { return m_Name; } set { m_Name = value ?? ""; } }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return m_InstanceID; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -69,7 +65,6 @@ namespace UnityEngine
         }
 
         public static Object Instantiate(Object original) { return Instantiate(original, null, false); }
-        public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, parent, false); }
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -86,28 +81,7 @@ namespace UnityEngine
             Engine.Register(clone);
             return original is GameObject ? clone : map[original];
         }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Instantiate(original, position, rotation, null);
-        }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject go = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
-            if (go == null) return Instantiate(original);
-            Dictionary<Object, Object> map;
-            GameObject clone = Cloner.CloneHierarchy(go, out map);
-            if (parent != null) clone.transform.SetParent(parent, false);
-            clone.transform.position = position;
-            clone.transform.rotation = rotation;
-            Engine.Register(clone);
-            return original is GameObject ? clone : map[original];
-        }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type) { return Engine.FindObjects(type).FirstOrDefault(); }

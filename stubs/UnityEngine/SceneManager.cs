@@ -14,21 +14,12 @@ namespace UnityEngine.SceneManagement
     {
         internal int m_Handle;
         internal string m_Name;
-        internal int m_BuildIndex;
         public string name { get { return m_Name; } }
-        public int buildIndex { get { return m_BuildIndex; } }
-        public string path { get { return "Assets/Scenes/" + m_Name + ".unity"; } }
-        public int handle { get { return m_Handle; } }
-        public bool isLoaded { get { return SceneManager.IsLoaded(m_Handle); } }
-        public bool IsValid() { return m_Handle != 0; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public GameObject[] GetRootGameObjects()
         {
             int h = m_Handle;
             return Engine.SceneObjects().Where(g => g.transform.parent == null && g.m_SceneHandle == h).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
         public override bool Equals(object o) { return o is Scene && ((Scene)o).m_Handle == m_Handle; }
         public override int GetHashCode() { return m_Handle; }
     }
@@ -69,7 +60,7 @@ namespace UnityEngine.SceneManagement
             {
                 if (s_Active == 0)
                 {
-                    Scene s = new Scene { m_Handle = s_NextHandle++, m_Name = "", m_BuildIndex = -1 };
+                    Scene s = new Scene { m_Handle = s_NextHandle++, m_Name = "" };
                     s_Loaded.Add(s);
                     s_Active = s.m_Handle;
                 }
@@ -80,28 +71,14 @@ namespace UnityEngine.SceneManagement
         internal static Scene SceneByHandle(int handle) { return s_Loaded.FirstOrDefault(s => s.m_Handle == handle); }
 
         public static int sceneCount { get { return s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_Registry.Count; } }
         public static Scene GetActiveScene() { return SceneByHandle(ActiveHandle); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!IsLoaded(scene.m_Handle)) return false;
-            Scene previous = GetActiveScene();
-            s_Active = scene.m_Handle;
-            if (activeSceneChanged != null) activeSceneChanged(previous, scene);
-            return true;
-        }
         public static Scene GetSceneAt(int index) { return s_Loaded[index]; }
         public static Scene GetSceneByName(string name) { return s_Loaded.FirstOrDefault(s => s.m_Name == name); }
 
-        static string NameOf(int buildIndex) { return buildIndex >= 0 && buildIndex < s_Registry.Count ? s_Registry[buildIndex].Key : null; }
-
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(sceneName, mode); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Queue(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
 
         static AsyncOperation Queue(string name, LoadSceneMode mode)
         {
@@ -152,7 +129,7 @@ namespace UnityEngine.SceneManagement
                     s_Active = 0;
                 }
                 int index = s_Registry.FindIndex(e => e.Key == p.Name);
-                Scene scene = new Scene { m_Handle = s_NextHandle++, m_Name = p.Name, m_BuildIndex = index };
+                Scene scene = new Scene { m_Handle = s_NextHandle++, m_Name = p.Name };
                 s_Loaded.Add(scene);
                 int previous = s_Active;
                 if (p.Mode == LoadSceneMode.Single || s_Active == 0) s_Active = scene.m_Handle;
@@ -170,7 +147,6 @@ namespace UnityEngine.SceneManagement
                 s_Active = scene.m_Handle;
                 foreach (GameObject go in roots) Engine.Register(go);
                 s_Active = active;
-                Time.LevelLoaded();
                 p.Operation.Complete();
                 if (sceneLoaded != null) sceneLoaded(scene, p.Mode);
             }
