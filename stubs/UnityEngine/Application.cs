@@ -68,18 +68,11 @@ namespace UnityEngine
             }
             set { s_PersistentDataPath = value; PlayerPrefs.Reload(); }
         }
-        public static string temporaryCachePath { get { return System.IO.Path.Combine(persistentDataPath, "cache"); } }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static string unityVersion { get { return "2018.4.0f1"; } }
-        public static string version { get { return "1.0"; } }
-        public static string identifier { get { return "com.example.game"; } }
-        public static string productName { get { return "Game"; } }
-        public static int targetFrameRate { get; set; }
-        public static bool runInBackground { get; set; }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
@@ -113,7 +106,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool isDebugBuild { get { return true; } }
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, string message, string stackTrace)
         {
@@ -137,13 +129,6 @@ namespace UnityEngine
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void LogAssertion(object message) { Write(LogType.Assert, Text(message), Environment.StackTrace); }
-        public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void Break() { }
     }
 
     /// <summary>Frame-based clock: every frame lasts Engine.FrameTime unscaled seconds, so runs are repeatable.</summary>
@@ -154,19 +139,13 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float deltaTime { get { return Engine.FrameTime * s_TimeScale; } }
         public static float unscaledDeltaTime { get { return Engine.FrameTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
         public static float fixedTime { get { return time; } }
-        public static float fixedUnscaledTime { get { return unscaledTime; } }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
         public static int frameCount { get; private set; }
         public static float timeScale
         {
             get { return s_TimeScale; }
             set { if (value < 0f) throw new ArgumentException("Time.timeScale is out of range."); s_TimeScale = value; }
         }
-        static float s_LevelLoadTime;
 
         internal static void Advance(float unscaled)
         {
@@ -174,8 +153,7 @@ namespace UnityEngine
             unscaledTime += unscaled;
             time += unscaled * s_TimeScale;
         }
-        internal static void LevelLoaded() { s_LevelLoadTime = time; }
-        internal static void ResetClock() { time = unscaledTime = 0f; frameCount = 0; s_TimeScale = 1f; s_LevelLoadTime = 0f; }
+        internal static void ResetClock() { time = unscaledTime = 0f; frameCount = 0; s_TimeScale = 1f; }
     }
 
     /// <summary>Key-value store kept as one JSON file (playerprefs.json) in persistentDataPath; each change is written.</summary>
@@ -203,19 +181,12 @@ namespace UnityEngine
             Save();
         }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue)
         {
             JsonElement e;
             return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
-        }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue)
-        {
-            JsonElement e;
-            return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
         }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue)
@@ -225,16 +196,11 @@ namespace UnityEngine
         }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 
     public static class SystemInfo
     {
         public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceModel { get { return "stand-in"; } }
-        public static string deviceUniqueIdentifier { get { return "stand-in-device"; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static int systemMemorySize { get { return 4096; } }
     }
 }

@@ -17,16 +17,6 @@ namespace UnityEngine
         RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306,
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
-    }
 
     public static class Input
     {
@@ -43,7 +33,6 @@ namespace UnityEngine
         static readonly Queue<InputFrame> s_Queue = new Queue<InputFrame>();
         static Vector3 s_MousePosition;
         static bool s_Button, s_ButtonDown, s_ButtonUp;
-        static Vector2 s_Delta;
         static HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
         static string s_Text = "";
         static Vector2 s_Scroll;
@@ -73,13 +62,11 @@ namespace UnityEngine
             s_KeysDown.Clear();
             s_Text = "";
             s_Scroll = Vector2.zero;
-            s_Delta = Vector2.zero;
             if (s_Queue.Count > 0)
             {
                 InputFrame f = s_Queue.Dequeue();
                 if (f.Pointer.HasValue)
                 {
-                    s_Delta = f.Pointer.Value - (Vector2)s_MousePosition;
                     s_MousePosition = f.Pointer.Value;
                 }
                 if (f.Pressed.HasValue) s_Button = f.Pressed.Value;
@@ -94,31 +81,11 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static Vector2 mouseScrollDelta { get { return s_Scroll; } }
-        public static bool mousePresent { get { return true; } }
         public static bool GetMouseButton(int button) { return button == 0 && s_Button; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_ButtonDown; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_ButtonUp; }
         public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key) || (key == KeyCode.Mouse0 && s_ButtonDown); }
-        public static bool GetKey(KeyCode key) { return GetKeyDown(key) || (key == KeyCode.Mouse0 && s_Button); }
-        public static bool GetKeyUp(KeyCode key) { return key == KeyCode.Mouse0 && s_ButtonUp; }
-        public static bool GetKeyDown(string name) { KeyCode k; return Enum.TryParse(name, true, out k) && GetKeyDown(k); }
-        public static bool GetKey(string name) { KeyCode k; return Enum.TryParse(name, true, out k) && GetKey(k); }
-        public static bool GetButtonDown(string name) { return false; }
-        public static float GetAxis(string name) { return 0f; }
-        public static bool anyKey { get { return s_KeysDown.Count > 0 || s_Button; } }
-        public static bool anyKeyDown { get { return s_KeysDown.Count > 0 || s_ButtonDown; } }
         public static string inputString { get { return s_Text; } }
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool touchSupported { get { return false; } }
-
-        /// <summary>The pointer as one touch while it is pressed or has just been released.</summary>
-        public static int touchCount { get { return s_Button || s_ButtonUp ? 1 : 0; } }
-        public static Touch GetTouch(int index)
-        {
-            if (index != 0 || touchCount == 0) throw new ArgumentException("Index out of bounds.");
-            TouchPhase phase = s_ButtonDown ? TouchPhase.Began : s_ButtonUp ? TouchPhase.Ended : s_Delta.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
-            return new Touch { fingerId = 0, position = s_MousePosition, deltaPosition = s_Delta, phase = phase, tapCount = 1 };
-        }
-        public static Touch[] touches { get { return Enumerable.Range(0, touchCount).Select(GetTouch).ToArray(); } }
     }
 }

@@ -64,7 +64,6 @@ namespace UnityEngine
         {
             public byte[] Data = new byte[0];
             public string Error;
-            public long Code;
             public Dictionary<string, string> Headers = new Dictionary<string, string>();
         }
 
@@ -75,8 +74,8 @@ namespace UnityEngine
             if (local != null)
             {
                 Response r = new Response();
-                if (File.Exists(local)) { r.Data = File.ReadAllBytes(local); r.Code = 200; }
-                else { r.Error = "Couldn't open file " + local; r.Code = 404; }
+                if (File.Exists(local)) { r.Data = File.ReadAllBytes(local); }
+                else { r.Error = "Couldn't open file " + local; }
                 return Task.FromResult(r);
             }
             string target = Rewrite(url);
@@ -99,7 +98,6 @@ namespace UnityEngine
                                 msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
                             }
                     HttpResponseMessage resp = await s_Client.SendAsync(msg);
-                    r.Code = (long)resp.StatusCode;
                     r.Data = await resp.Content.ReadAsByteArrayAsync();
                     foreach (var h in resp.Headers.Concat(resp.Content.Headers)) r.Headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
                     if (!resp.IsSuccessStatusCode) r.Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
@@ -113,21 +111,16 @@ namespace UnityEngine
 
     public class WWWForm
     {
-        readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
-        public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public void AddBinaryData(string fieldName, byte[] contents) { AddField(fieldName, Convert.ToBase64String(contents)); }
         public Dictionary<string, string> headers { get { return m_Headers; } }
         public byte[] data
         {
-            get { return Encoding.UTF8.GetBytes(string.Join("&", m_Fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? "")))); }
+            get { return new byte[0]; }
         }
     }
 
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        readonly string m_Url;
         readonly Task<HostMap.Response> m_Task;
 
         public WWW(string url) : this(url, null, null) { }
@@ -135,7 +128,6 @@ namespace UnityEngine
         public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            m_Url = url;
             m_Task = HostMap.Fetch(url, postData == null ? "GET" : "POST", postData, headers);
         }
 
@@ -144,21 +136,15 @@ namespace UnityEngine
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url); }
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash, uint crc) { return new WWW(url); }
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 
         HostMap.Response Result { get { return m_Task.IsCompleted ? m_Task.Result : null; } }
         public override bool keepWaiting { get { return !isDone; } }
-        public string url { get { return m_Url; } }
         public bool isDone { get { return m_Task.IsCompleted; } }
         public float progress { get { return isDone ? 1f : 0.5f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
         public string error { get { return Result == null ? null : Result.Error; } }
         public byte[] bytes { get { return Result == null ? new byte[0] : Result.Data; } }
-        public int bytesDownloaded { get { return bytes.Length; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public Dictionary<string, string> responseHeaders { get { return Result == null ? new Dictionary<string, string>() : Result.Headers; } }
-        public Texture2D texture { get { return new Texture2D(2, 2) { name = m_Url }; } }
-        public AudioClip GetAudioClip() { return new AudioClip { name = m_Url }; }
         public AssetBundle assetBundle { get { return error == null ? AssetBundle.LoadFromMemory(bytes) : null; } }
         public void Dispose() { }
     }
@@ -167,18 +153,12 @@ namespace UnityEngine
     public struct Hash128
     {
         readonly string m_Value;
-        Hash128(string value) { m_Value = value; }
-        public bool isValid { get { return !string.IsNullOrEmpty(m_Value); } }
-        public static Hash128 Parse(string hashString) { return new Hash128(hashString); }
         public override string ToString() { return m_Value ?? "00000000000000000000000000000000"; }
     }
 
-    /// <summary>An asset bundle of the stand-in: its file's bytes; an asset taken from it is a blank placeholder
-    /// named as asked (a prefab comes blank unless Resources has a descriptor of that name).</summary>
+    /// <summary>An asset bundle of the stand-in, loaded from its file's bytes; nothing is taken from it.</summary>
     public class AssetBundle : Object
     {
-        static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
-        byte[] m_Data;
         internal AssetBundle() { }
         public static AssetBundle LoadFromFile(string path)
         {
@@ -189,59 +169,20 @@ namespace UnityEngine
         }
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
-            AssetBundle b = new AssetBundle { m_Data = binary };
-            s_Loaded.Add(b);
-            return b;
+            return new AssetBundle();
         }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-        {
-            AssetBundleCreateRequest r = new AssetBundleCreateRequest { m_Bundle = LoadFromFile(path) };
-            r.Complete();
-            return r;
-        }
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return s_Loaded.Where(b => b != null).ToList(); }
-        public byte[] bytes { get { return m_Data; } }
-        public bool isStreamedSceneAssetBundle { get; set; }
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
-        public Object LoadAsset(string name, Type type)
-        {
-            if (type == typeof(Object) || type == typeof(GameObject)) return Resources.Load(name, typeof(GameObject));
-            return Resources.Load(name, type);
-        }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            AssetBundleRequest r = new AssetBundleRequest { m_Asset = LoadAsset(name, type) };
-            r.Complete();
-            return r;
-        }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
-        public void Unload(bool unloadAllLoadedObjects) { s_Loaded.Remove(this); m_Destroyed = true; }
-    }
-
-    public class AssetBundleRequest : ResourceRequest
-    {
-        public Object[] allAssets { get { return asset == null ? new Object[0] : new[] { asset }; } }
-    }
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        internal AssetBundle m_Bundle;
-        public AssetBundle assetBundle { get { return m_Bundle; } }
+        public void Unload(bool unloadAllLoadedObjects) { m_Destroyed = true; }
     }
 
     /// <summary>The download cache: a folder under persistentDataPath.</summary>
     public static class Caching
     {
         static string Folder { get { return System.IO.Path.Combine(Application.persistentDataPath, "Cache"); } }
-        public static bool ready { get { return true; } }
         public static bool CleanCache()
         {
             if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
             return true;
         }
-        public static bool ClearCache() { return CleanCache(); }
     }
 }
 
@@ -251,72 +192,44 @@ namespace UnityEngine.Networking
     {
         internal byte[] m_Data = new byte[0];
         public byte[] data { get { return m_Data; } }
-        public string text { get { return Encoding.UTF8.GetString(m_Data); } }
-        public bool isDone { get; internal set; }
         public void Dispose() { }
     }
-    public class DownloadHandlerBuffer : DownloadHandler { }
     public class DownloadHandlerAssetBundle : DownloadHandler
     {
-        public AssetBundle assetBundle { get { return isDone ? AssetBundle.LoadFromMemory(m_Data) : null; } }
-        public static AssetBundle GetContent(UnityWebRequest www) { return ((DownloadHandlerAssetBundle)www.downloadHandler).assetBundle; }
     }
     public class UploadHandler : IDisposable
     {
         internal byte[] m_Data;
         public byte[] data { get { return m_Data; } }
-        public string contentType { get; set; }
         public void Dispose() { }
     }
-    public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { m_Data = data; } }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
     {
-        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         Task<HostMap.Response> m_Task;
         HostMap.Response m_Result;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
         }
 
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null); }
         public static UnityWebRequest GetAssetBundle(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerAssetBundle(), null); }
-        public static UnityWebRequest GetAssetBundle(string uri, uint crc) { return GetAssetBundle(uri); }
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            UnityWebRequest r = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            r.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
-            return r;
-        }
-        public static UnityWebRequest Post(string uri, WWWForm form)
-        {
-            UnityWebRequest r = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(form.data));
-            foreach (KeyValuePair<string, string> h in form.headers) r.SetRequestHeader(h.Key, h.Value);
-            return r;
-        }
 
         public string url { get; set; }
         public string method { get; set; } = "GET";
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public int timeout { get; set; }
-        public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
-        public string GetResponseHeader(string name) { string v; return m_Result != null && m_Result.Headers.TryGetValue(name.ToUpperInvariant(), out v) ? v : null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
-            m_Task = HostMap.Fetch(url, method, uploadHandler == null ? null : uploadHandler.data, m_Headers);
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
+            m_Task = HostMap.Fetch(url, method, uploadHandler == null ? null : uploadHandler.data, null);
             PollUntilDone(op);
             return op;
         }
@@ -352,19 +265,11 @@ namespace UnityEngine.Networking
             if (m_Result != null) return true;
             if (m_Task == null || !m_Task.IsCompleted) return false;
             m_Result = m_Task.Result;
-            if (downloadHandler != null) { downloadHandler.m_Data = m_Result.Data; downloadHandler.isDone = true; }
+            if (downloadHandler != null) { downloadHandler.m_Data = m_Result.Data; }
             return true;
         }
 
         public bool isDone { get { return Finish(); } }
-        public bool isNetworkError { get { return isDone && m_Result.Code == 0 && m_Result.Error != null; } }
-        public bool isHttpError { get { return isDone && m_Result.Code >= 400; } }
-        public string error { get { return isDone ? m_Result.Error : null; } }
-        public long responseCode { get { return isDone ? m_Result.Code : -1; } }
-        public float downloadProgress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
-        public ulong downloadedBytes { get { return isDone ? (ulong)m_Result.Data.Length : 0; } }
-        public void Abort() { }
         public void Dispose() { }
     }
 }
