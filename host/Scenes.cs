@@ -50,7 +50,7 @@ public static class Scenes
         Label("UI/WaveMessage", "WAVE_MESSAGE");
         Label("UI/RoundMessage", "ROUND_MESSAGE");
         Label("UI/EnemyAbility/EnemyAbilityTurnProgress", "ENEMY_ABILITY_TURNS");
-        Blank("DevGameplayMenu/LocaleList").GetComponent<Dropdown>().AddOptions(new List<string> { "en-us", "fr" });
+        Blank("DevGameplayMenu/LocaleList").GetComponent<Dropdown>().options = new List<Dropdown.OptionData> { new Dropdown.OptionData { text = "en-us" }, new Dropdown.OptionData { text = "fr" } };
         foreach (Type dialog in Dialogs)
         {
             GameObject go = Blank("DialogUI/" + dialog.Name);

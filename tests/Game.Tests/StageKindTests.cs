@@ -65,7 +65,7 @@ namespace Game.Tests
             {
                 Transform list = GameObject.Find("StageContent").transform;
                 Button entry = null;
-                Assert.True(Engine.RunUntil(() => (entry = list.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>().text == item)) != null, 60), "no entry " + item);
+                Assert.True(Engine.RunUntil(() => (entry = list.gameObject.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>().text == item)) != null, 60), "no entry " + item);
                 entry.onClick.Invoke();
             }
             Assert.True(Engine.RunUntil(() => GemBoard.GetInstance().GetComponent<CanvasGroup>().alpha == 0f, 60));
@@ -126,7 +126,7 @@ namespace Game.Tests
             Assert.True(Time.time - shown >= 1f);
             Assert.True(Has(0, 0, "runner"));
             Transform summoned = GameObject.Find("GameWorld/GemBoard/SummonRoot/#PHASE#ENEMY#turret").transform;
-            Assert.Equal("AttachObject", summoned.tag);
+            Assert.Equal("AttachObject", summoned.gameObject.tag);
             Assert.NotNull(summoned.Find("SKIN#turret"));
             // AbAbilityAssign has the runner cast AbFollow: it walks to (2,0), each cell it enters touched
             // (TriggerOnTouchGrid flags the cell), then casts AcWin.
