@@ -35,6 +35,30 @@ namespace Game.Tests
             Engine.Frame();
         }
 
+        /// <summary>Starts the level and closes the objective dialog; the player's turn waits for a gem.</summary>
+        public static void Start(string pack = null, string path = "", SaveData save = null)
+        {
+            Load(pack, path, save);
+            Click("DialogUI/ObjectiveDialog/NextButton");
+            Ready();
+        }
+
+        /// <summary>Runs until a wave built anew is filled and its first turn waits for the player.</summary>
+        public static void Ready()
+        {
+            Assert.True(Engine.RunUntil(() => GemBoard.GetInstance().GetComponent<CanvasGroup>().alpha == 1f, 1200));
+            Engine.Run(120);
+        }
+
+        /// <summary>Runs until the given round's player turn waits for the player.</summary>
+        public static void Round(int round)
+        {
+            Assert.True(Engine.RunUntil(() => GameObject.Find("RoundMessage").GetComponent<GalriVo.Utility.LocaleText>().parameters[0] == round.ToString(), 3000));
+            Engine.Run(60);
+        }
+
+        public static void Press(string name) { GameObject.Find(name).GetComponent<Button>().onClick.Invoke(); }
+
         /// <summary>Presses a button once it is shown (a dialog's after its opening animation).</summary>
         public static void Click(string path)
         {

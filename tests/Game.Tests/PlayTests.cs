@@ -15,20 +15,6 @@ namespace Game.Tests
 
         static string LastAbility() { return GameObject.Find("LastAbilityID").GetComponent<Text>().text; }
 
-        /// <summary>Runs until the given round's player turn waits for the player.</summary>
-        static void Round(int round)
-        {
-            Assert.True(Engine.RunUntil(() => GameObject.Find("RoundMessage").GetComponent<GalriVo.Utility.LocaleText>().parameters[0] == round.ToString(), 3000));
-            Engine.Run(60);
-        }
-
-        /// <summary>Runs until a wave built anew is filled and its first turn waits for the player.</summary>
-        static void Ready()
-        {
-            Assert.True(Engine.RunUntil(() => GemBoard.GetInstance().GetComponent<CanvasGroup>().alpha == 1f, 1200));
-            Engine.Run(120);
-        }
-
         static int Count(string flag) { return GemBoard.GetInstance().gems.Count(g => g.GetComponent<GameFlags>().HasFlag(flag)); }
 
         static SaveData At(string pack, string folder, string level)
@@ -38,22 +24,12 @@ namespace Game.Tests
             return save;
         }
 
-        static void Press(string name) { GameObject.Find(name).GetComponent<Button>().onClick.Invoke(); }
-
         static void Home() { Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "FE_HomeView", 1200)); }
-
-        /// <summary>Starts the level and closes the objective dialog; the player's turn waits for a gem.</summary>
-        static void Start(string pack = null, string path = "", SaveData save = null)
-        {
-            GameScene.Load(pack, path, save);
-            GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
-            Ready();
-        }
 
         [Fact]
         public void DraggingAGemIntoThreeInARowDestroysThemRefillsAndCountsTowardTheClearCondition()
         {
-            Start();
+            GameScene.Start();
             Assert.Equal("Stages/Story1Level/Story1_01.json", StageManager.GetInstance().CurrentPath.Value);
             GameObject[] reds = { GameScene.Gem(0, 0), GameScene.Gem(1, 0), GameScene.Gem(3, 0) };
             Assert.Equal("0/6", Condition("Success"));
@@ -69,13 +45,13 @@ namespace Game.Tests
         [Fact]
         public void ThePlayerAbilityChargesFromGemsOfItsColourAndItsCastChangesTheBoard()
         {
-            Start();
+            GameScene.Start();
             Image button = GameObject.Find("PlayerAbilityButton").GetComponent<Image>();
             Assert.Equal(Color.gray, button.color);
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
             Assert.True(Engine.RunUntil(() => button.color == Color.white, 300));
             Assert.Equal("3/3", GameObject.Find("PlayerAbilityResProgress").GetComponent<TextMeshProUGUI>().text);
-            Round(2);
+            GameScene.Round(2);
             int reds = Count("red"), blues = Count("blue");
 
             GameScene.Click("PlayerAbilityButton");
@@ -90,22 +66,22 @@ namespace Game.Tests
         [Fact]
         public void TheEnemyAbilityFiresWhenItsCooldownReachesZero()
         {
-            Start();
+            GameScene.Start();
             Text turns = GameObject.Find("EnemyAbilityTurnProgress").GetComponentInChildren<Text>();
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
-            Round(2);
+            GameScene.Round(2);
             Assert.NotEqual("2", LastAbility());
             Assert.Equal(1f, GameObject.Find("EnemyAbilityProgress").GetComponent<CanvasGroup>().alpha);
 
             GameScene.Drag(GameScene.Gem(0, 5), GameScene.Gem(0, 4));
-            Round(3);
+            GameScene.Round(3);
             Assert.Equal("2", LastAbility());
         }
     
         [Fact]
         public void AMeteorSlidesTowardTheNearestGapBesideWhereItLands()
         {
-            Start("story_pack_002");
+            GameScene.Start("story_pack_002");
             Engine.Run(120);
             GemGrid meteor = GemBoard.GetInstance().gems.Single(g => g.GetComponent<GemBase>().flags.Contains("meteor")).GetComponent<GemGrid>();
             Assert.Equal("5,3", meteor.colIndex + "," + meteor.rowIndex);
@@ -116,7 +92,7 @@ namespace Game.Tests
         public void TriggersAndAbilitiesMarkPiecesTheQtyConditionWinsAndTheStoryMovesToTheNextStage()
         {
             SaveData save = At("story_pack_001", "Story1Level", "Story1_02");
-            Start("story_pack_001", "", save);
+            GameScene.Start("story_pack_001", "", save);
             Assert.Equal("Stages/Story1Level/Story1_02.json", StageManager.GetInstance().CurrentPath.Value);
             Assert.Contains(GemBoard.GetInstance().GetGems(4, 4), g => g.GetComponent<GemBoss>() != null);
             Assert.NotNull(GameScene.Gem(5, 5).GetComponent<GemDummy>());
@@ -141,7 +117,7 @@ namespace Game.Tests
         [Fact]
         public void APieceCountdownHurtsThePlayerUntilTheHPConditionLosesAndAnAbilityCastsOncePerWave()
         {
-            Start("story_pack_001", "", At("story_pack_001", "Story1Level", "Story1_02"));
+            GameScene.Start("story_pack_001", "", At("story_pack_001", "Story1Level", "Story1_02"));
             GameHP hp = GameObject.Find("GameWorld/Player").GetComponent<GameHP>();
             Transform portrait = GameObject.Find("Player1").transform;
             float x = portrait.localPosition.x, shake = 0;
@@ -152,12 +128,12 @@ namespace Game.Tests
             for (int i = 0; i < 20; i++) { Engine.Frame(); shake = Mathf.Max(shake, Mathf.Abs(portrait.localPosition.x - x)); }
             Assert.Equal(1, hp.hp.Value);
             Assert.True(shake > 2, "the hurt portrait shakes by " + shake);
-            Round(2);
+            GameScene.Round(2);
             Assert.Equal(1, Count("marked"));
 
             GameScene.Drag(GameScene.Gem(0, 1), GameScene.Gem(0, 2));
             GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
-            Ready();
+            GameScene.Ready();
             Assert.Equal(2, GameObject.Find("GameWorld/Player").GetComponent<GameHP>().hp.Value);
             Assert.Equal(1, Count("marked"));
             Assert.Equal(2, GameObject.Find("UI/WaveFailureCondition").transform.childCount);
@@ -167,7 +143,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog") != null, 600));
             Assert.False(GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null);
             GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
-            Ready();
+            GameScene.Ready();
             GameObject.Find("LoseButton").GetComponent<Button>().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null, 600));
         }
@@ -175,12 +151,12 @@ namespace Game.Tests
         [Fact]
         public void TheSettingsDialogsRetryAndQuitReachTheLevelAsRetryAndExit()
         {
-            Start(null, "", new SaveData { IsPassTutorial = true });
+            GameScene.Start(null, "", new SaveData { IsPassTutorial = true });
             GameObject gem = GameScene.Gem(2, 0);
             GameScene.Click("SettingButton");
             GameScene.Click("DialogUI/SettingDialog/ReplayButton");
             GameScene.Click("DialogUI/ConfirmCancelDialog/m_ConfirmButton");
-            Ready();
+            GameScene.Ready();
             Assert.True(gem == null);
             Assert.Equal(36, GemBoard.GetInstance().gems.Count);
             Assert.Contains(Log, l => l.Contains("Wave.Retry"));
@@ -196,7 +172,7 @@ namespace Game.Tests
         public void TheDevelopmentMenusLocaleSwitchNextWaveAndWinClearTheStageInTheSaveWithItsAchievementAndMoveToTheNextStage()
         {
             SaveData save = new SaveData();
-            Start("story_pack_001", "", save);
+            GameScene.Start("story_pack_001", "", save);
             Text wave = GameObject.Find("WaveMessage").GetComponent<Text>();
             Assert.Equal("Wave 1", wave.text);
             Dropdown locales = GameObject.Find("LocaleList").GetComponent<Dropdown>();
@@ -205,12 +181,12 @@ namespace Game.Tests
             Engine.Frame();
             Assert.Equal("fr", GalriVo.Utility.LocaleTable.GetInstance().code);
             Assert.Equal("Vague 1", wave.text);
-            Press("NextWaveButton");
-            Ready();
+            GameScene.Press("NextWaveButton");
+            GameScene.Ready();
             Assert.Equal(1, GemBoard.GetInstance().currentWaveIndex.Value);
             Assert.Equal("0/5", Condition("Success"));
 
-            Press("WinButton");
+            GameScene.Press("WinButton");
             GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
             Assert.True(Engine.RunUntil(() => StageManager.GetInstance().CurrentPath.Value == "Stages/Story1Level/Story1_02.json", 600));
             Assert.Equal(new[] { "Story1_01" }, save.GetProgress("story_pack_001").clearLevels);
@@ -220,7 +196,7 @@ namespace Game.Tests
             Assert.True(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[0]));
             Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
             GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
-            Ready();
+            GameScene.Ready();
             Assert.Equal("1/3", Condition("Success"));
         }
 
@@ -240,10 +216,10 @@ namespace Game.Tests
         {
             UnityEngine.Purchasing.StoreLedger.Record("story_pack_002");
             SaveData save = At("story_pack_002", "Story2Level", "Story2_02");
-            Start("story_pack_002", "", save);
+            GameScene.Start("story_pack_002", "", save);
             GameScene.Drag(GameScene.Gem(0, 1), GameScene.Gem(0, 2));
             GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
-            Ready();
+            GameScene.Ready();
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
             GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
             Home();
@@ -254,14 +230,14 @@ namespace Game.Tests
         public void ALevelEnteredDirectlyKeepsTheStoryProgressOffersNoSkipAndQuitsToTheAchievementPage()
         {
             SaveData save = At("story_pack_001", "Story1Level", "Story1_01");
-            Start("story_pack_001", "Stages/Story1Level/Story1_02", save);
+            GameScene.Start("story_pack_001", "Stages/Story1Level/Story1_02", save);
             Assert.Equal("Stages/Story1Level/Story1_02.json", StageManager.GetInstance().CurrentPath.Value);
             for (int loss = 1; loss <= 3; loss++)
             {
-                Press("LoseButton");
+                GameScene.Press("LoseButton");
                 Assert.True(Engine.RunUntil(() => GameObject.Find("DialogUI/DefeatedDialog") != null, 600));
                 Assert.False(GameObject.Find("DialogUI/DefeatedDialog/m_SkipButton") != null);
-                if (loss < 3) { GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton"); Ready(); }
+                if (loss < 3) { GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton"); GameScene.Ready(); }
             }
             GameScene.Click("DialogUI/DefeatedDialog/m_QuitButton");
             Home();

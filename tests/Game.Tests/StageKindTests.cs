@@ -12,20 +12,6 @@ namespace Game.Tests
     /// attribute the test stage names does its part (its waves 1, 2 and 3); the eliminate and keep-gem achievements.</summary>
     public class StageKindTests : EngineTest
     {
-        static void Ready()
-        {
-            Assert.True(Engine.RunUntil(() => GemBoard.GetInstance().GetComponent<CanvasGroup>().alpha == 1f, 1200));
-            Engine.Run(120);
-        }
-
-        static void Round(int round)
-        {
-            Assert.True(Engine.RunUntil(() => GameObject.Find("RoundMessage").GetComponent<GalriVo.Utility.LocaleText>().parameters[0] == round.ToString(), 3000));
-            Engine.Run(60);
-        }
-
-        static void Press(string name) { GameObject.Find(name).GetComponent<Button>().onClick.Invoke(); }
-
         static GameObject Hint(string name) { return GameObject.Find("HintUI/HINT#" + name); }
 
         /// <summary>The names of the hints shown, in order.</summary>
@@ -58,9 +44,7 @@ namespace Game.Tests
         /// browser (from the stage's folder up to the stage folders, the Test folder, the stage, the wave).</summary>
         static void TestStage(int wave, SaveData save = null)
         {
-            GameScene.Load(null, "", save);
-            GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
-            Ready();
+            GameScene.Start(null, "", save);
             foreach (string item in new[] { "..", "Test", "john-test", "Wave:" + wave })
             {
                 Transform list = GameObject.Find("StageContent").transform;
@@ -70,7 +54,7 @@ namespace Game.Tests
             }
             Assert.True(Engine.RunUntil(() => GemBoard.GetInstance().GetComponent<CanvasGroup>().alpha == 0f, 60));
             if (wave == 1) GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
-            Ready();
+            GameScene.Ready();
             Assert.Equal("Stages/Test/john-test.json", StageManager.GetInstance().CurrentPath.Value);
         }
 
@@ -87,7 +71,7 @@ namespace Game.Tests
             GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
             Assert.False(skip.activeSelf);
             Assert.Equal("id_sde_sample_narration", SdeScene.Find("Resources").transform.Find("global-dialog-box/text").GetComponent<Text>().text);
-            Ready();
+            GameScene.Ready();
 
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
             GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
@@ -109,7 +93,7 @@ namespace Game.Tests
         {
             TestStage(1);
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
-            Round(2);
+            GameScene.Round(2);
             Image enemy = GameObject.Find("Enemy1").GetComponent<Image>();
             Assert.False(Has(0, 0, "runner"));
 
@@ -144,13 +128,13 @@ namespace Game.Tests
             Assert.Equal("story", Hints());
 
             GameScene.Drag(GameScene.Gem(0, 5), GameScene.Gem(1, 5));
-            Round(2);
+            GameScene.Round(2);
             Assert.Equal("enemy filled neutral nomatch story", Hints());
 
             // The fuse (TriggerOnDestroy) and two reds match (three reds: TriggerOnTagDestroy); the watcher does not
             // (TriggerOnGemNoMatch); they charge the player's ability (TriggerOnFullCharged at the next turn).
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
-            Round(3);
+            GameScene.Round(3);
             Assert.Equal("charged destroyed enemy filled neutral nomatch story tag unmatched", Hints());
 
             // A gem held across a cell for five seconds (TriggerOnMoveGemTimeout).
@@ -168,10 +152,10 @@ namespace Game.Tests
             GameObject skip = SkipButton();
 
             // TriggerOnButtonClicked counts two clicks; AcDialog runs the script until its skip button is pressed.
-            Press("PlayerAbilityButton");
+            GameScene.Press("PlayerAbilityButton");
             Engine.Run(30);
             Assert.False(skip.activeSelf);
-            Press("PlayerAbilityButton");
+            GameScene.Press("PlayerAbilityButton");
             RunUntil(() => SdeScene.Find("stage/actor/alice") != null);
             Assert.True(skip.activeSelf);
             skip.GetComponent<Button>().onClick.Invoke();
@@ -180,7 +164,7 @@ namespace Game.Tests
             Assert.Null(SdeScene.Find("stage/actor/alice"));
 
             // TriggerOnLose at the first loss; AcPanoply plays the comic scene over the level until it is skipped.
-            Press("LoseButton");
+            GameScene.Press("LoseButton");
             RunUntil(() => skip.activeSelf);
             Assert.True(SceneManager.GetSceneByName("FE_OpeningPanoply").isLoaded);
             Assert.True(GameObject.Find("DialogUI/DefeatedDialog") == null);
@@ -188,10 +172,10 @@ namespace Game.Tests
             GameScene.Click("DialogUI/DefeatedDialog/m_RetryButton");
             Assert.False(SceneManager.GetSceneByName("FE_OpeningPanoply").isLoaded);
             Assert.Contains(Log, l => l.Contains("PlaySound: Stop/ALL"));
-            Ready();
+            GameScene.Ready();
 
             // TriggerOnWaveFinish when the wave is won.
-            Press("WinButton");
+            GameScene.Press("WinButton");
             RunUntil(() => Hint("finish") != null, 60);
         }
 
@@ -212,7 +196,7 @@ namespace Game.Tests
             // The sparkle, the shield and the lamp match: the sparkle and the lamp (its Config/effect.json set) play their
             // match effects, the shield its damaged effect as it takes the match.
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
-            Round(2);
+            GameScene.Round(2);
             Assert.Contains("Sparkle(Clone)", Effects());
             Assert.Contains("ShieldHit(Clone)", Effects());
             Assert.Contains("GemMatch_Destroy(Clone)", Effects());
