@@ -56,16 +56,26 @@ namespace Game.Tests
             Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[0]));
             Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
 
+            Send<IGameStatusAtWaveBeginForStory>();
             Send<IGameStatusAtWaveBegin>();
-            PlayTurns(11, 3);
+            PlayTurns(11, 1);
             GemBoard.GetInstance().NotifyWin();
             Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[0]));
-            Assert.True(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
+            Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
 
+            // A new play of the level: 16 gems in each of its two waves, 32 in all.
+            Send<IGameStatusAtWaveBeginForStory>();
             Send<IGameStatusAtWaveBegin>();
-            PlayTurns(2, 1);
+            PlayTurns(2, 8);
             GemBoard.GetInstance().NotifyWin();
             Assert.True(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[0]));
+            Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
+            GemBoard.GetInstance().currentWaveIndex.Value = 1;
+            Send<IGameStatusAtWaveBeginForStory>();
+            Send<IGameStatusAtWaveBegin>();
+            PlayTurns(2, 8);
+            GemBoard.GetInstance().NotifyWin();
+            Assert.True(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
 
             int unlocked, amount;
             LevelAndAchievementSystem.Instance.TryGetAchievementAmountByStoryPackName("Story1Level", out unlocked, out amount);

@@ -235,6 +235,7 @@ namespace Game.Tests
             Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[0]));
             Assert.False(LevelAndAchievementSystem.Instance.GetAchievementStatus(details[1]));
 
+            ((IGameStatusAtWaveBeginForStory)controller).Trigger().Subscribe();
             ((IGameStatusAtWaveBegin)controller).Trigger().Subscribe();
             destroy("bomb");
             destroy("blue");

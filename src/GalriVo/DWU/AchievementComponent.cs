@@ -7,7 +7,8 @@ namespace GalriVo.DWU
     /// <summary>
     /// One level achievement during play: InGameAchievementController forwards the board's events
     /// and calls OnComplete when the wave is won; the achievement is recorded as unlocked only if
-    /// its condition held. Init starts the count afresh.
+    /// its condition held. Init takes the detail at every wave begin and keeps the count, so it
+    /// carries across the level's waves.
     /// </summary>
     public abstract class AchievementComponent : MonoBehaviour
     {
@@ -17,7 +18,6 @@ namespace GalriVo.DWU
         public virtual void Init(AchievementDetail detail)
         {
             m_Detail = detail;
-            m_Count = 0;
         }
 
         public virtual void OnGemMatch(OneMatchData data) { }
