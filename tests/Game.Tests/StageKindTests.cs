@@ -174,9 +174,11 @@ namespace Game.Tests
             Assert.Contains(Log, l => l.Contains("PlaySound: Stop/ALL"));
             GameScene.Ready();
 
-            // TriggerOnWaveFinish when the wave is won.
+            // TriggerOnWin and TriggerOnWaveFinish when the wave is won, TriggerOnWaveFinishForStory as it finishes.
             GameScene.Press("WinButton");
-            RunUntil(() => Hint("finish") != null, 60);
+            RunUntil(() => Hint("storyfinish") != null, 120);
+            Assert.NotNull(Hint("won"));
+            Assert.NotNull(Hint("finish"));
         }
 
         [Fact]
@@ -184,6 +186,7 @@ namespace Game.Tests
         {
             TestStage(3);
             Assert.Equal("skin", GameScene.Gem(3, 2).transform.Find("SKIN#skin").GetComponent<Image>().sprite.name);
+            Assert.NotNull(GameScene.Gem(3, 2).GetComponent<GameColors>());
             GameObject lamp = GameScene.Gem(3, 0), shield = GameScene.Gem(1, 0);
             Assert.NotNull(lamp.GetComponent<GameCastEffect>());
             Assert.NotNull(lamp.GetComponent<GameDamagedEffect>());
@@ -194,8 +197,13 @@ namespace Game.Tests
             Assert.Null(Hint("second"));
 
             // The sparkle, the shield and the lamp match: the sparkle and the lamp (its Config/effect.json set) play their
-            // match effects, the shield its damaged effect as it takes the match.
+            // match effects, the shield its damaged effect as it takes the match, and the enemy's (GemDamagedToCharacter).
+            Image enemy = GameObject.Find("Enemy1").GetComponent<Image>();
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
+            RunUntil(() => enemy.color == Color.red, 60);
+            // The boss answers the third neutral phase (GameNeutralPhase): the second's hint finds it unmoved.
+            RunUntil(() => Hint("neutral") != null);
+            Assert.Equal("4,4", Boss());
             GameScene.Round(2);
             Assert.Contains("Sparkle(Clone)", Effects());
             Assert.Contains("ShieldHit(Clone)", Effects());
