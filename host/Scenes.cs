@@ -80,8 +80,8 @@ public static class Scenes
 
     /// <summary>The visual-novel stage that NVRunner, AcDialog and the console's play-so look up: SDECanvas/SDERoot
     /// with the stage layers, the dialog box and the speech bubble, OverlayUI's skip button (hidden until a script
-    /// runs) and the "NVRunner" object. Blank-backed, so the components' serialized references are filled as Unity
-    /// fills empty ones.</summary>
+    /// runs) and the "NVRunner" object, which looks its text up through an InfinityLocalizer. Blank-backed, so the
+    /// components' serialized references are filled as Unity fills empty ones.</summary>
     public static void Stage()
     {
         Transform root = Blank("SDECanvas").transform.Find("SDERoot");
@@ -91,7 +91,9 @@ public static class Scenes
         Root("global-dialog-box", root.Find("Resources")).AddComponent<GlobalDialogBox>();
         Root("global-speech-bubble", root.Find("Resources")).AddComponent<GlobalSpeechBubble>();
         Blank("OverlayUI/SkipButton").AddComponent<Button>().gameObject.SetActive(false);
-        Blank("NVRunner").AddComponent<NVRunner>();
+        NVRunner runner = Blank("NVRunner").AddComponent<NVRunner>();
+        runner.localizer = runner.gameObject.AddComponent<InfinityLocalizer>();
+        runner.UseLocalizer = true;
     }
 
     /// <summary>The home view: FE_Manager's object with what the editor joins in it, then the EventSystem. The scroll

@@ -70,7 +70,7 @@ namespace Game.Tests
             Assert.True(GameObject.Find("DialogUI/ObjectiveDialog") == null);
             GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
             Assert.False(skip.activeSelf);
-            Assert.Equal("id_sde_sample_narration", SdeScene.Find("Resources").transform.Find("global-dialog-box/text").GetComponent<Text>().text);
+            Assert.Equal("And so the story begins.", SdeScene.Find("Resources").transform.Find("global-dialog-box/text").GetComponent<Text>().text);
             GameScene.Ready();
 
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));

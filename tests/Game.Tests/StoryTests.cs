@@ -44,10 +44,10 @@ namespace Game.Tests
             Assert.Equal(Color.grey, SdeScene.Find("stage/actor/alice/Image").GetComponent<Image>().color);
 
             Text subtitle = runner.Subtitler.GetComponentInChildren<Text>(true);
-            RunUntil(() => subtitle.text == "id_sde_sample_subtitle");
+            RunUntil(() => subtitle.text == "Hello there.");
             float shown = Time.time;
             Assert.Null(SdeScene.Find("stage/actor/bob"));
-            Assert.Equal("<color=#000000>id_sde_sample_hello</color>", SdeScene.Find("Resources").transform.Find("global-speech-bubble/text").GetComponent<Text>().text);
+            Assert.Equal("<color=#000000>Hello!</color>", SdeScene.Find("Resources").transform.Find("global-speech-bubble/text").GetComponent<Text>().text);
             // Moved to the custom point: half the stage's width and a quarter of its height from its bottom-left.
             Assert.Equal(new Vector3(0, -125, 1), SdeScene.Find("stage/actor/alice").transform.localPosition);
 
@@ -56,7 +56,7 @@ namespace Game.Tests
             Assert.True(Time.time - shown >= 1f);
             Assert.Equal("id_sde_sample_narrator", box.transform.Find("talkerName").GetComponent<Text>().text);
             RunUntil(() => done);
-            Assert.Equal("id_sde_sample_narration", box.transform.Find("text").GetComponent<Text>().text);
+            Assert.Equal("And so the story begins.", box.transform.Find("text").GetComponent<Text>().text);
             Assert.False(box.activeSelf);
             Assert.False(skip.activeSelf);
             Engine.Frame();
