@@ -99,7 +99,8 @@ public static class Scenes
     /// <summary>The home view: FE_Manager's object with what the editor joins in it, then the EventSystem. The scroll
     /// snap on m_ScrollParent pages m_ScrollContent (the covers), carries FE_StoryPacks and calls selectStory on a page
     /// change; the level-select page has three level rows, each pressed through its button; the download modal holds
-    /// the debug buttons it hides. FE_Manager wakes once this is joined.</summary>
+    /// the debug buttons it hides; the detail view's achievement template has its description text and status image.
+    /// FE_Manager wakes once this is joined.</summary>
     public static void HomeView()
     {
         GameObject home = Blank("FE_Manager");
@@ -120,6 +121,9 @@ public static class Scenes
             rows.Add(row);
         }
         Set(page.GetComponent<LevelAchievementManager>(), "m_LevelItemList", rows);
+        AchievementItem template = page.Find("m_AchievementDetailView/m_AchievementItemTemplate").GetComponent<AchievementItem>();
+        Set(template, "m_AchievementDesText", template.transform.Find("m_AchievementDesText").gameObject.AddComponent<Text>());
+        Set(template, "m_AchievementImage", template.transform.Find("m_AchievementImage").gameObject.AddComponent<Image>());
         Transform modal = home.transform.Find("m_DownloadModal");
         modal.gameObject.AddComponent<FE_DownloadModal>();
         modal.Find("FE_ButtonCancel");

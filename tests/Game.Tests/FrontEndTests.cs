@@ -324,6 +324,7 @@ namespace Game.Tests
 
             Active(Page + "LevelItem2").GetComponent<Button>().onClick.Invoke();
             Assert.Equal("Defuse the bomb.", view.transform.Find("m_LevelDescription").GetComponent<Text>().text);
+            Assert.Equal("Win without losing a marked gem", items.GetChild(1).GetComponentInChildren<Text>().text);
             view.OnClickeEnterLevel();
             RunUntil(() => Scenes.Contains("Story1"));
             Assert.True(StageManager.GetInstance().IsDirectMode());
