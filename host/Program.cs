@@ -1,6 +1,7 @@
 // Does Unity's part for the game's scripts and no more: registers which of the game's components each scene starts
-// (and, in Scenes.cs, what the home view's and a level's scenes hold), loads FE_LoadingScreen, runs frames and feeds
-// the input lines read from stdin to the engine stand-in.
+// (and, in Scenes.cs, what the home view's, a level's and the visual-novel test scene hold), loads FE_LoadingScreen (or
+// the scene its first argument names, as a developer opens one in the editor), runs frames and feeds the input lines
+// read from stdin to the engine stand-in.
 //   frames N                    run N frames (60 a second)
 //   click <object path>         press that Button (its onClick, if it is interactable)
 //   call <object path> <method> [arg]   SendMessage, standing in for a handler wired in the editor
@@ -21,10 +22,10 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    static int Main()
+    static int Main(string[] args)
     {
         RegisterScenes();
-        UnityEngine.SceneManagement.SceneManager.LoadScene("FE_LoadingScreen");
+        UnityEngine.SceneManagement.SceneManager.LoadScene(args.Length > 0 ? args[0] : "FE_LoadingScreen");
         Engine.Frame();
         string line;
         while (!Application.quitRequested && (line = Console.ReadLine()) != null)
@@ -58,6 +59,7 @@ public static class Program
         Engine.RegisterScene("FE_HomeView", Scenes.HomeView);
         Engine.RegisterScene("FE_GameLoadingScreen", typeof(FE_GameLoader));
         Engine.RegisterScene("SeedPanoPlayer", typeof(PanoPlayer));
+        Engine.RegisterScene("SDEInfinity", Scenes.VisualNovel);
         string packs = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "storypacks.json"));
         foreach (string scene in StartScenes(JToken.Parse(packs)))
             Engine.RegisterScene(scene, Scenes.Level);

@@ -96,6 +96,17 @@ public static class Scenes
         runner.UseLocalizer = true;
     }
 
+    /// <summary>The visual-novel test scene: the stage, and SDEInfinity's object whose editor-set fields hold the sample
+    /// script (its resource path and the resource) and its browser view; no GameWorld.</summary>
+    public static void VisualNovel()
+    {
+        Stage();
+        SDEInfinity infinity = new GameObject("SDEInfinity").AddComponent<SDEInfinity>();
+        infinity.testConvoPath = "Data/InGameSDE/conversations/story_pack_001/sample";
+        infinity.testConvo = Resources.Load<GameObject>(infinity.testConvoPath);
+        Set(infinity, "browserView", Plain(infinity.gameObject, "browserView"));
+    }
+
     /// <summary>The home view: FE_Manager's object with what the editor joins in it, then the EventSystem. The scroll
     /// snap on m_ScrollParent pages m_ScrollContent (the covers), carries FE_StoryPacks and calls selectStory on a page
     /// change; the level-select page has three level rows, each pressed through its button; the download modal holds

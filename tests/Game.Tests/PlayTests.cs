@@ -43,6 +43,24 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void ALevelSceneOpenedDirectlyPlaysTheDevelopmentStageAndRecordsNoAchievement()
+        {
+            Program.RegisterScenes();
+            SceneManager.LoadScene("Story1");
+            GameScene.Click("DialogUI/ObjectiveDialog/NextButton");
+            GameScene.Ready();
+            Assert.Equal("Stages/Story1Level/Story1_01.json", StageManager.GetInstance().CurrentPath.Value);
+
+            GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
+            GameScene.Press("WinButton");
+            GameScene.Ready();
+            GameScene.Press("WinButton");
+            GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
+            Assert.True(Engine.RunUntil(() => StageManager.GetInstance().CurrentPath.Value == "Stages/Story1Level/Story1_02.json", 600));
+            Assert.DoesNotContain(true, Main.ActiveSave.AchievementStatus.Values);
+        }
+
+        [Fact]
         public void ThePlayerAbilityChargesFromGemsOfItsColourAndItsCastChangesTheBoard()
         {
             GameScene.Start();

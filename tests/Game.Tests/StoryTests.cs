@@ -63,6 +63,21 @@ namespace Game.Tests
             Assert.Equal(0, SdeScene.Find("stage/actor").transform.childCount);
         }
 
+        [Fact]
+        public void TheVisualNovelTestSceneRunsTheSampleScriptFromItsPathToItsEnd()
+        {
+            Program.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("SDEInfinity");
+            RunUntil(() => ValvaRel.NVRunner.Instance != null);
+
+            GameObject.Find("SDEInfinity").SendMessage("OnRunGOAtPathClicked");
+            Assert.NotNull(GameObject.Find("sample__running"));
+            Text bubble = SdeScene.Find("Resources").transform.Find("global-speech-bubble/text").GetComponent<Text>();
+            RunUntil(() => bubble.text == "<color=#000000>Hello!</color>");
+            RunUntil(() => GameObject.Find("sample__running") == null);
+            Assert.Contains("Log: Fabric event PlaySound: Stop/ALL", Log);
+        }
+
         /// <summary>A comic scene's objects: four steps of panels, the Panoply controller and the Tardis driving it.</summary>
         Tardis Comic(System.Action<Tardis> settings)
         {
