@@ -80,8 +80,8 @@ public static class Scenes
 
     /// <summary>The visual-novel stage that NVRunner, AcDialog and the console's play-so look up: SDECanvas/SDERoot
     /// with the stage layers, the dialog box and the speech bubble, OverlayUI's skip button (hidden until a script
-    /// runs) and the "NVRunner" object. Blank-backed, so the components' serialized references are filled as Unity
-    /// fills empty ones.</summary>
+    /// runs) and the "NVRunner" object, which looks its text up through an InfinityLocalizer. Blank-backed, so the
+    /// components' serialized references are filled as Unity fills empty ones.</summary>
     public static void Stage()
     {
         Transform root = Blank("SDECanvas").transform.Find("SDERoot");
@@ -91,13 +91,27 @@ public static class Scenes
         Root("global-dialog-box", root.Find("Resources")).AddComponent<GlobalDialogBox>();
         Root("global-speech-bubble", root.Find("Resources")).AddComponent<GlobalSpeechBubble>();
         Blank("OverlayUI/SkipButton").AddComponent<Button>().gameObject.SetActive(false);
-        Blank("NVRunner").AddComponent<NVRunner>();
+        NVRunner runner = Blank("NVRunner").AddComponent<NVRunner>();
+        runner.localizer = runner.gameObject.AddComponent<InfinityLocalizer>();
+        runner.UseLocalizer = true;
+    }
+
+    /// <summary>The visual-novel test scene: the stage, and SDEInfinity's object whose editor-set fields hold the sample
+    /// script (its resource path and the resource) and its browser view; no GameWorld.</summary>
+    public static void VisualNovel()
+    {
+        Stage();
+        SDEInfinity infinity = new GameObject("SDEInfinity").AddComponent<SDEInfinity>();
+        infinity.testConvoPath = "Data/InGameSDE/conversations/story_pack_001/sample";
+        infinity.testConvo = Resources.Load<GameObject>(infinity.testConvoPath);
+        Set(infinity, "browserView", Plain(infinity.gameObject, "browserView"));
     }
 
     /// <summary>The home view: FE_Manager's object with what the editor joins in it, then the EventSystem. The scroll
     /// snap on m_ScrollParent pages m_ScrollContent (the covers), carries FE_StoryPacks and calls selectStory on a page
     /// change; the level-select page has three level rows, each pressed through its button; the download modal holds
-    /// the debug buttons it hides. FE_Manager wakes once this is joined.</summary>
+    /// the debug buttons it hides; the detail view's achievement template has its description text and status image.
+    /// FE_Manager wakes once this is joined.</summary>
     public static void HomeView()
     {
         GameObject home = Blank("FE_Manager");
@@ -118,6 +132,9 @@ public static class Scenes
             rows.Add(row);
         }
         Set(page.GetComponent<LevelAchievementManager>(), "m_LevelItemList", rows);
+        AchievementItem template = page.Find("m_AchievementDetailView/m_AchievementItemTemplate").GetComponent<AchievementItem>();
+        Set(template, "m_AchievementDesText", template.transform.Find("m_AchievementDesText").gameObject.AddComponent<Text>());
+        Set(template, "m_AchievementImage", template.transform.Find("m_AchievementImage").gameObject.AddComponent<Image>());
         Transform modal = home.transform.Find("m_DownloadModal");
         modal.gameObject.AddComponent<FE_DownloadModal>();
         modal.Find("FE_ButtonCancel");
