@@ -26,7 +26,7 @@ public class FE_MouseEffects : MonoBehaviour
             return;
         
         // take note of what the scale of the button is so that we can reset it.
-        _originalScale = transform.localScale;
+        _originalScale = button.transform.localScale;
 
         var btnComponent = button.GetComponent<Button>();
 

@@ -26,9 +26,14 @@ namespace Game.Tests
                 button.SetActive(false);
                 typeof(FE_ButtonAudioTrigger).GetField("OnClickUIEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .SetValue(button.AddComponent<FE_ButtonAudioTrigger>(), "buttonClick");
+                // On a holder, as the effect may sit; the button keeps its own scale.
+                button.transform.localScale = new Vector3(0.5f, 0.5f, 1f);
+                GameObject holder = new GameObject("Holder");
+                holder.SetActive(false);
                 typeof(FE_MouseEffects).GetField("button", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(button.AddComponent<FE_MouseEffects>(), button);
+                    .SetValue(holder.AddComponent<FE_MouseEffects>(), button);
                 button.SetActive(true);
+                holder.SetActive(true);
                 Engine.Frame();
 
                 Vector2 centre = button.transform.position;
@@ -43,7 +48,7 @@ namespace Game.Tests
 
                 Input.QueuePointer(centre + new Vector2(0, 200), false);
                 Engine.Run(30);
-                Assert.Equal(1f, button.transform.localScale.x, 3);
+                Assert.Equal(0.5f, button.transform.localScale.x, 3);
             }
             finally { Application.platform = platform; }
         }

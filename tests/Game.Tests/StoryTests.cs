@@ -54,7 +54,7 @@ namespace Game.Tests
             GameObject box = null;
             RunUntil(() => (box = SdeScene.Find("Resources/global-dialog-box")) != null);
             Assert.True(Time.time - shown >= 1f);
-            Assert.Equal("id_sde_sample_narrator", box.transform.Find("talkerName").GetComponent<Text>().text);
+            Assert.Equal("Narrator", box.transform.Find("talkerName").GetComponent<Text>().text);
             RunUntil(() => done);
             Assert.Equal("And so the story begins.", box.transform.Find("text").GetComponent<Text>().text);
             Assert.False(box.activeSelf);
