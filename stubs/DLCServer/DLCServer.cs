@@ -1,7 +1,7 @@
 // Stand-in for the DLC server (https://dlc-server.example, and http://localhost:8000 for the localhost downloader):
 // a small HTTP server on 127.0.0.1, started by a test or the host with a folder and a port (stand-in-only API); the
 // engine's host map (UnityEngine.HostMap.Set or UNITY_HOST_MAP) sends the game's requests to it.
-//   POST /token    body {"receipt":...,...} -> {"ok":true,"token":"..."} only for a receipt the billing stand-in
+//   POST /token    JSON body {"receipt":...,...} -> {"ok":true,"token":"..."} only for a receipt the billing stand-in
 //                  issued (StoreLedger.IsIssued), else {"ok":false}
 //   GET  /download?token=<t>&file=<f> -> the file <f> from the folder: 403 for an unknown token, 404 for no such file
 using System;
@@ -70,6 +70,7 @@ namespace StandIn
             if (request.HttpMethod == "POST" && path == "/token")
             {
                 string receipt = null;
+                if (request.ContentType != null && request.ContentType.StartsWith("application/json"))
                 try
                 {
                     using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))

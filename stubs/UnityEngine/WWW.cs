@@ -112,7 +112,8 @@ namespace UnityEngine
     public class WWWForm
     {
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
-        public Dictionary<string, string> headers { get { return m_Headers; } }
+        /// <summary>A new dictionary on each call, as the engine's.</summary>
+        public Dictionary<string, string> headers { get { return new Dictionary<string, string>(m_Headers); } }
         public byte[] data
         {
             get { return new byte[0]; }

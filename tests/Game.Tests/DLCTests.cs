@@ -99,6 +99,30 @@ namespace Game.Tests
             tester.OnDownloadClicked();
             RunUntil(() => status.text != "", 3000);
             Assert.Equal("forbidden", status.text);
+
+            // A purchased pack's receipt, sent as JSON, gets a token.
+            StoreLedger.Record("story_pack_002");
+            Purchaser.CreateGameObject("iap").Subscribe();
+            string token = null;
+            panel.GetComponent<DLCHttpDownloader>().GetToken(new TokenRequest { Receipt = Purchaser.Instance.GetPurchaseDLCReceipt("story_pack_002") })
+                .Subscribe(t => token = t ?? "");
+            RunUntil(() => token != null, 3000);
+            Assert.NotEqual("", token);
+        }
+
+        [Fact]
+        public void AManifestThatFailedToLoadIsReadAgainOnTheNextCheck()
+        {
+            string assets = Application.dataPath;
+            Exception error = null;
+            Application.dataPath = DataDir;
+            m_Downloader.CheckDownloadFinish("story_pack_002").Subscribe(_ => { }, e => error = e);
+            RunUntil(() => error != null);
+            Application.dataPath = assets;
+
+            bool checkedAgain = false;
+            m_Downloader.CheckDownloadFinish("story_pack_002").Subscribe(_ => checkedAgain = true);
+            RunUntil(() => checkedAgain);
         }
     }
 }

@@ -180,8 +180,16 @@ namespace GalriVo.DWU
                 sgc.OpenWithAutomaticConflictResolution(filename, DataSource.ReadCacheOrNetwork, 
                     ConflictResolutionStrategy.UseOriginal, (SavedGameRequestStatus status, ISavedGameMetadata meta) => {
                         UnityEngine.Debug.Log("open read status:" + status.ToString());
+                        if (status != SavedGameRequestStatus.Success) {
+                            observer.OnError(new Exception("open request status error:" + status.ToString()));
+                            return;
+                        }
                         sgc.ReadBinaryData(meta, (SavedGameRequestStatus status2, byte[] bytes) => {
                             UnityEngine.Debug.Log("read binary status:" + status2.ToString());
+                            if (status2 != SavedGameRequestStatus.Success) {
+                                observer.OnError(new Exception("read request status error:" + status2.ToString()));
+                                return;
+                            }
                             observer.OnNext(bytes);
                             observer.OnCompleted();
                         });

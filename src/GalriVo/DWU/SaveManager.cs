@@ -328,6 +328,7 @@ public static class SaveManager
                         Bootstrap.Instance.ResolveLoadConflict(localSD, cloudSD, chosen=>{
                             Debug.Log("resolve chosen:" + chosen.RandHash);
                             Main.ActiveSave = chosen;  
+                            OverwriteCloudSave(chosen);
                             onFinished();
                         });              
                         // Returning here stops onFinished from running twice, since the conflict

@@ -79,8 +79,8 @@ namespace GalriVo.DWU.DLC {
 	/// </summary>
 	public IObservable<string> GetToken(TokenRequest req) {
             Debug.Log("GetToken...");
-            var headers = new WWWForm();
-		    headers.headers["content-type"] = "application/json";
+            var headers = new Dictionary<string, string>();
+		    headers["content-type"] = "application/json";
 		    var json = new Dictionary<string,string>()
 		    {
 				{"receipt", req.Receipt},
@@ -94,7 +94,7 @@ namespace GalriVo.DWU.DLC {
             Debug.Log("j:" + j);
             // The JSON body is encoded as ASCII, so any non-ASCII character in the receipt or
             // other fields becomes '?'.
-            var o = ObservableWWW.Post(Host + "/token" , Encoding.ASCII.GetBytes(j), headers.headers);
+            var o = ObservableWWW.Post(Host + "/token" , Encoding.ASCII.GetBytes(j), headers);
             return o.Select((string s)=> {
                 var token = JsonConvert.DeserializeObject<Dictionary<string, object>>(s);
                 object tokenObj;
@@ -119,7 +119,7 @@ namespace GalriVo.DWU.DLC {
             var req = UnityWebRequest.GetAssetBundle(Host + "/download?token=" + token +"&file="+filename);
             return Observable.ReturnUnit().SelectMany((_)=> {
                 return req.Send().AsAsyncOperationObservable();
-            }).Select((_) => { return req.isDone;}).Select((_)=> {return req.downloadHandler.data;});
+            }).Select((_) => { return req.isDone;}).Select((_)=> {return req.downloadHandler.data;}).Finally(req.Dispose);
         }
 
         /// <summary>

@@ -224,6 +224,7 @@ namespace GalriVo.DWU.DLC
 
 
 						int cnt = 0;
+						fakeSum = 100f;
 						var notifier = new UniRx.ScheduledNotifier<float>();
 						notifier.Subscribe((v) => {
 							cnt++;
@@ -276,8 +277,8 @@ namespace GalriVo.DWU.DLC
 			    req.Store = GetPlatformStore();
 			    req.Version = "v1.00";
 			    req.Receipt = receipt;
-			    var headers = new WWWForm();
-			    headers.headers["content-type"] = "application/json";
+			    var headers = new Dictionary<string, string>();
+			    headers["content-type"] = "application/json";
 			    var json = new Dictionary<string, string>()
 				{
 					{"receipt", req.Receipt},
@@ -291,7 +292,7 @@ namespace GalriVo.DWU.DLC
 				json.Add ("secret", "YOUR_DLC_SECRET");
 
 			    var j = JsonConvert.SerializeObject (json);
-                var o = ObservableWWW.PostWWW ("https://dlc-server.example/token", Encoding.ASCII.GetBytes (j), headers.headers);
+                var o = ObservableWWW.PostWWW ("https://dlc-server.example/token", Encoding.ASCII.GetBytes (j), headers);
 			    return o;
 			}).Select((www) => {
                 var token = JsonConvert.DeserializeObject<Dictionary<string, object>>(www.text);
@@ -334,7 +335,7 @@ namespace GalriVo.DWU.DLC
                 packsInfoSubject = new Subject<Dictionary<string, List<Dictionary<string, string>>>>();
 			string requestURL = GalriVo.Utility.Path.ReadSystem("storypacks_assetbundles.json");
 				// The caching only happens if the returned observable is subscribed; the subject
-				// is cleared after its value is emitted.
+				// is cleared after its value or error is emitted.
 				return ObservableWWW.GetWWW (requestURL)
 				.Select((www) => {
 					var packsInfo = JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, string>>>>(www.text);
@@ -343,6 +344,9 @@ namespace GalriVo.DWU.DLC
 					packsInfoSubject.OnCompleted();
 					packsInfoSubject = null;
 					return packsInfo;
+				}).DoOnError((e) => {
+					packsInfoSubject.OnError(e);
+					packsInfoSubject = null;
 				});
         }
 
