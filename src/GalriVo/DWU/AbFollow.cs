@@ -132,7 +132,7 @@ namespace GalriVo.DWU
                                 {
                                     // The error stops the rest of the chain, the ability cast
                                     // included, and is turned into a normal finish by the Catch
-                                    // below.
+                                    // below, which hides the range indicator.
                                     return Observable.Throw<Unit>(new System.Exception()); // 中断，不再向下执行
                                 }
                             }
@@ -204,6 +204,7 @@ namespace GalriVo.DWU
                 return Observable.Concat(task.ToArray())
                 .LastOrDefault()
                 .Catch((System.Exception _) => {
+                    GemBoard.GetInstance().HideGridIndicator();
                     return Observable.ReturnUnit();
                 })
                 .AsUnitObservable();

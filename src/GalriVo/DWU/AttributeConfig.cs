@@ -27,14 +27,14 @@ namespace GalriVo.DWU
         }
 
         /// <summary>
-        /// Leaves paramValue untouched when the index is out of range or conversion fails, so
-        /// callers should preset a default.
+        /// Leaves paramValue untouched when the index is out of range, the entry is null or
+        /// conversion fails, so callers should preset a default.
         /// </summary>
         public void InitParameter<T>(int paramIndex, ref T paramValue)
         {
-            if (paramIndex < parameters.Count)
+            if (paramIndex < parameters.Count && parameters[paramIndex] != null)
             {
-                // Exact type match is cast directly; a null entry here would throw on GetType.
+                // Exact type match is cast directly.
                 if (typeof(T) == parameters[paramIndex].GetType())
                 {
                     paramValue = (T)parameters[paramIndex];
