@@ -1,6 +1,7 @@
 using System.Linq;
 using GalriVo.DWU;
 using TMPro;
+using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -124,8 +125,11 @@ namespace Game.Tests
             Assert.True(bomb == null);
             Assert.Equal(0, Count("bomb"));
 
+            int completes = 0;
+            ((IGameConditionInterface)GameWorld.GetInstance().WaveSuccessCondition.GetComponent<QtyCondition>()).Complete().Subscribe(_ => completes++);
             GameScene.Drag(GameScene.Gem(2, 0), GameScene.Gem(3, 0));
             GameScene.Click("DialogUI/VictoryDialog/ButtonConfirm");
+            Assert.Equal(1, completes);
             Assert.True(Engine.RunUntil(() => save.GetProgress("story_pack_001").level == "Story1_03", 600));
             Assert.Equal(new[] { "Story1_02" }, save.GetProgress("story_pack_001").clearLevels);
             Assert.Contains("Story1Level/Story1_02", save.ClearLevelList);
@@ -261,6 +265,20 @@ namespace Game.Tests
             Home();
             Assert.True(FrontEnd.DWU.FE_Model.m_FinishedLevel);
             Assert.Equal("Story1_01", save.GetProgress("story_pack_001").level);
+        }
+
+        [Fact]
+        public void AStoryPackWithNoActiveSaveStartsAtItsFirstStage()
+        {
+            Main.ActiveSave = null;
+            bool loaded = false;
+            StoryPackManager.LoadFromFile("storypacks.json").SelectMany(_ =>
+            {
+                StageManager.GetInstance().SetStoryPack(new FrontEnd.DWU.StoryPackItem(0, "story_pack_002", StoryPackManager.GetPack("story_pack_002")));
+                return StageManager.GetInstance().Init();
+            }).Subscribe(_ => loaded = true);
+            Assert.True(Engine.RunUntil(() => loaded, 60));
+            Assert.Equal("Stages/Story2Level/Story2_01", StageManager.GetInstance().CurrentPath.Value);
         }
     }
 }

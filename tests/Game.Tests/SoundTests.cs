@@ -40,7 +40,7 @@ namespace Game.Tests
         {
             PlayingStage("Stages/Story2Level/Story2_01");
             m_Sound.PlayMusicWithCurrentStage();
-            m_Sound.PlayCurrentInGameVO("TurnLimit");
+            Assert.True(m_Sound.PlayCurrentInGameVO("TurnLimit"));
             Assert.Equal("mus/game/story2", Posted()[0]);
             Assert.Contains(Posted()[1], new[] { "vo/game/Story2_01/TurnLimit01", "vo/game/Story2_01/TurnLimit02" });
             Assert.Equal("TurnLimit", m_Sound.playingCurrentVOType);
@@ -52,6 +52,16 @@ namespace Game.Tests
             Assert.Equal("", m_Sound.playingCurrentVOType);
             Assert.True(m_Sound.PlayVO("vo/game/Story2_01/Win01"));
             Assert.Equal(3, Posted().Length);
+        }
+
+        [Fact]
+        public void WithoutAFabricManagerAVoiceLineFailsAndRecordsNoType()
+        {
+            Object.DestroyImmediate(Object.FindObjectOfType<Fabric.FabricManager>().gameObject);
+            PlayingStage("Stages/Story2Level/Story2_01");
+            Assert.False(m_Sound.PlayCurrentInGameVO("TurnLimit"));
+            Assert.Equal("", m_Sound.playingCurrentVOType);
+            Assert.False(m_Sound.PlayVO("vo/game/Story2_01/Win01"));
         }
 
         [Fact]

@@ -215,6 +215,15 @@ namespace Game.Tests
             Assert.Equal(2, Effects().Count(e => e == "CrateBreak(Clone)"));
             Assert.Equal("4,3", Boss());
             Assert.NotNull(Hint("second"));
+
+            // A boss takes an empty area, but no cell held by another piece's dummy.
+            GemBoard board = GemBoard.GetInstance();
+            GemBoss boss = board.gems.Select(g => g.GetComponent<GemBoss>()).Single(b => b != null);
+            foreach (int col in new[] { 0, 1 }) foreach (int row in new[] { 4, 5 }) foreach (GameObject gem in board.GetGems(col, row)) board.RemoveObj(gem);
+            Assert.True(boss.IsValid(0, 4));
+            foreach (GameObject gem in board.GetGems(3, 5)) board.RemoveObj(gem);
+            board.CreateDummyGem(3, 5, new GameObject("other")).Subscribe();
+            Assert.False(boss.IsValid(2, 4));
         }
 
         [Fact]

@@ -116,10 +116,8 @@ namespace GalriVo.DWU
         }
 
         /// <summary>
-        /// Any cell off the board fails the whole area. Otherwise the first occupied cell decides:
-        /// a non-dummy piece or one of this boss's own pieces returns true, and a dummy from
-        /// another piece moves on to the next cell. An area where every cell is empty returns
-        /// false.
+        /// Any cell off the board fails the whole area, and so does a cell held by a dummy of
+        /// another piece. Empty cells, non-dummy pieces and this boss's own pieces are fine.
         /// </summary>
         public bool IsValid(int colIndex, int rowIndex)
         {
@@ -138,15 +136,16 @@ namespace GalriVo.DWU
                     }
                     if (obj.GetComponent<GemDummy>() == null)
                     {
-                        return true;
+                        continue;
                     }
                     else if (IsMine(obj))
                     {
-                        return true;
+                        continue;
                     }
+                    return false;
                 }
             }
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -170,8 +169,8 @@ namespace GalriVo.DWU
         }
 
         /// <summary>
-        /// Drop-in sequence: size the boss, fall from above, shake, then clear every non-dummy
-        /// piece beneath it.
+        /// Drop-in sequence: size the boss, fall from above, shake, then clear every piece
+        /// beneath it that is not its own.
         /// </summary>
         protected IObservable<Unit> SummonGemBoss()
         {
@@ -217,7 +216,7 @@ namespace GalriVo.DWU
                             foreach (GameObject obj in objs)
                             {
                                 // The boss and the dummies that stand for it are kept.
-                                if (obj == gameObject || obj.GetComponent<GemDummy>() != null)
+                                if (IsMine(obj))
                                 {
                                     continue;
                                 }

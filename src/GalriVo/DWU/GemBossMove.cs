@@ -176,8 +176,7 @@ namespace GalriVo.DWU
 			return Observable.ReturnUnit()
                 	.Select(_ => {
 	                	int maxFlags = 0;
-                		// Filters the board's grids list in place through its reference, so cells
-                		// are removed from that list itself.
+                		// Filters the copy that the board's grids property builds on each read.
                 		List<GameObject> grids = GemBoard.GetInstance().grids;
     					for (int i = 0; i < grids.Count; )
 	                    {

@@ -186,9 +186,8 @@ namespace GalriVo.DWU
                 {
                     if (result == true)
                     {
-                        // Together with the Do inside PlayToCondition, one successful check sends
-                        // complete twice and never completes the subject.
-                        complete.OnNext(Unit.Default);
+                        // The Do inside PlayToCondition has sent complete; the subject ends here.
+                        complete.OnCompleted();
                     }
                 })
                 .AsUnitObservable();

@@ -278,8 +278,9 @@ namespace GalriVo.DWU
 						playingCurrentVOType = string.Empty;
 					}
 				});
+				return true;
 			}
-			return true;
+			return false;
 		}
 
 		/// <summary>
@@ -320,6 +321,7 @@ namespace GalriVo.DWU
 					var isSuccess = PlayVO(eventNames[rand], overwrite);
 					if (isSuccess) {
 						playingCurrentVOType = type;
+						return true;
 					}
 				}
 			}
@@ -339,13 +341,13 @@ namespace GalriVo.DWU
 				}
 				if (playedSoundTable.ContainsKey(eventName) && playedSoundTable[eventName] != null) {
 					playedSoundTable[eventName].Dispose();
-					playedSoundTable[eventName] = null;
+					playedSoundTable.Remove(eventName);
 				}
 			}
 			if (type == EventNotificationType.EventStart){
 				if (!string.IsNullOrEmpty(eventName) && !playedSoundTable.ContainsKey(eventName)) {
 					// A guard keeps one 30-second timer per name. When it fires, the name is
-					// dropped, unless EventFinish disposed the timer first.
+					// dropped, unless EventFinish disposed the timer and dropped it first.
 					playedSoundTable[eventName] = Observable.Return(eventName).Delay(TimeSpan.FromSeconds(30)).Subscribe((e) => {
 						if (playedSoundTable.ContainsKey(e)) {
 							playedSoundTable.Remove(e);

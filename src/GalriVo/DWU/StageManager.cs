@@ -162,9 +162,9 @@ namespace GalriVo.DWU
 						if (!string.IsNullOrEmpty(stageName)) {
 							level = stageName;
 							path = string.Format("Stages/{0}/{1}", folder, level);
-							// Progress is written only in story mode and only when none survived
-							// above, so existing progress is not overwritten here.
-							if (string.IsNullOrEmpty(goPath) && this.progress == null) {
+							// Progress is written only in story mode with an active save and only when
+							// none survived above, so existing progress is not overwritten here.
+							if (string.IsNullOrEmpty(goPath) && this.progress == null && Main.ActiveSave != null) {
 								Main.ActiveSave.SetProgress(storyPack.m_PackKey, folder, level);
 								this.progress = Main.ActiveSave.GetProgress(storyPack.m_PackKey);
 							}
