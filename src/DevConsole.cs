@@ -694,6 +694,7 @@ public class DevConsole : MonoBehaviour {
   /// </summary>
   private void UnregisterAllCommandsImpl() {
     commands.Clear();
+    help.Clear();
     // After this, only the built-in commands remain registered.
     RegisterBuiltInCommands();
   }
@@ -814,6 +815,7 @@ public class DevConsole : MonoBehaviour {
   private void SetFontSizeImpl(float fontSize) {
     if (fontSize < 8f) {
       Log("Unable to set font less than size of 8.");
+      return;
     }
 
     this.fontSize = fontSize;
@@ -1440,7 +1442,11 @@ public class DevConsole : MonoBehaviour {
       return;
     }
 
-    float opacity = float.Parse(args[0]);
+    float opacity;
+    if (!float.TryParse(args[0], out opacity)) {
+      Log("Invalid arguments.\nUsage: console_opacity opacity");
+      return;
+    }
     SetOpacityImpl(opacity);
   }
 
@@ -1461,7 +1467,11 @@ public class DevConsole : MonoBehaviour {
       return;
     }
 
-    float fontSize = float.Parse(args[0]);
+    float fontSize;
+    if (!float.TryParse(args[0], out fontSize)) {
+      Log("Invalid arguments.\nUsage: console_font_size font_size");
+      return;
+    }
     if (fontSize < 8) {
       Log("Unable to set font size to less than 8.");
       return;
@@ -1537,8 +1547,9 @@ public class DevConsole : MonoBehaviour {
       }
     }
 
-    // With no arguments this opens a bare "mailto:" URL.
-    Application.OpenURL("mailto:" + email + subject);
+    // The log text goes in as the body; with no arguments the URL names no address.
+    Application.OpenURL("mailto:" + email + subject + (subject.Length > 0 ? "&" : "?") + "body=" +
+        System.Uri.EscapeDataString(GetLogTextImpl()));
   }
 
   /// <summary>

@@ -152,6 +152,12 @@ public class ScrollableTextField : MonoBehaviour {
       // remove several lines' worth; a limit of zero or less means unlimited.
       while (lineCount > lineLimit) {
         ScrollableTextFieldEntry firstEntry = entries.Dequeue();
+        if (firstEntry.gobTransform) {
+          Destroy(firstEntry.gobTransform.gameObject);
+          if (firstEntry.tagTransform != null) {
+            Destroy(firstEntry.tagTransform.gameObject);
+          }
+        }
         entriesTop -= firstEntry.height;
         lineCount -= firstEntry.lineCount;
       }
@@ -206,6 +212,11 @@ public class ScrollableTextField : MonoBehaviour {
     // we need to adjust the model as well
     if (!justTranslate) {
       logEntryTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, logEntryTransform.sizeDelta.y);
+      // One line's height is measured again at the current font size, the size the entries are
+      // laid out at below.
+      logEntryText.fontSize = (int)fontSize;
+      logEntryFitter.SetLayoutVertical();
+      heightOfOneLine = logEntryTransform.sizeDelta.y;
       // Rebases coordinates so entriesTop becomes 0 while the view keeps its relative place.
       viewOrigin -= entriesTop;
       entriesTop = 0;
@@ -449,13 +460,13 @@ public class ScrollableTextField : MonoBehaviour {
     lastPanelHeight = rectTransform.sizeDelta.y;
 
     viewOrigin = -rectTransform.sizeDelta.y;
-    logEntryFitter.SetLayoutVertical();
-    // One line's height is measured from the template while it holds no text, before the font is
-    // applied.
-    heightOfOneLine = logEntryTransform.sizeDelta.y;
     logEntryText.fontSize = (int)fontSize;
     logEntryText.font = font;
     logEntryText.color = defaultTextColor;
+    logEntryFitter.SetLayoutVertical();
+    // One line's height is measured from the template while it holds no text, after the font is
+    // applied.
+    heightOfOneLine = logEntryTransform.sizeDelta.y;
 
     scrollbarScript.size = 0;
     scrollbarScript.Rebuild(CanvasUpdate.Layout);
@@ -479,6 +490,8 @@ public class ScrollableTextField : MonoBehaviour {
 
       logEntryText.fontSize = (int)fontSize;
       logEntryText.font = font;
+      logEntryFitter.SetLayoutVertical();
+      heightOfOneLine = logEntryTransform.sizeDelta.y;
 
       fontOverrideEnabled = false;
     }

@@ -55,7 +55,7 @@ public class SeedFabricAudioTest : MonoBehaviour {
         // The event methods post only when this panel has created the manager; otherwise they do
         // nothing.
         if (fabricManager != null ) { 
-        EventManager.Instance.PostEvent("vo/Bella/3and4/SC01/01", EventAction.PauseSound);
+        EventManager.Instance.PostEvent("vo/Bella/3and4/SC01/01", EventAction.PlaySound);
         }
     }
 

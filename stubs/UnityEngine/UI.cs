@@ -342,6 +342,7 @@ namespace UnityEngine.UI
 
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
         public int value { get { return m_Value; } set { Set(value, true); } }
+        public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         void Set(int input, bool send)
         {
             if (m_Options.Count == 0) return;

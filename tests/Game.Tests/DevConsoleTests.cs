@@ -76,6 +76,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ConsoleCommandsReportBadNumbersMailTheLogAndSurviveUnregisterAll()
+        {
+            Assert.Contains("Usage: console_opacity", Type("console_opacity half"));
+            Assert.Contains("Usage: console_font_size", Type("console_font_size big"));
+            Assert.Equal(0.9f, console.opacity);
+
+            Type("email_log dev@localhost bug");
+            Assert.Contains(Log, l => l.StartsWith("Log: Application.OpenURL mailto:dev@localhost?subject=bug&body=") &&
+                l.Contains(System.Uri.EscapeDataString("> email_log dev@localhost bug")));
+
+            console.UnregisterAllCommands();
+            Assert.Contains("Help not provided for:timescale", Type("help timescale"));
+            Assert.Contains("Print list of all available commands.", Type("help list"));
+        }
+
+        [Fact]
+        public void TheLineLimitDropsTheOldestEntryWithItsText()
+        {
+            ScrollableTextField field = mobile.GetComponentInChildren<ScrollableTextField>();
+            field.lineLimit = 2;
+            field.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 400);
+            console.Clear();
+            console.Log("one");
+            console.Log("tag", "two");
+            console.Log("three");
+            Engine.Run(1);
+            Assert.Equal("[tag] two\nthree\n", console.GetLogText().Replace("\r", ""));
+            Assert.Equal(3, field.logLayer.transform.childCount);
+        }
+
+        [Fact]
         public void PlaySoRunsAConversationAndStopSoEndsIt()
         {
             SdeScene.Build();

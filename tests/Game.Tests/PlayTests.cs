@@ -194,8 +194,9 @@ namespace Game.Tests
             Text wave = GameObject.Find("WaveMessage").GetComponent<Text>();
             Assert.Equal("Wave 1", wave.text);
             Dropdown locales = GameObject.Find("LocaleList").GetComponent<Dropdown>();
-            locales.value = 1;
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(locales.gameObject);
+            Engine.Frame();
+            locales.value = 1;
             Engine.Frame();
             Assert.Equal("fr", GalriVo.Utility.LocaleTable.GetInstance().code);
             Assert.Equal("Vague 1", wave.text);

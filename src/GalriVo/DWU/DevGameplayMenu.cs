@@ -18,6 +18,7 @@ public class DevGameplayMenu : MonoBehaviour {
 
     protected GameObject stageContentObject;
     protected bool closed = true;
+    protected float closedX;
     protected ReactiveProperty<string> currentFilePath;
     protected Subject<GameStatus> statusSubject;
     public string GoParamPath;
@@ -37,6 +38,7 @@ public class DevGameplayMenu : MonoBehaviour {
     // Use this for initialization
     void Start () {
         statusSubject = new Subject<GameStatus> ();
+        closedX = GetComponent<RectTransform> ().localPosition.x;
         stageContentObject = GameObject.Find ("StageContent");
 
         // Starts from the StageManager's current path, but after that it is only changed by
@@ -58,7 +60,7 @@ public class DevGameplayMenu : MonoBehaviour {
                 break;
             }
         }
-        localeList.OnSelectAsObservable ().Subscribe (_ => {
+        localeList.onValueChanged.AsObservable ().Subscribe (_ => {
             string test = localeList.options[localeList.value].text;
             LocaleTable.GetInstance ().SetLanguageCode (test);
         });
@@ -118,11 +120,11 @@ public class DevGameplayMenu : MonoBehaviour {
         RectTransform rectTransform = GetComponent<RectTransform> ();
         if (closed) {
             GameWorld.Find ("ToggleMenu").GetComponent<CanvasGroup> ().alpha = 1f;
-            GetComponent<UITween> ().DoMove (0.3f, rectTransform.localPosition.x + rectTransform.sizeDelta.x + 5f, rectTransform.localPosition.y, iTween.EaseType.easeInQuad)
+            GetComponent<UITween> ().DoMove (0.3f, closedX + rectTransform.sizeDelta.x + 5f, rectTransform.localPosition.y, iTween.EaseType.easeInQuad)
                 .Subscribe (_ => { });
         } else {
             GameWorld.Find ("ToggleMenu").GetComponent<CanvasGroup> ().alpha = 0f;
-            GetComponent<UITween> ().DoMove (0.3f, rectTransform.localPosition.x - rectTransform.sizeDelta.x - 5f, rectTransform.localPosition.y, iTween.EaseType.easeInQuad)
+            GetComponent<UITween> ().DoMove (0.3f, closedX, rectTransform.localPosition.y, iTween.EaseType.easeInQuad)
                 .Subscribe (_ => { });
         }
         closed = !closed;

@@ -89,9 +89,10 @@ namespace GalriVo.Utility {
                 // a null original, so the console never registers.
                 devConsoleObject = Instantiate( (GameObject)Resources.Load("Prefabs/DevConsole/MobileDevConsole") );
                 devConsoleObject.name = "DevConsole";
-                // Keeps the console alive across scene loads, such as the one start-pano-player
-                // triggers.
+                // Keeps the console, and this object whose commands and log handler it uses, alive
+                // across scene loads, such as the one start-pano-player triggers.
                 GameObject.DontDestroyOnLoad(devConsoleObject);
+                GameObject.DontDestroyOnLoad(gameObject);
 
                 RegisterCommands();
                 // Subscribing twice by calling Init again would add a second handler, and every
@@ -391,7 +392,10 @@ namespace GalriVo.Utility {
             switch ( args[0] )
             {
                 case "hash":
-                    // Main.ActiveSave is not null-checked in this branch, unlike progress.
+                    if ( Main.ActiveSave == null ) {
+                        DevConsoleComponent.Log("active save is null");
+                        return;
+                    }
                     Main.ActiveSave.NewHash();
                     DevConsoleComponent.Log( string.Format("{0}", Main.ActiveSave.RandHash) );
                 break;
@@ -494,7 +498,10 @@ namespace GalriVo.Utility {
             switch ( args[0] )
             {
                 case "hash":
-                    // Not null-checked, unlike the progress branch below.
+                    if ( Main.ActiveSave == null ) {
+                        DevConsoleComponent.Log("active save is null");
+                        return;
+                    }
                     DevConsoleComponent.Log( string.Format("{0}", Main.ActiveSave.RandHash) );
                 break;
 
