@@ -88,6 +88,10 @@ namespace Game.Tests
             ChooseLanguageAndSubtitles();
             RunUntil(() => Active("FE_LoadingScreen/m_EVLEDEXFundingDialog") != null);
             Assert.Equal("fr", LocaleTable.GetInstance().code);
+            // The timer's choice leaves the subtitles' as it is.
+            Object.FindObjectOfType<FE_Settings>().ShowSettingsControlPanel("timer");
+            Active(Settings + "m_ControlPanelTimer").GetComponent<FE_ShowTimerModal>().Apply();
+            Assert.False(Main.ActiveSave.subtitleVisibled);
 
             StartGame();
             RunUntil(() => Main.ActiveSave != null && Active("FE_LoadingScreen/m_EVLEDEXFundingDialog") != null);
@@ -105,6 +109,9 @@ namespace Game.Tests
             RunUntil(() => Active("FE_LoadingScreen/m_EVLEDEXFundingDialog/m_SingleDismissButton") != null);
             Active("FE_LoadingScreen/m_EVLEDEXFundingDialog/m_SingleDismissButton").GetComponent<Button>().onClick.Invoke();
             Object.FindObjectOfType<FE_LoadingScreen>().onClickStartButton();
+            RunUntil(() => Scenes.Contains("FE_OpeningPanoply"));
+            Engine.Frame();
+            Assert.True(Object.FindObjectOfType<FE_StartingPanoply>().skipBtn.gameObject.activeInHierarchy);
             RunUntil(() => FE_Manager.instance != null, 6000);
             Assert.Equal(new[] { "FE_LoadingScreen", "FE_StartingPanoply", "FE_OpeningPanoply", "FE_HomeView" }, Scenes);
 

@@ -1,4 +1,5 @@
 using FrontEnd.DWU;
+using GalriVo.DWU.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -51,6 +52,35 @@ namespace Game.Tests
                 Assert.Equal(0.5f, button.transform.localScale.x, 3);
             }
             finally { Application.platform = platform; }
+        }
+
+        [Fact]
+        public void ASpriteFadedOutStaysAtItsTarget()
+        {
+            Renderer sprite = new GameObject("Sprite").AddComponent<Renderer>();
+            System.Collections.IEnumerator fade = General.fadeSprite(sprite, FadeDirection.Out, 0f, 0.25f);
+            while (fade.MoveNext()) Engine.Frame();
+            Assert.Equal(0f, sprite.material.color.a);
+        }
+
+        [Fact]
+        public void ADestroyedLoadingOverlayNoLongerFollowsItsVisibleFlag()
+        {
+            GameObject canvas = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/Bootstrap/BootstrapCanvas"));
+            LoadingOverlay overlay = canvas.transform.Find("m_loading").GetComponent<LoadingOverlay>();
+            Text text = overlay.transform.Find("m_Text").GetComponent<Text>();
+            Engine.Run(2);
+            overlay.Visible.Value = true;
+            Engine.Run(40);
+            Assert.True(text.gameObject.activeSelf);
+
+            Object.Destroy(canvas);
+            Engine.Frame();
+            string shown = text.text;
+            overlay.Visible.Value = false;
+            overlay.Visible.Value = true;
+            Engine.Run(70);
+            Assert.Equal(shown, text.text);
         }
     }
 }

@@ -52,16 +52,23 @@ namespace FrontEnd.DWU
             // The indexer throws if the pack's localized name has no progress entry.
             m_UnlockedLevels = FE_Manager.instance.thePlayer.storyPackProgress[m_StoryPackLocName];
 
-            // Locked covers are dimmed to 30% alpha. Nothing here restores the alpha once a level
-            // unlocks.
+            // Locked covers are dimmed to 30% alpha; unlocked ones are shown in full.
             if (m_UnlockedLevels < 2)
             {
                 m_Cover2.GetComponent<CanvasGroup>().alpha = 0.30f;
+            }
+            else
+            {
+                m_Cover2.GetComponent<CanvasGroup>().alpha = 1f;
             }
 
             if (m_UnlockedLevels < 3)
             {
                 m_Cover3.GetComponent<CanvasGroup>().alpha = 0.30f;
+            }
+            else
+            {
+                m_Cover3.GetComponent<CanvasGroup>().alpha = 1f;
             }
         }
 

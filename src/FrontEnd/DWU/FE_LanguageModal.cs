@@ -52,6 +52,7 @@ namespace FrontEnd.DWU
 		public void SetupModal(string[] languages, LanguageCodes.Country defaultLang, ExitMode mode)
 		{
 			m_AvailableLanguages.Clear ();
+			m_CurrentIndex = 0;
 
 			for(int i=0; i<languages.Length; ++i)
 			{
@@ -65,8 +66,8 @@ namespace FrontEnd.DWU
 				m_AvailableLanguages.Add(LanguageCodes.GetDefinition(c).Displayable, c);
 
 				// The index points at the default's position among the accepted entries, not at
-				// its position in the input array. If the default is absent, the previous index is
-				// kept.
+				// its position in the input array. If the default is absent, the first entry is
+				// selected.
 				if(c == defaultLang)
 				{
 					m_CurrentIndex = m_AvailableLanguages.Count-1;

@@ -46,6 +46,9 @@ namespace FrontEnd.DWU
 		public delegate void subtitleChange(bool visible);
 		public static event subtitleChange subtitleChanged;
 
+		public delegate void timerChange(bool visible);
+		public static event timerChange timerChanged;
+
 		FE_AlertDialog m_QuitDialog;
 		public LanguageCodes.Country m_CurrentLanguage = LanguageCodes.Country.EnglishUS;
 
@@ -243,9 +246,9 @@ namespace FrontEnd.DWU
 				else if (controlPanelType == "language_save_and_exit") {
 					var pm = m_ControlPanelLanguage.GetComponent<FE_LanguageModal>();
 					pm.SetupModal( GalriVo.Utility.LocaleTable.GetInstance().LoadedLangauges(), m_CurrentLanguage, FE_LanguageModal.ExitMode.ApplyImmediate);
-					// Each opening adds another handler; they are removed only in HideSettings, so
-					// reopening a panel without hiding settings adds duplicates and the handler
-					// runs several times per apply.
+					// Removed before it is added, so reopening a panel keeps one handler; HideSettings
+					// removes it.
+					FE_LanguageModal.onApplied -= playerChangedLanguage;
 					FE_LanguageModal.onApplied += playerChangedLanguage;
 					// Closing is disabled here so the player leaves through the modal's own apply.
 					m_ControlPanelCloseButton.SetActive(false);
@@ -254,12 +257,14 @@ namespace FrontEnd.DWU
 				{
 					var pm = m_ControlPanelLanguage.GetComponent<FE_LanguageModal>();
 					pm.SetupModal(GalriVo.Utility.LocaleTable.GetInstance().LoadedLangauges(), m_CurrentLanguage, FE_LanguageModal.ExitMode.Apply);
+					FE_LanguageModal.onApplied -= playerChangedLanguage;
 					FE_LanguageModal.onApplied += playerChangedLanguage;
 				}
 				else if(controlPanelType == "subtitle")
 				{
 					var pm = m_ControlPanelSubtitle.GetComponent<FE_SubtitleModal>();
 					pm.SetupModal (Main.ActiveSave.subtitleVisibled);
+					FE_SubtitleModal.onApplied -= playerChangedSubtitle;
 					FE_SubtitleModal.onApplied += playerChangedSubtitle;
 					m_ControlPanelCloseButton.SetActive(false);
 				}
@@ -267,6 +272,7 @@ namespace FrontEnd.DWU
 				{
 					var pm = m_ControlPanelTimer.GetComponent<FE_ShowTimerModal>();
 					pm.SetupModal (Main.ActiveSave.timerVisibled);
+					FE_ShowTimerModal.onApplied -= playerChangedShowTimer;
 					FE_ShowTimerModal.onApplied += playerChangedShowTimer;
 					m_ControlPanelCloseButton.SetActive(false);
 				}
@@ -366,10 +372,8 @@ namespace FrontEnd.DWU
 
 		public void playerChangedShowTimer( bool visible )
 		{
-			// The timer choice raises subtitleChanged, so subtitle listeners also receive timer
-			// changes.
-			if (subtitleChanged != null)
-				subtitleChanged(visible);
+			if (timerChanged != null)
+				timerChanged(visible);
 
 			Main.ActiveSave.timerVisibled = visible;
 		}

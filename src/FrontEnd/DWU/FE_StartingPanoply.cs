@@ -26,7 +26,8 @@ namespace FrontEnd.DWU
                 "Prefabs/Audio/PF_Story01_Dalek", "Prefabs/Audio/PF_VO_01Dalek"
             };
 
-            // The skip button stays hidden while the cutscene's audio prefabs and scene load.
+            // The skip button stays hidden while the cutscene's audio prefabs and scene load, and
+            // shows once the scene has loaded.
             skipBtn.gameObject.SetActive(false);
 
             // The audio prefabs are instantiated before the cutscene scene loads, so its audio
@@ -46,7 +47,7 @@ namespace FrontEnd.DWU
                 // The handler is subscribed here and removed in OnPanoplyEnd, which keeps repeated
                 // plays from stacking handlers.
                 Tardis.panoplyEnded += OnPanoplyEnd;
-                asyncEvent.AsAsyncOperationObservable().Subscribe(___ => {});
+                asyncEvent.AsAsyncOperationObservable().Subscribe(___ => skipBtn.gameObject.SetActive(true));
             });
         }
 

@@ -191,8 +191,8 @@ namespace FrontEnd.DWU
                     r.material.color = theColor;
                     yield return null;
                 }
-                // After fading out, alpha is reset to fully opaque.
-                theColor.a = 1f;
+                // After fading out, alpha is set to fadeTo.
+                theColor.a = fadeTo;
                 r.material.color = theColor;
             }
             else

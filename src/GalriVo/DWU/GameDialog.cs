@@ -63,8 +63,7 @@ namespace GalriVo.DWU {
 
         /// <summary>
         /// Awake runs inside Instantiate, before Open sets alpha 0, so the open tween starts at
-        /// once. Buttons are found by global name, so a second open dialog or another object named
-        /// Button1 or Button2 can bind the wrong button.
+        /// once. Buttons are found by name among this dialog's own children.
         /// </summary>
         private void Awake()
         {
@@ -77,14 +76,14 @@ namespace GalriVo.DWU {
 
             // Button1 reports 1 and Button2 reports 2, each only after the close animation
             // finishes and the object is destroyed.
-            GameObject.Find("Button1").GetComponent<Button>()
+            Array.Find(gameObject.GetComponentsInChildren<Button>(true), b => b.name == "Button1")
                 .OnClickAsObservable().Do(_ => SoundManager.GetInstance().Play("ui/feSelect"))
                 .SelectMany(_ => CloseDialog())
                 .Subscribe(_ => {
                     closeSubject.OnNext(1);
                 });
 
-            GameObject.Find("Button2").GetComponent<Button>()
+            Array.Find(gameObject.GetComponentsInChildren<Button>(true), b => b.name == "Button2")
                 .OnClickAsObservable().Do(_ => SoundManager.GetInstance().Play("ui/feBack"))
                 .SelectMany(_ => CloseDialog())
                 .Subscribe(_ => {

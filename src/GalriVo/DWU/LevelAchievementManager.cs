@@ -112,9 +112,8 @@ namespace GalriVo.DWU
 					LevelInfo levelInfo = LevelAndAchievementSystem.Instance.GetLevelInfoByStoryPackNameAndLevelName( m_StoryPack.m_Stage, m_StageList[ pageIndex * m_LevelItemList.Count + i ].name );
 					m_LevelItemList[ i ].Init( m_StoryPack, levelInfo, m_StageList[ pageIndex * m_LevelItemList.Count + i ] );
 
-					// Handlers are added on every page change and never removed, so an item reused
-					// across pages can call SetAchievementDetail once for each subscription it has
-					// received.
+					// Init has cleared the item's earlier handlers, so a reused item calls
+					// SetAchievementDetail once per click.
 					m_LevelItemList[ i ].LevelItemClickHandler += SetAchievementDetail;
 				}
 				else

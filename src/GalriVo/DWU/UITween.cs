@@ -85,6 +85,8 @@ namespace GalriVo.DWU
                         time,
                         "z",
                         degree,
+                        "easetype",
+                        easeType,
                         "oncomplete",
                         (Action)(() =>
                         {

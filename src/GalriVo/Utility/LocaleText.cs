@@ -23,9 +23,9 @@ namespace GalriVo.Utility {
         }
 		
 		private void Awake() {
-		  // Unlike SetLocaleID, this subscription is not tied to the object's lifetime; it is only
-		  // dropped when SetLocaleID or a failed refresh disposes it.
-		  d1 = LocaleTable.GetInstance().Language(localeID)
+		  // Like SetLocaleID, this subscription ends with the object; SetLocaleID or a failed
+		  // refresh also disposes it.
+		  d1 = LocaleTable.GetInstance().Language(localeID).TakeUntilDestroy ( this.gameObject )
 		    .Do( text => {
 		      localeText = text;
 		      RefreshUI();

@@ -78,7 +78,7 @@ namespace GalriVo.DWU.UI
         /// </summary>
         void onReadyAction ()
         {
-            Visible.Subscribe (b => gameObject.SetActive (b));
+            Visible.Subscribe (b => gameObject.SetActive (b)).AddTo (this);
 
             // index cycles 0 to 3, so the text goes "Loading", "Loading . ", "Loading . .",
             // "Loading . . ." and starts over every 2 seconds.
@@ -105,7 +105,7 @@ namespace GalriVo.DWU.UI
                     }
                     
                     index = (index + 1) % ellipses.Length;
-                });
+                }).AddTo (this);
             // Unhooked after the first call so the subscriptions above are made only once.
             m_Gif.OnReady -= this.onReadyAction;
             
