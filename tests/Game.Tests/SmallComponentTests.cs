@@ -1,5 +1,7 @@
 using FrontEnd.DWU;
+using GalriVo.DWU;
 using GalriVo.DWU.UI;
+using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -61,6 +63,16 @@ namespace Game.Tests
             System.Collections.IEnumerator fade = General.fadeSprite(sprite, FadeDirection.Out, 0f, 0.25f);
             while (fade.MoveNext()) Engine.Frame();
             Assert.Equal(0f, sprite.material.color.a);
+        }
+
+        [Fact]
+        public void AShakeMovesByTheGivenAmounts()
+        {
+            UITween tween = new GameObject("Shaken").AddComponent<UITween>();
+            tween.DoShake(0.5f, 20f, 5f).Subscribe();
+            float widest = 0f;
+            for (int i = 0; i < 30; i++, Engine.Frame()) widest = Mathf.Max(widest, Mathf.Abs(tween.transform.localPosition.x));
+            Assert.InRange(widest, 2f, 20f);
         }
 
         [Fact]
