@@ -27,6 +27,8 @@ namespace AStar {
             openList.Push(start);
             // set the see guess value to zero
             start.G_Cost = 0.0f;
+            // the path ends at start, whatever parent an earlier search gave it
+            start.parent = null;
             // set H guess value as the whole distance value
             start.H_Cost = HeuristicEstimateCost(start, goal);
             closedList = new NodeSort();

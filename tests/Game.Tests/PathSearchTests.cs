@@ -41,6 +41,12 @@ namespace Game.Tests
             Assert.Equal(5, AStar.AStar.FindPath(At(0, 0), At(4, 0)).Count);
             for (int row = 0; row < 5; row++) At(2, row).isObstacle = true;
             Assert.Null(AStar.AStar.FindPath(At(0, 0), At(4, 0)));
+
+            // A search from a node an earlier search reached ends at it, not at its old parent.
+            Grid(5, 2);
+            Assert.Same(At(3, 0), AStar.AStar.FindPath(At(0, 0), At(4, 0))[3]);
+            At(3, 0).isObstacle = true;
+            Assert.Equal(2, AStar.AStar.FindPath(At(4, 0), At(4, 1)).Count);
         }
     }
 }
