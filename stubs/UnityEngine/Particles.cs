@@ -1,5 +1,5 @@
 // Engine stand-in: ParticleSystem keeps whether it plays; a played system is alive for its duration (no particles
-// are simulated). ParticleSystemRenderer keeps its scales.
+// are simulated); on an inactive object Play does nothing, as in Unity. ParticleSystemRenderer keeps its scales.
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
@@ -11,7 +11,7 @@ namespace UnityEngine
         [System.Obsolete] public float startSize { get; set; } = 1f;
         public bool isPlaying { get { return m_Playing && (loop || Time.time - m_StartTime < duration); } }
         public void Play() { Play(true); }
-        public void Play(bool withChildren) { m_Playing = true; m_StartTime = Time.time; }
+        public void Play(bool withChildren) { if (!gameObject.activeInHierarchy) return; m_Playing = true; m_StartTime = Time.time; }
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { m_Playing = false; }
         public bool IsAlive() { return IsAlive(true); }

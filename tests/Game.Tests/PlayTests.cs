@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using GalriVo.DWU;
 using TMPro;
+using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -42,6 +45,57 @@ namespace Game.Tests
             Assert.Equal("3/6", Condition("Success"));
         }
     
+        [Fact]
+        public void AGemDraggedCornerwiseTowardAnEmptyCellStaysInItsOwnAndTheRoundGoesOn()
+        {
+            GameScene.Start();
+            GameObject hole = GameScene.Gem(1, 1);
+            GemBoard.GetInstance().RemoveObj(hole);
+            Object.Destroy(hole);
+            // A quick flick: the held gem moves 30 a frame on each axis, into the next column and row at once.
+            Vector2 from = GameScene.Gem(0, 0).transform.position, end = from + new Vector2(120, -120);
+            for (int i = 0; i < 24; i++) Input.QueuePointer(i < 3 ? from : end, true);
+            Input.QueuePointer(end, false);
+            GameScene.Round(2);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
+        public void AnAbilityListCastByAGemPlaysItsCastEffectThereEachTimeFromThePool()
+        {
+            GameScene.Start();
+            GameObject gem = GameScene.Gem(0, 0);
+            Transform effects = GameObject.Find("EffectRoot").transform;
+            AbilityManager.GetInstance().Cast(new List<int> { 1 }, gem).Subscribe();
+            Engine.Run(20);
+            GameObject effect = effects.Find("GemAct_Default(Clone)").gameObject;
+            Assert.True(effect.activeSelf);
+            Assert.Equal(gem.transform.position, effect.transform.position);
+            Engine.Run(120);
+            Assert.False(effect.activeSelf);
+
+            AbilityManager.GetInstance().Cast(new List<int> { 1 }, gem).Subscribe();
+            Engine.Run(20);
+            Assert.Same(effect, effects.Find("GemAct_Default(Clone)").gameObject);
+            Assert.True(effect.activeSelf);
+        }
+
+        [Fact]
+        public void ASafeGemIsRolledFromTheWaveEvenWhenEveryGemIsAtItsFlagLimit()
+        {
+            GameScene.Start();
+            StageManager.GetInstance().GemBoardConfig.waves[0].flagLimits = new List<FlagLimit> { new FlagLimit { flags = new List<string> { "red", "blue", "yellow", "green" }, limit = 36 } };
+            // Made on a thread, so a roll that never ends fails the test; lifting the limits then lets it end.
+            GameObject made = null;
+            Thread making = new Thread(() => made = GemBoard.GetInstance().CreateSafeGem()) { IsBackground = true };
+            making.Start();
+            bool made5s = making.Join(5000);
+            StageManager.GetInstance().GemBoardConfig.waves[0].flagLimits = null;
+            making.Join();
+            Assert.True(made5s, "no safe gem");
+            Assert.InRange(made.GetComponent<GemBase>().config.id, 1, 4);
+        }
+
         [Fact]
         public void ALevelSceneOpenedDirectlyPlaysTheDevelopmentStageAndRecordsNoAchievement()
         {

@@ -158,7 +158,7 @@ public class AbilityManager : MonoBehaviour {
   public IObservable<Unit> Cast(List<int> idList, GameObject caster = null) {
     List<IObservable<Unit>> obs = new List<IObservable<Unit>>();
     foreach (int id in idList) {
-      obs.Add(Cast(id));
+      obs.Add(Cast(id, caster));
     }
     return Observable.WhenAll(obs);
   }

@@ -93,10 +93,11 @@ namespace GalriVo.DWU {
 
 
 
+            // A pooled effect is inactive, and an inactive system does not play.
+            effect.SetActive(true);
             var p = effect.GetComponent<ParticleSystem>();
             if (p != null) p.Play();
 
-            effect.SetActive(true);
 			if(atObj!=null) {
 				 effect.transform.position = atObj.transform.position;
 			}
@@ -259,7 +260,8 @@ namespace GalriVo.DWU {
 				// On arrival, the effect stops emitting and is pooled once its remaining particles
 				// are gone.
 				return process.Do ((_) => {
-					objs [1].GetComponent<ParticleSystem> ().Stop ();
+					var p = objs [1].GetComponent<ParticleSystem> ();
+					if (p != null) p.Stop ();
                     GetInstance ().Stop (objs [1]);
 				});
 			});

@@ -925,12 +925,13 @@ namespace GalriVo.DWU
         public GameObject CreateSafeGem()
         {
             //random for unlimit
-            int randomGemID = 1;
-            // Starts from id 1 and keeps rolling until an id passes the flag limits. If every id
-            // that can be rolled is over its limit, this loop never ends.
+            List<GemChance> chances = StageManager.GetInstance().GemBoardConfig.waves[this.currentWaveIndex.Value].chances;
+            int randomGemID = GetInstance().GetRandomGemID();
+            // Keeps rolling until an id passes the flag limits. If every id that can be rolled is
+            // over its limit, the last roll is taken.
             while(true)
             {
-                if(!GetInstance().IsGemFlagOverLimit(randomGemID))
+                if(!GetInstance().IsGemFlagOverLimit(randomGemID) || !chances.Exists(gc => gc.chance > 0 && !GetInstance().IsGemFlagOverLimit(gc.id)))
                 {
                     break;
                 }

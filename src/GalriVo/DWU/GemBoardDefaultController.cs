@@ -1443,7 +1443,8 @@ namespace GalriVo.DWU
                 while (f != null && f != to)
                 {
                     GemMovement gemMovement = f.GetComponent<GemMovement>();
-                    f = gemMovement.GetNextGem(to.GetComponent<GemGrid>().colIndex, to.GetComponent<GemGrid>().rowIndex, GemDirection.GD_DOWN);
+                    // An empty target cell breaks the path at once.
+                    f = to == null ? null : gemMovement.GetNextGem(to.GetComponent<GemGrid>().colIndex, to.GetComponent<GemGrid>().rowIndex, GemDirection.GD_DOWN);
                     gemList.Add(f);
                 }
 

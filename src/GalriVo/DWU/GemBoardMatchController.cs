@@ -72,8 +72,8 @@ namespace GalriVo.DWU
 					if (this.matchData.HasMatch())
 					{
 
-						// This is the board's own list, so matched gems are removed from it in
-						// place, and the index moves on only when nothing was removed.
+						// gems builds a new list on each read, so matched gems are removed from
+						// this copy only, and the index moves on only when nothing was removed.
 						List<GameObject> gemList = GemBoard.GetInstance().gems;
 
 						for (int i = 0; i < gemList.Count; )
