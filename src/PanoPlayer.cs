@@ -107,8 +107,7 @@ public class PanoPlayer : MonoBehaviour
     
     public void PlayScene(string sceneName)
     {
-        // Built-in scenes are loaded only when the asset bundle path reports false. The overall
-        // result is not used.
+        // Built-in scenes are loaded only when the asset bundle path reports false.
         Observable.ReturnUnit().SelectMany(_ => 
         {
             return Observable.Return(true).SelectMany(v=>
@@ -121,9 +120,16 @@ public class PanoPlayer : MonoBehaviour
                 
                 return Observable.Return(true);
             });
-        }).Subscribe();
+        }).Subscribe(_ =>
+        {
+            // Stopped while it was still loading: Stop found nothing to unload, so the scene and
+            // its bundle are unloaded now that it has loaded.
+            if(activeSceneName != sceneName && SceneManager.GetSceneByName(sceneName).isLoaded)
+                SceneManager.UnloadSceneAsync(sceneName).AsAsyncOperationObservable().Subscribe(__ => UnloadCurrentAssetBundle());
+        });
         
-        // Set before loading finishes, so Stop can unload a scene that is still loading.
+        // Set before loading finishes, so a Stop while it loads clears it and the scene is unloaded
+        // once loaded.
         activeSceneName = sceneName;
         Debug.LogFormat("playing scene {0}", activeSceneName);
         SetBrowserVisible(false);
@@ -159,7 +165,8 @@ public class PanoPlayer : MonoBehaviour
 
     private IEnumerator AsyncStop(string sceneName)
     {
-        // Unity returns null when the scene is not loaded. In that case the bundle is left loaded.
+        // Unity returns null when the scene is not loaded yet; PlayScene unloads it and its bundle
+        // once it has loaded.
         AsyncOperation op = SceneManager.UnloadSceneAsync(sceneName);
         if(op != null)
         {

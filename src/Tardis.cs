@@ -74,9 +74,9 @@ public class Tardis : MonoBehaviour
 	void Start()
 	{
 		panoplyController = FindObjectOfType<PanoplyController>();
+		panoplyController.gestureRate = gestureRate;
 		if (useLinearProgression)
 		{
-			panoplyController.gestureRate = gestureRate;
 			panoplyController.setLinearProgression(true);
 		}
 		
@@ -147,10 +147,9 @@ public class Tardis : MonoBehaviour
 			return;
 		}
 
-		// With a timeline the step count is timeLineItems.Length; without one, steps run while
-		// currentStepCount is at most stepCount, so stepCount 30 gives 31 steps from step 0.
+		// With a timeline the step count is timeLineItems.Length; without one, it is stepCount.
 		if (useTimeLine && currentStepCount >= timeLineItems.Length  ||
-		    !useTimeLine && currentStepCount > stepCount)
+		    !useTimeLine && currentStepCount >= stepCount)
 		{
 
 			// The end event is held back until the last waited-on audio finishes.

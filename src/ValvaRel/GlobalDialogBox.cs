@@ -28,7 +28,7 @@ namespace ValvaRel {
 				})
 				.DoOnCompleted(() => { text.text = toSay; })
 				.AsUnitObservable());
-			return Observable.Concat(result.ToArray()).Last();
+			return Observable.Concat(result.ToArray()).LastOrDefault();
 		}
 
 		public IObservable<Unit> Show() {

@@ -212,11 +212,11 @@ namespace ValvaRel
             //do a raycast YES IT'S EXPENSIVE, no i'm not sorry.  this is not the only expensive raycast. i'm in charge.
             _rt = target.rectTransform;
             // Returns the first 2D collider on the line, so it must be the bubble's collider for
-            // the tail to sit on its edge.
+            // the tail to sit on its edge; with none on the line the tail stays as it was.
             var hit = Physics2D.Linecast(talkerPos, sourcepoint);
 
 
-            if (hit != null)
+            if (hit.collider != null)
             {
                 if (useLerp)
                 {

@@ -176,9 +176,12 @@ namespace ValvaRel
         public IObservable<Unit> LoadAndRunAsObservable(string filename)
         {
             var startGO = Resources.Load<GameObject>(filename);
+            // A missing resource has nothing to run, so it ends at once.
+            if (startGO == null)
+                return Observable.ReturnUnit();
             RunScript(startGO);
             // currentObj is the root clone at this point, so the observable fires when StopScript
-            // destroys it. A missing resource leaves currentObj as it was, which may be null.
+            // destroys it.
             return currentObj.OnDestroyAsObservable();
         }
         
@@ -241,7 +244,7 @@ namespace ValvaRel
             }
 
             [Conditional ("ENABLE_DEBUG_PRINTS")] 
-            public static void LogWarning (string format, params object[] args)
+            public static void LogWarningFormat (string format, params object[] args)
             {
                 UnityEngine.Debug.LogWarningFormat(format, args);
             }

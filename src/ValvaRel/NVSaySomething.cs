@@ -99,8 +99,9 @@ namespace ValvaRel
         public IObservable<bool> RxRun()
         {
             // V1_1 ignores IsGlobalSpeechBubble, BubbleType, BubbleSide, BubbleLevel and
-            // SoundAudioClip; only the fields read in RxRunV1_1 matter there.
-            if (version == Version.V1_1)
+            // SoundAudioClip; only the fields read in RxRunV1_1 matter there. A line with no
+            // talker shows plain dialog in either version.
+            if (version == Version.V1_1 && WhoIsTalking != null)
             {
                 return RxRunV1_1();
             }
@@ -791,13 +792,14 @@ namespace ValvaRel
                 _startScale = _targetGO.transform.localScale;
             }
 
-            // Scale is a serialized field and is multiplied in place, so each further run
-            // compounds it: 2 times a start of 1.5 gives 3, and a second run gives 4.5.
+            // A relative Scale is a factor of the start scale: 2 times a start of 1.5 gives 3. The
+            // serialized field is left as it is, so a further run does not compound it.
+            Vector3 _scale = Scale;
             if (IsRelative)
             {
-                Scale.x = Scale.x * _startScale.x;
-                Scale.y = Scale.y * _startScale.y;
-                Scale.z = Scale.z * _startScale.z;
+                _scale.x = Scale.x * _startScale.x;
+                _scale.y = Scale.y * _startScale.y;
+                _scale.z = Scale.z * _startScale.z;
             }
             return Observable.EveryUpdate().TakeUntilDestroy(_targetGO)
                 .Select(_ => Time.time - _startTime)
@@ -806,9 +808,9 @@ namespace ValvaRel
                     Vector3 scale = Vector3.zero;
                     // An axis turned off keeps its start value; sa / Duration runs from 0 to at
                     // least 1 on the frame the stream stops.
-                    scale.x = (ScaleX) ? Tweening.EaseOutSine(_startScale.x, Scale.x, sa / Duration) : _startScale.x;
-                    scale.y = (ScaleY) ? Tweening.EaseOutSine(_startScale.y, Scale.y, sa / Duration) : _startScale.y;
-                    scale.z = (ScaleZ) ? Tweening.EaseOutSine(_startScale.z, Scale.z, sa / Duration) : _startScale.z;
+                    scale.x = (ScaleX) ? Tweening.EaseOutSine(_startScale.x, _scale.x, sa / Duration) : _startScale.x;
+                    scale.y = (ScaleY) ? Tweening.EaseOutSine(_startScale.y, _scale.y, sa / Duration) : _startScale.y;
+                    scale.z = (ScaleZ) ? Tweening.EaseOutSine(_startScale.z, _scale.z, sa / Duration) : _startScale.z;
 
                     _targetGO.transform.localScale = scale;
 

@@ -56,7 +56,8 @@ namespace ValvaRel {
                     // ±ShakeMag, for example within ±25 on x.
                     var rnd = UnityEngine.Random.insideUnitSphere;
                     rnd.Scale(curShakeMag);
-                    _targetGO.transform.position = _startPos + rnd;
+                    // The last frame puts the target back where it started.
+                    _targetGO.transform.position = sa >= Duration ? _startPos : _startPos + rnd;
                     return sa;
                 })
                 .FirstOrDefault(t => t >= Duration)

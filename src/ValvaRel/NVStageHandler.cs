@@ -61,6 +61,7 @@ namespace ValvaRel {
             if (go != null) {
                 // Detaching takes the object off the stage but does not destroy it.
                 go.transform.SetParent(null);
+                layerObjTracker[layer].Remove(objname);
             }
 
             return go;

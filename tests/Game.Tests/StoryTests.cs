@@ -102,7 +102,8 @@ namespace Game.Tests
             RunUntil(() => PanoplyCore.targetStep == 2);
             Assert.True(Time.frameCount - first >= 30);
             RunUntil(() => ended > 0);
-            Assert.True(PanoplyCore.sequenceEnded);
+            // Three steps, to the last of the four frames: none is asked for past it.
+            Assert.False(PanoplyCore.sequenceEnded);
             Assert.Equal(3, PanoplyCore.targetStep);
             Engine.Run(60);
             Assert.Equal(1, ended);
@@ -122,6 +123,88 @@ namespace Game.Tests
             RunUntil(() => ended > 0);
             Assert.True(Time.time - posted >= EventManager.EventLength);
             Assert.Equal(2, PanoplyCore.targetStep);
+        }
+
+        [Fact]
+        public void AComicAbilityEndsWithItsComicEachTimeItIsCast()
+        {
+            Program.RegisterScenes();
+            SdeScene.Build();
+            SceneParts.BootstrapCanvas();
+            AcPanoply comic = new GameObject("Comic").AddComponent<AcPanoply>();
+            ((IGameAttributeInterface)comic).Init(new AttributeConfig("AcPanoply", "FE_OpeningPanoply")).Subscribe();
+            GameObject skip = GameObject.Find("OverlayUI").transform.Find("SkipButton").gameObject;
+            for (int cast = 0; cast < 2; cast++)
+            {
+                bool done = false;
+                ((IAbilityCastInterface)comic).Init(null).Subscribe(_ => done = true);
+                RunUntil(() => skip.activeSelf);
+                Set(Object.FindObjectOfType<Tardis>(), "stepCount", 1);
+                RunUntil(() => done);
+                Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("FE_OpeningPanoply").isLoaded);
+            }
+        }
+
+        [Fact]
+        public void ADirectBackgroundChangeShowsItsSpriteWhereNoneWasShown()
+        {
+            foreach (string name in new[] { "SceneBackground1", "SceneBackground2" })
+                new GameObject(name, typeof(RectTransform), typeof(CanvasGroup)).AddComponent<Image>();
+            AcBackground.Set("Sprites/Background/forest").Subscribe();
+            Engine.Frame();
+            Assert.Equal("forest", GameObject.Find("SceneBackground1").GetComponent<Image>().sprite.name);
+        }
+
+        [Fact]
+        public void TheComicBrowserUnloadsASceneStoppedWhileItLoads()
+        {
+            Program.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("SeedPanoPlayer");
+            Engine.Run(60);
+            PanoPlayer player = Object.FindObjectOfType<PanoPlayer>();
+            player.PlayScene("FE_OpeningPanoply");
+            player.StopPressed();
+            RunUntil(() => Log.Contains("Log: Unable to load scene FE_OpeningPanoply from assetbundle"));
+            Engine.Run(60);
+            Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("FE_OpeningPanoply").isLoaded);
+            Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
+        }
+
+        [Fact]
+        public void ScriptCommandsOnTheirOwnNarrateShakeAndPointNoTailAtNothing()
+        {
+            ValvaRel.NVRunner runner = SdeScene.Build();
+            // A line of the current version with no talker is plain narration in the dialog box.
+            ValvaRel.NVSaySomething line = new GameObject("line").AddComponent<ValvaRel.NVSaySomething>();
+            Set(line, "DisplayName", "Narrator");
+            Set(line, "toSay", "id_sde_sample_narration");
+            bool said = false;
+            line.RxRun().Subscribe(_ => said = true);
+            Transform box = SdeScene.Find("Resources").transform.Find("global-dialog-box");
+            RunUntil(() => said);
+            Assert.Equal("Narrator", box.Find("talkerName").GetComponent<Text>().text);
+            Assert.Equal("And so the story begins.", box.Find("text").GetComponent<Text>().text);
+
+            // A shake ends with its target where it started.
+            ValvaRel.NVShake shake = new GameObject("shake").AddComponent<ValvaRel.NVShake>();
+            shake.ActorName = "background";
+            Set(shake, "ShakeWho", shake.gameObject);
+            Set(shake, "Duration", 0.5f);
+            Transform background = SdeScene.Find("stage/background").transform;
+            Vector3 start = background.position;
+            bool shaken = false;
+            shake.RxRun().Subscribe(_ => shaken = true);
+            RunUntil(() => shaken);
+            Assert.Equal(start, background.position);
+
+            // A talker whose line toward the bubble meets no collider gets no tail.
+            ValvaRel.GlobalSpeechBubble bubble = SdeScene.Find("Resources").transform.Find("global-speech-bubble").GetComponent<ValvaRel.GlobalSpeechBubble>();
+            bubble.GetComponentInChildren<PolygonCollider2D>(true).enabled = false;
+            GameObject talker = new GameObject("talker", typeof(RectTransform));
+            talker.AddComponent<Image>();
+            bubble.ClaimTails(new[] { talker });
+            Engine.Frame();
+            Assert.False(bubble.transform.Find("tailL").gameObject.activeSelf);
         }
     }
 }

@@ -127,8 +127,8 @@ namespace GalriVo.DWU
 
         protected IObservable<Unit> FxDirect(Sprite sprite)
         {
-            // The swap is skipped while bg1 has no sprite yet.
-            if (bg1.GetComponent<Image>().sprite != null && sprite != null && bg1.GetComponent<Image>().sprite.name != sprite.name)
+            // bg1 with no sprite yet takes the new one too.
+            if (sprite != null && (bg1.GetComponent<Image>().sprite == null || bg1.GetComponent<Image>().sprite.name != sprite.name))
             {
                 bg1.GetComponent<Image>().sprite = sprite;
             }

@@ -27,8 +27,8 @@ namespace GalriVo.DWU
 
         IObservable<Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
-            // A fresh subject per attribute init; it completes after the first finish signal, so a
-            // completed subject cannot signal a second play.
+            // A fresh subject per attribute init, and another per cast (RegisterPanoplyFinish); it
+            // completes after the first finish signal.
             panoplyFinishOBS = new Subject<Unit>();
             skipButton = GameWorld.Find("OverlayUI/SkipButton");
             skipButton.SetActive(false);
@@ -73,6 +73,7 @@ namespace GalriVo.DWU
                 .Do(_ => skipButton.SetActive(true))
                 .Do(_ => Bootstrap.Instance.ShowMiniLoadingOverlay(false))
                 .SelectMany( _ => OnPanoplyFinish() )
+                .Do(_ => UnRegisterPanoplyFinish())
                 .Do(_ => Fabric.EventManager.Instance.PostEvent("Stop/ALL"))
                 .Do(_ => ResetEnvironment())
                 .SelectMany(_ => {
@@ -216,8 +217,10 @@ namespace GalriVo.DWU
 
         protected void RegisterPanoplyFinish()
         {
-            // Removing the handler first keeps it from being attached twice when casts repeat.
+            // Removing the handler first keeps it from being attached twice when casts repeat; the
+            // last cast's subject has completed, so each cast signals a fresh one.
             UnRegisterPanoplyFinish();
+            panoplyFinishOBS = new Subject<Unit>();
             Tardis.panoplyEnded += OnPanoplyFinishFromTardis;
         }
 
