@@ -90,17 +90,17 @@ namespace GalriVo.DWU
                         while (obss.Count < fillQty && fillColIndexList.Count > 0)
                         {
                             var randomIndex = UnityEngine.Random.Range(0, fillColIndexList.Count);
-                            var r = fillColIndexList[randomIndex];
+                            var pickedCol = fillColIndexList[randomIndex];
                             fillColIndexList.RemoveAt(randomIndex);
                             var obs = Observable
-                                .Return(r)
+                                .Return(pickedCol)
                                 .SelectMany(colIndex =>
                                 {
                                     var gem = GemBoard.GetInstance().BuildGem(gemID, colIndex, -1);
-                                    var getAbilityEffecto = EffectManager.GetInstance().Play("Prefabs/Effects/GemAct_FallDown", null);
-                                    getAbilityEffecto.name = "FallEffect";
-                                    getAbilityEffecto.transform.SetParent(gem.transform);
-                                    getAbilityEffecto.transform.localPosition = Vector3.zero;
+                                    var fallEffect = EffectManager.GetInstance().Play("Prefabs/Effects/GemAct_FallDown", null);
+                                    fallEffect.name = "FallEffect";
+                                    fallEffect.transform.SetParent(gem.transform);
+                                    fallEffect.transform.localPosition = Vector3.zero;
                                     return MeteoriteFillDown(gem);
                                 });
                             obss.Add(obs);
@@ -148,16 +148,16 @@ namespace GalriVo.DWU
                     var currMoveRow = 0;
                     // Tries straight down first, then down-right, then down-left. Without slide
                     // mode only straight down is tried.
-                    for (var a = 1; a <= 3; a++)
+                    for (var direction = 1; direction <= 3; direction++)
                     {
-                        if ((!slideMode) && (a > 1))
+                        if ((!slideMode) && (direction > 1))
                         {
                             break;
                         }
                         int currColOffset = 0;
                         int currRowOffset = 0;
 
-                        switch (a)
+                        switch (direction)
                         {
                             case 1://Down
                                 currColOffset = 0;
@@ -271,23 +271,23 @@ namespace GalriVo.DWU
                         }
                     }
                     var obs = Observable.ReturnUnit();
-                    var backMove = false;
+                    var playHit = false;
                     // A hit is played after a downward step when the meteor then turns sideways or
                     // diagonal, or when a diagonal step flips direction. The effect is a
                     // fall-effect stop, a shake and the hit ability.
                     if (prevMoveRow >= 1 && currMoveRow == 0)
                     {
-                        backMove = true;
+                        playHit = true;
                     }
                     else if (prevMoveRow >= 1 && currMoveRow >= 1 && prevMoveCol == 0 && currMoveCol != 0)
                     {
-                        backMove = true;
+                        playHit = true;
                     }
                     else if (prevMoveRow >= 1 && currMoveRow >= 1 && prevMoveCol != 0 && currMoveCol != 0 && prevMoveCol != currMoveCol)
                     {
-                        backMove = true;
+                        playHit = true;
                     }
-                    if (backMove)
+                    if (playHit)
                     {
                         obs = obs.Do((Unit x) =>
                             {
@@ -298,8 +298,7 @@ namespace GalriVo.DWU
                                         var fallEffect = gg.transform.Find("FallEffect");
                                         if (fallEffect != null)
                                         {
-                                            var now = fallEffect.gameObject;
-                                            EffectManager.GetInstance().StopForce(now);
+                                            EffectManager.GetInstance().StopForce(fallEffect.gameObject);
                                         }
                                     }).Subscribe();
 
