@@ -44,19 +44,19 @@ namespace GalriVo.DWU
             // An id of 0 or less in the pattern means the cell gets a random gem (see CreateGem).
             gridsConfig.Set(gems, 0);
 
-            var builObss = new List<IObservable<Unit>>();
+            var buildObss = new List<IObservable<Unit>>();
             for (var col = 0; col < GemBoard.GetInstance().numCols; col++)
             {
                 for (var row = 0; row < GemBoard.GetInstance().numRows; row++)
                 {
                     var gemID = gridsConfig.Get(col, row);
-                    builObss.Add(BuildGem(gemID, col, row));
+                    buildObss.Add(BuildGem(gemID, col, row));
                 }
             }
-            var buildOBS = Observable.WhenAll(builObss);
+            var buildAllObs = Observable.WhenAll(buildObss);
             return destroyAllObs.SelectMany((Unit _) =>
             {
-                return buildOBS;
+                return buildAllObs;
             })
                 .Select((Unit _) =>
                 {
@@ -144,17 +144,17 @@ namespace GalriVo.DWU
 
         protected GameObject CreateGem(int id, int colIndex, int rowIndex)
         {
-            GameObject now = null;
+            GameObject gem = null;
             if (id > 0)
             {
-                now = GemBoard.GetInstance().BuildGem(id, colIndex, rowIndex);
+                gem = GemBoard.GetInstance().BuildGem(id, colIndex, rowIndex);
             }
             else
             {
-                now = GemBoard.GetInstance().TakeRandomGem(colIndex, rowIndex);
+                gem = GemBoard.GetInstance().TakeRandomGem(colIndex, rowIndex);
             }
-            GemBoard.GetInstance().SetObjPosition(now, colIndex, rowIndex);
-            return now;
+            GemBoard.GetInstance().SetObjPosition(gem, colIndex, rowIndex);
+            return gem;
         }
         #endregion
     }
