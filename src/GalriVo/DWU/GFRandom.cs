@@ -27,9 +27,8 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
   public static IObservable<bool> Fill(bool createRandomGem = true) {
     return Observable.ReturnUnit().SelectMany(u => {
       var gemBoard = GemBoard.GetInstance();
-      var current = gemBoard.gems;
-      var counterGems = new Dictionary<GameObject, GameObject>();
-      var counterPosition = new Dictionary<string, bool>();
+      var movedGems = new Dictionary<GameObject, GameObject>();
+      var reservedPositions = new Dictionary<string, bool>();
       // ***** order fix
       // 1: current sub row
       // 2: sub-left-down
@@ -96,7 +95,7 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
             var position = fromCol + "#" + fromRow;
             // A cell marked as reserved for a straight drop cannot be a source for later moves in
             // this call.
-            if (counterPosition.ContainsKey(position)) {
+            if (reservedPositions.ContainsKey(position)) {
               continue;
             }
             var gem = gemBoard.GetGem(col, row);
@@ -111,9 +110,9 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
             if (gem == null) {
               continue;
             }
-            // Each gem moves at most once per call, since counterGems holds every gem already
+            // Each gem moves at most once per call, since movedGems holds every gem already
             // moved.
-            if (counterGems.ContainsKey(gem)) {
+            if (movedGems.ContainsKey(gem)) {
               continue;
             }
             if (gem.GetComponent<GemBase>().block || gem.GetComponent<GemDontFall>() != null) {
@@ -151,13 +150,13 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
                   break;
                 }
                 // check this row is pure.
-                GameObject pre = gemBoard.GetGem(c, r-1);
-                if (pre != null && !pre.GetComponent<GemBase>().block && pre.GetComponent<GemDontFall>() == null) {
+                GameObject above = gemBoard.GetGem(c, r-1);
+                if (above != null && !above.GetComponent<GemBase>().block && above.GetComponent<GemDontFall>() == null) {
                   validPreviousRow = true;
                   break;
                 }
-                GameObject right = gemBoard.GetGem(c - 1, r - 1);
-                if (right != null && !right.GetComponent<GemBase>().block && right.GetComponent<GemDontFall>() == null) {
+                GameObject aboveLeft = gemBoard.GetGem(c - 1, r - 1);
+                if (aboveLeft != null && !aboveLeft.GetComponent<GemBase>().block && aboveLeft.GetComponent<GemDontFall>() == null) {
                   validPreviousRow = true;
                   break;
                 }
@@ -170,7 +169,7 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
             }
             if (previous == null) {
               GemBoard.GetInstance().SetObjPosition(gem, fromCol, fromRow);
-              counterGems[gem] = gem;
+              movedGems[gem] = gem;
               drops++;
               // After a straight drop, the empty cells below the target are marked as reserved.
               // This stops diagonal or sideways moves from filling them before the column settles.
@@ -187,8 +186,8 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
                     break;
                   }
                   position = fromCol + "#" + fromRow;
-                  if (!counterPosition.ContainsKey(position)) {
-                    counterPosition[position] = true;
+                  if (!reservedPositions.ContainsKey(position)) {
+                    reservedPositions[position] = true;
                   }
                   fromRow++;
                 }
@@ -222,9 +221,9 @@ public class GFRandom : MonoBehaviour, IGameAttributeInterface, IGemBoardFillInt
         }
       }
       var allObservable = new List<IObservable<bool>>();
-      foreach (var counterGem in counterGems) {
+      foreach (var movedGem in movedGems) {
         allObservable.Add(
-          counterGem.Key.GetComponent<GemMovement>().MoveBackAsObservable(0.1f).SelectMany(_ => {
+          movedGem.Key.GetComponent<GemMovement>().MoveBackAsObservable(0.1f).SelectMany(_ => {
           return Observable.Return(true);
         }));
       }
