@@ -220,7 +220,7 @@ namespace GalriVo.DWU
                                 {
                                     continue;
                                 }
-                                IObservable<Unit> a = Observable.Return(obj)
+                                IObservable<Unit> clear = Observable.Return(obj)
                                     .SelectMany(o => {
                                         // Destroy triggers run before the fade; the object is only
                                         // removed from the board after the fade, then destroy-done
@@ -245,7 +245,7 @@ namespace GalriVo.DWU
                                     }).SelectMany(o => {
                                         return GemBoard.GetInstance().Destroy(o);
                                     }).AsUnitObservable();
-                                observables.Add(a);
+                                observables.Add(clear);
                             }
                         }
                     }

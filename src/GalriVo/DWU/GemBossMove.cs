@@ -35,13 +35,13 @@ namespace GalriVo.DWU
 	        IObservable<Unit> observable = Observable.ReturnUnit();
 
 	        observable = observable.SelectMany(_ => {
-	        	GameCastEffect comp = GetComponent<GameCastEffect>();
-                if (comp == null)
+	        	GameCastEffect castEffect = GetComponent<GameCastEffect>();
+                if (castEffect == null)
                 {
                     // Adds GameCastEffect on first use so Cast always has a component.
-                    comp = gameObject.AddComponent<GameCastEffect>();
+                    castEffect = gameObject.AddComponent<GameCastEffect>();
                 }
-                return comp.Cast(gameObject);
+                return castEffect.Cast(gameObject);
             });
 
             // Each step is chained after the previous one, so moves run one after another and each
@@ -194,14 +194,14 @@ namespace GalriVo.DWU
 	                    		grids.RemoveAt(i);
 	                    		continue;
 	                    	}
-                    		int n = 0;
+                    		int matchCount = 0;
 	                    	if (gameFlags != null)
 	                    	{
 	                    		foreach (string flag in flags)
 	                    		{
 	                    			if (gameFlags.HasFlag(flag))
 	                    			{
-	                    				n ++;
+	                    				matchCount ++;
 	                    			}
 	                    		}
 	                    	}	                    	
@@ -211,14 +211,14 @@ namespace GalriVo.DWU
 	                    	// restarts at 0. Cells scoring lower are removed.
 	                    	if (maxFlag)
 	                    	{
-	                    		if (n < maxFlags)
+	                    		if (matchCount < maxFlags)
 		                    	{
 		                    		grids.RemoveAt(i);
 		                    		continue;
 		                    	}
-		                    	else if (n > maxFlags)
+		                    	else if (matchCount > maxFlags)
 		                    	{
-		                    		maxFlags = n;
+		                    		maxFlags = matchCount;
 		                    		if (i > 0)
 		                    		{
 		                    			grids.RemoveRange(0, i);
@@ -229,7 +229,7 @@ namespace GalriVo.DWU
 	                    	else
 	                    	{
 		                    	// Without maxFlag, any cell matching at least one flag is kept.
-		                    	if (n == 0)
+		                    	if (matchCount == 0)
 		                    	{
 		                    		grids.RemoveAt(i);
 		                    		continue;
