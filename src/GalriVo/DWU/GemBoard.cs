@@ -220,7 +220,7 @@ namespace GalriVo.DWU
                     List<IObservable<Unit>> list = new List<IObservable<Unit>>();
                     foreach (GameObject obj in objs)
                     {
-                        IObservable<Unit> o = Observable.Return(obj)
+                        IObservable<Unit> fadeOut = Observable.Return(obj)
                             .SelectMany(_obj => {
                                 UITween uiTween = _obj.GetComponent<UITween>();
                                 if(uiTween != null)
@@ -236,7 +236,7 @@ namespace GalriVo.DWU
                                 DestroyImmediate(_obj);
                             })
                             .AsUnitObservable();
-                        list.Add(o);
+                        list.Add(fadeOut);
                     }
                     objDict.Clear();
 
@@ -345,22 +345,22 @@ namespace GalriVo.DWU
                         passWaveIDisposable = null;
                     }
 
-                    List<IObservable<Unit>> list1 = new List<IObservable<Unit>>();
+                    List<IObservable<Unit>> successCompletes = new List<IObservable<Unit>>();
                     IGameConditionInterface[] successConditions = GameWorld.GetInstance().WaveSuccessCondition.GetComponents<IGameConditionInterface>();
                     foreach (var condition in successConditions)
                     {
-                        list1.Add(condition.Complete());
+                        successCompletes.Add(condition.Complete());
                     }
-                    IObservable<bool> successResult = Observable.Merge(list1)
+                    IObservable<bool> successResult = Observable.Merge(successCompletes)
                         .Select(__ => true);
 
-                    List<IObservable<Unit>> list2 = new List<IObservable<Unit>>();
+                    List<IObservable<Unit>> failureCompletes = new List<IObservable<Unit>>();
                     IGameConditionInterface[] failureConditions = GameWorld.GetInstance().WaveFailureCondition.GetComponents<IGameConditionInterface>();
                     foreach (var condition in failureConditions)
                     {
-                        list2.Add(condition.Complete());
+                        failureCompletes.Add(condition.Complete());
                     }
-                    IObservable<bool> failureResult = Observable.Merge(list2)
+                    IObservable<bool> failureResult = Observable.Merge(failureCompletes)
                         .Select(__ => false);
 
                     IObservable<Unit> passWave = Observable.Merge(successResult, failureResult)
@@ -396,40 +396,40 @@ namespace GalriVo.DWU
                         GameObject uiItemParent = entry.Value;
                         IGameConditionInterface cd = entry.Key;
 
-                        GameObject prefab = Instantiate((GameObject)Resources.Load("Prefabs/UI/ConditionItem"));
-                        prefab.transform.SetParent(uiItemParent.transform, false);
+                        GameObject item = Instantiate((GameObject)Resources.Load("Prefabs/UI/ConditionItem"));
+                        item.transform.SetParent(uiItemParent.transform, false);
 
-                        cd.SetItem(prefab);
+                        cd.SetItem(item);
 
-                        Sprite newSpirit = null;
+                        Sprite newSprite = null;
                         // A per-wave success or failure image overrides the condition's own icon.
                         // Without one, the condition sets the icon itself.
                         if(IsWinCondition(cd))
                         {
                             if(!String.IsNullOrEmpty(currentWave.successImage))
                             {
-                                newSpirit = Resources.Load<Sprite>(currentWave.successImage);
+                                newSprite = Resources.Load<Sprite>(currentWave.successImage);
                             }
                         }
                         else
                         {
                             if(!String.IsNullOrEmpty(currentWave.failureImage))
                             {
-                                newSpirit = Resources.Load<Sprite>(currentWave.failureImage);
+                                newSprite = Resources.Load<Sprite>(currentWave.failureImage);
                             }
                         }                        
 
-                        if (newSpirit != null)
+                        if (newSprite != null)
                         {
-                            Image itemImage = prefab.GetComponentInChildren<Image>();
-                            itemImage.sprite = newSpirit;
+                            Image itemImage = item.GetComponentInChildren<Image>();
+                            itemImage.sprite = newSprite;
                         }
                         else
                         {
-                            cd.InitImage(prefab.GetComponentInChildren<Image>());
+                            cd.InitImage(item.GetComponentInChildren<Image>());
                         }
                         
-                        cd.InitText(prefab.GetComponentInChildren<TextMeshProUGUI>());
+                        cd.InitText(item.GetComponentInChildren<TextMeshProUGUI>());
                     }
                 })
                 .Do(_ =>
@@ -549,11 +549,11 @@ namespace GalriVo.DWU
         public void ShowGridIndicator(string resource)
         {
             //clear old
-            foreach(Transform childTransfrom in gridIndicator.transform)
+            foreach(Transform childTransform in gridIndicator.transform)
             {
                 // Object.Destroy takes effect at the end of the frame, so iterating the children
                 // while destroying them is safe.
-                UnityEngine.Object.Destroy(childTransfrom.gameObject);
+                UnityEngine.Object.Destroy(childTransform.gameObject);
             }
 
             if(gridIndicatorList.Count > 0)
@@ -591,9 +591,9 @@ namespace GalriVo.DWU
         public void HideGridIndicator()
         {
             //clear grid indicator
-            foreach(Transform childTransfrom in gridIndicator.transform)
+            foreach(Transform childTransform in gridIndicator.transform)
             {
-                UnityEngine.Object.Destroy(childTransfrom.gameObject);
+                UnityEngine.Object.Destroy(childTransform.gameObject);
             }
             if(gridIndicatorDisposable != null)
             {
@@ -1077,8 +1077,8 @@ namespace GalriVo.DWU
             .First()
             .Subscribe();
             useGemID++;
-            GemBase g = gem.AddComponent<GemBase>();
-            g.Init(gemConfig);
+            GemBase gemBase = gem.AddComponent<GemBase>();
+            gemBase.Init(gemConfig);
             gem.AddComponent<GemMovement>();
             gem.AddComponent<UITween>();
             gem.AddComponent<GemGrid>();
@@ -1345,16 +1345,14 @@ namespace GalriVo.DWU
             // Cell size is what remains after two borders and (n - 1) gaps, split evenly. Example:
             // height 800, edge 10, gap 5, 8 rows gives (800 - 20 - 35) / 8 = 93.125. A wave with
             // zero rows or columns divides by zero here.
-            Vector2 ret = new Vector2((gemBoardSize.x - gemBoardEdgeSize * 2 - (numCols - 1) * gemGap)
+            return new Vector2((gemBoardSize.x - gemBoardEdgeSize * 2 - (numCols - 1) * gemGap)
                 / numCols,
                 (gemBoardSize.y - gemBoardEdgeSize * 2 - (numRows - 1) * gemGap) / numRows);
-            return ret;
         }
 
         public Vector2 GetMousePositionInGemBoard()
         {
-            Vector2 mousePosition = GalriVo.Utility.Coordinate.GetLocalPositionAtMousePosition(GameObject.Find("GemBoard"));
-            return mousePosition;
+            return GalriVo.Utility.Coordinate.GetLocalPositionAtMousePosition(GameObject.Find("GemBoard"));
         }
 
         public GridData GetGridByPosition(Vector2 pos)
@@ -1625,10 +1623,10 @@ namespace GalriVo.DWU
 
         public IObservable<bool> MatchGems(bool playerMatch = false)
         {
-            GemBoardMatchController gbmc = this.GetComponent<GemBoardMatchController>();
-            if(gbmc != null)
+            GemBoardMatchController matchController = this.GetComponent<GemBoardMatchController>();
+            if(matchController != null)
             {
-                return gbmc.DoMatch(playerMatch);
+                return matchController.DoMatch(playerMatch);
             }
             // Without a match controller, there is never a match.
             return Observable.Return(false);
