@@ -51,7 +51,7 @@ namespace GalriVo.DWU
 
         protected IObservable<Unit> RunWave()
         {
-            IObservable<GameStatus> memberwaveFinishEvent = Observable.ReturnUnit()
+            IObservable<GameStatus> waveFinishEvent = Observable.ReturnUnit()
                 .Do(_ => GemBoard.GetInstance().NotifyLeaveWave())
                 .Do(_ =>
                 {
@@ -215,7 +215,7 @@ namespace GalriVo.DWU
             // keeps only that one, so a later source cannot start a second follow-up.
             return Observable.Merge(new IObservable<GameStatus>[]
                 {
-                    memberwaveFinishEvent,
+                    waveFinishEvent,
                     DevGameplayMenu.GetInstance().ReceiveGameStatus()
                         .Where(receivedStatus => receivedStatus != GameStatus.GS_WIN && receivedStatus != GameStatus.GS_LOSE),
                     GemBoard.GetInstance().Finish()
@@ -425,7 +425,7 @@ namespace GalriVo.DWU
                         float currentCount = moveCountDown.Value;
                         if (countDownSlider == null)
                         {
-                            countDownSlider = Object.Instantiate(Resources.Load<GameObject>("Prefabs/" + "UI/CountDownSlider")) as GameObject;
+                            countDownSlider = Object.Instantiate(Resources.Load<GameObject>("Prefabs/" + "UI/CountDownSlider"));
                             countDownSlider.SetActive(false);
                         }
                         if (currentCount <= 5.0f && (!countDownSlider.activeSelf))
@@ -441,7 +441,7 @@ namespace GalriVo.DWU
                         }
                         // The slider fills as the fraction of the 5 s window left. For example,
                         // 2.5 s gives 0.5 and 0 gives 0.
-                        countDownSlider.GetComponent<Slider>().value = (currentCount * 1.0f) / 5.0f;
+                        countDownSlider.GetComponent<Slider>().value = currentCount / 5.0f;
                     }
                 });
 
@@ -1073,14 +1073,14 @@ namespace GalriVo.DWU
             // Three ways end a drag. The follow stream yields false. The mouse-up stream yields
             // true when the gem was released before crossing a cell, which means catch a gem
             // again. The optional 5 s timer yields false after it times out.
-            List<IObservable<bool>> allGems = new List<IObservable<bool>>();
-            allGems.Add(Observable.ReturnUnit().SelectMany(_ => UpdateGemToMousePosiion()).Select(_ => false));
-            allGems.Add(MouseUpWithMoveGemCountDownTrigger());
+            List<IObservable<bool>> dragEnds = new List<IObservable<bool>>();
+            dragEnds.Add(Observable.ReturnUnit().SelectMany(_ => UpdateGemToMousePosiion()).Select(_ => false));
+            dragEnds.Add(MouseUpWithMoveGemCountDownTrigger());
             if(Main.ActiveSave != null && Main.ActiveSave.timerVisibled == true)
             {
-                allGems.Add(MoveGemCountDownTrigger().SelectMany(_ => MoveGemCountDownUI()).Select(_ => false));
+                dragEnds.Add(MoveGemCountDownTrigger().SelectMany(_ => MoveGemCountDownUI()).Select(_ => false));
             }
-            return Observable.Merge(allGems)
+            return Observable.Merge(dragEnds)
                 .First()
                 .SelectMany(keepTryMoveGem => selectedGem.GetComponent<GemMovement>().MoveBackAsObservable(0.1f).Select(_ => keepTryMoveGem))
                 .SelectMany(keepTryMoveGem =>
@@ -1139,11 +1139,7 @@ namespace GalriVo.DWU
         protected IObservable<Unit> UpdateGemToMousePosiion()
         {
             return Observable.EveryUpdate()
-                .Select(_ => 
-                {
-                    bool isRunFullPath = SwitchGemFromSelectedToMouseByXYFollow();
-                    return isRunFullPath;
-                })
+                .Select(_ => SwitchGemFromSelectedToMouseByXYFollow())
                 .Where(isRunFullPath => isRunFullPath == false)
                 .First()
                 .AsUnitObservable();
@@ -1227,15 +1223,15 @@ namespace GalriVo.DWU
             }
 
             List<GameObject> gemList = new List<GameObject>();
-            GameObject f = from;
+            GameObject stepGem = from;
             // This collects every gem on the step path from the held gem to the target. A null
             // step means the path is broken, and the loop below stops at it after the swaps
             // already made.
-            while (f != null && f != to)
+            while (stepGem != null && stepGem != to)
             {
-                GemMovement gemMovement = f.GetComponent<GemMovement>();
-                f = gemMovement.GetNextGem(to.GetComponent<GemGrid>().colIndex, to.GetComponent<GemGrid>().rowIndex, GemDirection.GD_DOWN);
-                gemList.Add(f);
+                GemMovement gemMovement = stepGem.GetComponent<GemMovement>();
+                stepGem = gemMovement.GetNextGem(to.GetComponent<GemGrid>().colIndex, to.GetComponent<GemGrid>().rowIndex, GemDirection.GD_DOWN);
+                gemList.Add(stepGem);
             }
 
             for (int step = 0; step < gemList.Count; step++)
@@ -1364,11 +1360,11 @@ namespace GalriVo.DWU
                 {
                     break;
                 }
-                bool need_check = true;
-                GameObject checkgem = GemBoard.GetInstance().GetGem(currentColIndex + tweenSignX, selectedRowIndex);
-                if(checkgem == null || checkgem.GetComponent<GemBase>().block == true)
+                bool nextCellOpen = true;
+                GameObject nextGem = GemBoard.GetInstance().GetGem(currentColIndex + tweenSignX, selectedRowIndex);
+                if(nextGem == null || nextGem.GetComponent<GemBase>().block == true)
                 {
-                    need_check = false;
+                    nextCellOpen = false;
                 }
                 // The target goes at most half a gem past the current cell center. When the next
                 // cell is free, it moves to the full step end.
@@ -1381,7 +1377,7 @@ namespace GalriVo.DWU
                 {
                     selectedTweenTargetPos.x = right_bottom_pos.x;
                 }
-                if(need_check == true || IsOverBySign(selectedTweenTargetPos.x, endColPosX, tweenSignX))
+                if(nextCellOpen == true || IsOverBySign(selectedTweenTargetPos.x, endColPosX, tweenSignX))
                 {
                     selectedTweenTargetPos.x = endColPosX;
                 }
@@ -1409,11 +1405,11 @@ namespace GalriVo.DWU
                 {
                     break;
                 }
-                bool need_check = true;
-                GameObject checkgem = GemBoard.GetInstance().GetGem(selectedColIndex, currentRowIndex - tweenSignY);
-                if(checkgem == null || checkgem.GetComponent<GemBase>().block == true)
+                bool nextCellOpen = true;
+                GameObject nextGem = GemBoard.GetInstance().GetGem(selectedColIndex, currentRowIndex - tweenSignY);
+                if(nextGem == null || nextGem.GetComponent<GemBase>().block == true)
                 {
-                    need_check = false;
+                    nextCellOpen = false;
                 }
                 selectedTweenTargetPos.y = GemBoard.GetInstance().GetGemPosition(selectedColIndex, currentRowIndex).y + (oriGemSize.y / 2) * tweenSignY;
                 if(selectedTweenTargetPos.y < right_bottom_pos.y)
@@ -1424,7 +1420,7 @@ namespace GalriVo.DWU
                 {
                     selectedTweenTargetPos.y = left_top_pos.y;
                 }
-                if(need_check == true || IsOverBySign(selectedTweenTargetPos.y, endRowPosY, tweenSignY))
+                if(nextCellOpen == true || IsOverBySign(selectedTweenTargetPos.y, endRowPosY, tweenSignY))
                 {
                     selectedTweenTargetPos.y = endRowPosY;
                 }
@@ -1439,13 +1435,13 @@ namespace GalriVo.DWU
                 GameObject from = selectedGem;
                 GameObject to = GemBoard.GetInstance().GetGem(targetGridData.colIndex, targetGridData.rowIndex);
                 List<GameObject> gemList = new List<GameObject>();
-                GameObject f = from;
-                while (f != null && f != to)
+                GameObject stepGem = from;
+                while (stepGem != null && stepGem != to)
                 {
-                    GemMovement gemMovement = f.GetComponent<GemMovement>();
+                    GemMovement gemMovement = stepGem.GetComponent<GemMovement>();
                     // An empty target cell breaks the path at once.
-                    f = to == null ? null : gemMovement.GetNextGem(to.GetComponent<GemGrid>().colIndex, to.GetComponent<GemGrid>().rowIndex, GemDirection.GD_DOWN);
-                    gemList.Add(f);
+                    stepGem = to == null ? null : gemMovement.GetNextGem(to.GetComponent<GemGrid>().colIndex, to.GetComponent<GemGrid>().rowIndex, GemDirection.GD_DOWN);
+                    gemList.Add(stepGem);
                 }
 
                 for (int step = 0; step < gemList.Count; step++)
