@@ -12,7 +12,7 @@ namespace GalriVo.DWU {
         /// <summary>
         /// Counts every wave and phase event received, whether or not a notification was sent.
         /// </summary>
-        protected int stateDist;
+        protected int phaseEventCount;
 
         /// <summary>
         /// Adds the attribute at most once; a second call is a no-op that completes at once.
@@ -69,7 +69,7 @@ namespace GalriVo.DWU {
         IObservable<Unit> IGameStatusAtWaveBegin.Trigger() {
             return Observable.ReturnUnit()
                              .Do((_)=> {
-                                stateDist++;
+                                phaseEventCount++;
                              });
         }
         IObservable<Unit> IGameStatusAtPlayerPhaseBegin.Trigger() {
@@ -81,12 +81,12 @@ namespace GalriVo.DWU {
                                 return Observable.ReturnUnit();
                              })
                              .Do((_) => {
-                                stateDist++;
+                                phaseEventCount++;
                              });
         }
         /// <summary>
         /// Only the configured neutral phase, 1 when no GameNeutralPhase component exists, is
-        /// handled; other phases return early without counting in stateDist.
+        /// handled; other phases return early without counting in phaseEventCount.
         /// </summary>
         IObservable<Unit> IGameStatusAtNeurtalPhase.Trigger(int phase) {
             int neutralPhase = 1;
@@ -107,7 +107,7 @@ namespace GalriVo.DWU {
                                 return Observable.ReturnUnit();
                              })
                              .Do((_) => {
-                                stateDist++;
+                                phaseEventCount++;
                              });
         }
         IObservable<Unit> IGameStatusAtEnemyPhaseBegin.Trigger() {
@@ -119,7 +119,7 @@ namespace GalriVo.DWU {
                                 return Observable.ReturnUnit();
                              })
                              .Do((_) => {
-                                stateDist++;
+                                phaseEventCount++;
                              });
         }
         /// <summary>
