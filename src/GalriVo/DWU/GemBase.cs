@@ -98,17 +98,17 @@ namespace GalriVo.DWU
             }
             set
             {
-                var target = gameObject.GetComponent<GemBlock>();
-                if (value == true && target == null)
+                var gemBlock = gameObject.GetComponent<GemBlock>();
+                if (value == true && gemBlock == null)
                 {
                     gameObject.AddComponent<GemBlock>();
                 }
 
-                if (value == false && target != null)
+                if (value == false && gemBlock != null)
                 {
                     // Destroy is deferred, so the getter still returns true until the end of this
                     // frame.
-                    GameObject.Destroy(target);
+                    GameObject.Destroy(gemBlock);
                 }
             }
         }

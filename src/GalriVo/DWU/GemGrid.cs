@@ -67,9 +67,9 @@ namespace GalriVo.DWU
                 }
                 else if (gem != null)
                 {
-                    var d = gem.GetComponent<GemDummy> ();
-                    if (d != null) {
-                        return d.link;
+                    var dummy = gem.GetComponent<GemDummy> ();
+                    if (dummy != null) {
+                        return dummy.link;
                     }
                     return gem;
                 }
