@@ -12,8 +12,7 @@ namespace AStar {
         public static NodeSort openList;
 
         private static float HeuristicEstimateCost(Node curNode, Node goalNode) {
-            var cost = goalNode.position - curNode.position;
-            return cost.magnitude;
+            return (goalNode.position - curNode.position).magnitude;
         }
 
         /// <summary>
