@@ -935,8 +935,7 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit()
                 .Do(_ => SetTouchGemEnabled(false))
                 .SelectMany(_ => dialog.Open(titleID, messageID, skip))
-                .Do(_ => SetTouchGemEnabled(true))
-                .Select(mode => mode);
+                .Do(_ => SetTouchGemEnabled(true));
         }
 
         /// <summary>
