@@ -17,11 +17,11 @@ namespace ValvaRel {
             GameObject go = null;
             for (var i = 0; i < names.Length; i++) {
                 if (go == null) {
-                    var gameObject2 = GameObject.Find(names[i]);
-                    if (gameObject2 == null) {
+                    var root = GameObject.Find(names[i]);
+                    if (root == null) {
                         return null;
                     }
-                    go = gameObject2;
+                    go = root;
                 }
                 else {
                     var transform = go.transform.Find(names[i]);
@@ -85,8 +85,8 @@ namespace ValvaRel {
         public static void ActiveGO(IEnumerator objects, bool state) {
             while (objects.MoveNext()) {
                 var obj = (GameObject)objects.Current;
-                var v = obj.GetComponent<INVCommand>();
-                var go = Find(v.StageName);
+                var cmd = obj.GetComponent<INVCommand>();
+                var go = Find(cmd.StageName);
                 if (go == null) {
                     continue;
                 }
