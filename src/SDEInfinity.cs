@@ -98,7 +98,7 @@ public class SDEInfinity : MonoBehaviour
 
         // The debug UI is shown only in the editor with no GameWorld present; a player build or
         // the full game always hides it.
-        if (Application.isEditor && !(bool)(GameObject.Find("GameWorld")))
+        if (Application.isEditor && !GameObject.Find("GameWorld"))
         {
             if (DebugUI != null)
             {
