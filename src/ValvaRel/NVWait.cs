@@ -48,7 +48,7 @@ namespace ValvaRel {
 
         IObservable<bool> RxBuildWaitMilliseconds(float ms) {
             return Observable.ReturnUnit()
-                .Delay(TimeSpan.FromMilliseconds((double)ms))
+                .Delay(TimeSpan.FromMilliseconds(ms))
                 .Select(_ => true);
         }
 
@@ -70,7 +70,7 @@ namespace ValvaRel {
                     // The copy is removed from the overlay layer by its name and destroyed on the
                     // first click. The stream does not complete on that click; it ends only when
                     // the destroy is seen.
-                    var removed = NVStageHandler.RemoveFromLayer("overlay", tapGO.name);
+                    NVStageHandler.RemoveFromLayer("overlay", tapGO.name);
                     GameObject.Destroy(tapGO);
                     return true;
                 });
