@@ -114,17 +114,17 @@ namespace GalriVo.DWU
                         return Observable.ReturnUnit();
                     }
                 })
-                .SelectMany(packWWW => {
+                .SelectMany(_ => {
                     // The catalog maps groups to lists of entries holding "filename" and "path";
                     // the first entry whose name matches case-insensitively wins.
                     var url = GalriVo.Utility.Path.ReadSystem("storypacks_assetbundles.json");
                     return UniRx.ObservableWWW.GetWWW(url)
                         .Select(www => {
                             var json = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, string>>>>(www.text);
-                            foreach(var i in json) {
-                                foreach(var j in i.Value) {
-                                    if(j["filename"].ToLower() == filename.ToLower()) {
-                                        return j["path"];
+                            foreach(var group in json) {
+                                foreach(var entry in group.Value) {
+                                    if(entry["filename"].ToLower() == filename.ToLower()) {
+                                        return entry["path"];
                                     }
                                 }
                             }
@@ -184,11 +184,11 @@ namespace GalriVo.DWU
             // to prevent more than one listener running
             var audioListeners = FindObjectsOfType<AudioListener>();
             if(audioListeners != null) {
-                foreach (var res in audioListeners) {
+                foreach (var listener in audioListeners) {
                     // Stores each listener's enabled state so ResetEnvironment can restore it
                     // exactly.
-                    audioListenerStatus[res] = res.enabled;
-                    res.enabled = false;
+                    audioListenerStatus[listener] = listener.enabled;
+                    listener.enabled = false;
                 }
             }
 
