@@ -312,17 +312,17 @@ public class PanoPlayer : MonoBehaviour
 
             return Observable.ReturnUnit();
         })
-        .SelectMany( packWWW => {
+        .SelectMany( _ => {
             // The JSON maps group names to lists of entries that have "filename" and "path". The
             // first case-insensitive filename match wins.
             string url = Path.ReadSystem("storypacks_assetbundles.json");
             return ObservableWWW.GetWWW(url).Select(www => 
             {
                 var scenes = JsonConvert.DeserializeObject<Dictionary<string,List<Dictionary<string, string>>>>(www.text);
-                foreach(var k in scenes)
-                    foreach(var i in k.Value)
-                        if(i["filename"].ToLower() == filename.ToLower())
-                            return i["path"];
+                foreach(var group in scenes)
+                    foreach(var entry in group.Value)
+                        if(entry["filename"].ToLower() == filename.ToLower())
+                            return entry["path"];
 
                 // Caught below and turned into false, which triggers the built-in fallback.
                 throw new Exception("scene not found in assetbundle");
