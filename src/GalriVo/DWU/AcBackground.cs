@@ -16,18 +16,18 @@ namespace GalriVo.DWU
         protected GameObject bg2;
 
         protected string resourcePath = "Sprites/Background/default";
-        protected int transactionMode;
+        protected int transitionMode;
 
         /// <summary>
         /// Builds a throwaway object holding the attribute, runs the change, then destroys the
         /// object once the change emits.
         /// </summary>
-        public static IObservable<Unit> Set(string resourcePath, int transactionMode= 0)
+        public static IObservable<Unit> Set(string resourcePath, int transitionMode= 0)
         {
             var gameObject = new GameObject();
             // The parameter order here must match the index order read in Init: path first, then
             // mode.
-            return gameObject.DoRxInitAttribute(new AttributeConfig("AcBackground", resourcePath, transactionMode)).SelectMany(_ => {
+            return gameObject.DoRxInitAttribute(new AttributeConfig("AcBackground", resourcePath, transitionMode)).SelectMany(_ => {
                 var ab = gameObject.GetComponent<AcBackground>();
                 if (ab != null)
                 {
@@ -42,7 +42,7 @@ namespace GalriVo.DWU
         IObservable<Unit> IGameAttributeInterface.Init(AttributeConfig attribute)
         {
             attribute.InitParameter(0, ref resourcePath);
-            attribute.InitParameter(1, ref transactionMode);
+            attribute.InitParameter(1, ref transitionMode);
 
             // Both background objects must exist in the scene, or the lookup below throws.
             bg1 = GameObject.Find("SceneBackground1");
@@ -87,16 +87,16 @@ namespace GalriVo.DWU
 
                 // Compares only the file name after the last slash with the sprite name, e.g.
                 // "Sprites/Background/forest" gives "forest".
-                var r = resourcePath;
+                var fileName = resourcePath;
                 var idx = resourcePath.LastIndexOf("/");
                 if (idx >= 0)
                 {
-                    r = resourcePath.Substring(idx + 1);
+                    fileName = resourcePath.Substring(idx + 1);
 
                 }
 
                 // If the sprite is already shown, nothing is loaded and no transition plays.
-                if (image.sprite != null && r == image.sprite.name)
+                if (image.sprite != null && fileName == image.sprite.name)
                 {
                     return null as Sprite;
                 }
@@ -107,11 +107,11 @@ namespace GalriVo.DWU
                 {
                     // Mode 0 swaps the sprite in place, mode 1 fades out then in, and any other
                     // value crossfades.
-                    if (transactionMode == 0)
+                    if (transitionMode == 0)
                     {
                         return FxDirect(sprite);
                     }
-                    else if (transactionMode == 1)
+                    else if (transitionMode == 1)
                     {
                         return FxOutThenIn(sprite);
                     }
