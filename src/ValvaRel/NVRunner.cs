@@ -71,14 +71,14 @@ namespace ValvaRel
             // onFinished.
             Observable.EveryUpdate().TakeUntilDestroy(scriptRoot).Where(_ => doStep)
                 .DoOnCompleted(() => {})
-                .Subscribe(ft =>
+                .Subscribe(frame =>
             {
                 if (currentObj == null)
                 {
                     throw new NullReferenceException("script object is null");
                 }
 
-                currentObjName.text = $"[NVRunner:{ft}] Stepping:{currentObj.name}";
+                currentObjName.text = $"[NVRunner:{frame}] Stepping:{currentObj.name}";
 
                 // Cleared before each step so that only one child runs at a time; the next frame
                 // steps again only after the command's observable emits true, or after a skip or a
@@ -121,11 +121,11 @@ namespace ValvaRel
                     
                     var cmdObserver = cmd.RxRun();
 
-                    var completed = cmdObserver.TakeUntilDestroy(scriptRoot).Subscribe(bb =>
+                    var subscription = cmdObserver.TakeUntilDestroy(scriptRoot).Subscribe(done =>
                     {
                         // False values are ignored, so the runner waits until the command reports
                         // completion with true.
-                        if (bb)
+                        if (done)
                         {
                             // A command with children becomes a new scope. Its children run before
                             // its next sibling; otherwise the step just moves to the next sibling.
@@ -144,7 +144,7 @@ namespace ValvaRel
 
                     // The subscription is handed to the command to dispose, and it also ends when
                     // scriptRoot is destroyed.
-                    cmd.MustDispose(completed);
+                    cmd.MustDispose(subscription);
                     
                     return;
                 }
