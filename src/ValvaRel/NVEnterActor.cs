@@ -154,7 +154,7 @@ namespace ValvaRel
             _endlocalpos = new Vector3(stage.rect.width * delta.x + _startlocalpos.x, stage.rect.height * delta.y + _startlocalpos.y, 1.0f);
 
             // move
-            var cmd1 = Observable
+            var appear = Observable
                 .Return(true)
                .Select(_ =>
                {
@@ -167,7 +167,7 @@ namespace ValvaRel
                    return true;
                });
 
-            var cmd2 = Observable 
+            var slideIn = Observable 
                 .EveryUpdate()
                 .Select(_ => {
                     return Time.time - _startTime;
@@ -193,8 +193,8 @@ namespace ValvaRel
                 .Select(_ => { return true; });
 
             List<IObservable<bool>> list = new List<IObservable<bool>>();
-            list.Add(cmd1);
-            list.Add(cmd2);
+            list.Add(appear);
+            list.Add(slideIn);
 
             // Concat runs the setup before the tween, and Last gives the runner one true value
             // once both have finished.
