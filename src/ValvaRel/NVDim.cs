@@ -55,8 +55,8 @@ namespace ValvaRel {
 			} else {
 				for (int i = 0; i < stageLayer.transform.childCount; i++) {
 					var child = stageLayer.transform.GetChild(i).gameObject;
-					var child_inner_img_transform = SDEUtility.Find(child, "Image");
-					var child_inner_img = child_inner_img_transform != null ? child_inner_img_transform.GetComponent<Image>() : null;
+					var child_inner_img_go = SDEUtility.Find(child, "Image");
+					var child_inner_img = child_inner_img_go != null ? child_inner_img_go.GetComponent<Image>() : null;
 					// Children without an "Image" child carrying an Image component are left
 					// untouched.
 					if (child_inner_img == null) {
