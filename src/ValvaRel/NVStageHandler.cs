@@ -147,8 +147,8 @@ namespace ValvaRel {
                     // StageName must contain a '/', and the part after the first '/' is matched
                     // against actor names. An actor matched by several objs is added several
                     // times.
-                    var name = objs[j].GetComponent<INVCommand>().StageName.Split('/');
-                    if (String.Compare(actorLayerGO.transform.GetChild(i).name, name[1]) == 0) {
+                    var nameParts = objs[j].GetComponent<INVCommand>().StageName.Split('/');
+                    if (String.Compare(actorLayerGO.transform.GetChild(i).name, nameParts[1]) == 0) {
                         actors.Add(actorLayerGO.transform.GetChild(i).gameObject);
                     }
                 }
