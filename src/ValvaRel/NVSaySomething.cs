@@ -418,13 +418,13 @@ namespace ValvaRel
             return SDEUtility.Find(_path);
         }
 
-        private Text SetActiveBubble(GameObject root, string t, string side, string p)
+        private Text SetActiveBubble(GameObject root, string type, string side, string level)
         {
             Text _text = null;
             for (int i = 0; i < root.transform.childCount; i++)
             {
                 GameObject _go = root.transform.GetChild(i).gameObject;
-                if (string.Compare(_go.name, t) == 0)
+                if (string.Compare(_go.name, type) == 0)
                 {
                     _go.SetActive(true);
                     for (int j = 0; j < _go.transform.childCount; j++)
@@ -438,7 +438,7 @@ namespace ValvaRel
                                 // active; sibling objects at each level are turned off.
                                 _side.SetActive(true);
                                 GameObject _level = _side.transform.GetChild(k).gameObject;
-                                if (string.Compare(_level.name, p) == 0)
+                                if (string.Compare(_level.name, level) == 0)
                                 {
                                     _level.SetActive(true);
                                     _text = SDEUtility.Find(_level, "Text").GetComponent<Text>();
