@@ -220,7 +220,7 @@ public class ScrollableTextField : MonoBehaviour {
       // Rebases coordinates so entriesTop becomes 0 while the view keeps its relative place.
       viewOrigin -= entriesTop;
       entriesTop = 0;
-      float viewBottom = (viewOrigin + rectTransform.sizeDelta.y);
+      float viewTop = (viewOrigin + rectTransform.sizeDelta.y);
       float lastEntryY = 0;
       foreach (ScrollableTextFieldEntry entry in entries) {
         RectTransform entryTransform;
@@ -263,16 +263,16 @@ public class ScrollableTextField : MonoBehaviour {
             entry.tagTransform.anchoredPosition = new Vector2(entry.tagTransform.anchoredPosition.x, entry.y + entry.height - entry.tagTransform.sizeDelta.y);
           }
         }
-        DestroyOrInstantiateEntry(entry, viewBottom);
+        DestroyOrInstantiateEntry(entry, viewTop);
       }
     } else {
       // Shifts the view by the panel height change so content stays anchored to the same edge on
       // resize.
       viewOrigin -= rectTransform.sizeDelta.y - lastPanelHeight;
-      float viewBottom = (viewOrigin + rectTransform.sizeDelta.y);
+      float viewTop = (viewOrigin + rectTransform.sizeDelta.y);
       foreach (ScrollableTextFieldEntry entry in entries) {
         logEntryText.text = entry.text;
-        DestroyOrInstantiateEntry(entry, viewBottom);
+        DestroyOrInstantiateEntry(entry, viewTop);
       }
     }
     // Clamps the view so it never shows space above the first entry.
@@ -319,10 +319,10 @@ public class ScrollableTextField : MonoBehaviour {
   private void ViewUpdateByScrolling() {
     instantiatedEntries.Clear();
     logLayerTransform.anchoredPosition = new Vector2(0, -viewOrigin);
-    float viewBottom = (viewOrigin + rectTransform.sizeDelta.y);
+    float viewTop = (viewOrigin + rectTransform.sizeDelta.y);
     foreach (ScrollableTextFieldEntry entry in entries) {
       logEntryText.text = entry.text;
-      DestroyOrInstantiateEntry(entry, viewBottom);
+      DestroyOrInstantiateEntry(entry, viewTop);
     }
 
     logEntryText.text = string.Empty;
