@@ -28,7 +28,7 @@ public class SeedFabricAudioTest : MonoBehaviour {
     public void LoadFabricManager()
     {
         if (fabricManager == null) {
-            fabricManager = Instantiate(Resources.Load<GameObject>("Prefabs/Audio/PF_FabricMAnager")) as GameObject;
+            fabricManager = Instantiate(Resources.Load<GameObject>("Prefabs/Audio/PF_FabricMAnager"));
             DontDestroyOnLoad(fabricManager);
             btnLoadFabric.interactable = false;
         }
@@ -41,7 +41,7 @@ public class SeedFabricAudioTest : MonoBehaviour {
     {
         if(voDalek01 == null)
         {
-            voDalek01 = Instantiate(Resources.Load<GameObject>("Prefabs/Audio/PF_VO_01Dalek")) as GameObject;
+            voDalek01 = Instantiate(Resources.Load<GameObject>("Prefabs/Audio/PF_VO_01Dalek"));
         }
         else
         {
