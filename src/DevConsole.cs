@@ -1168,12 +1168,12 @@ public class DevConsole : MonoBehaviour {
   /// <param name="heightChanged">Indicates whether the canvas height changed or not.</param>
   private void CanvasSizeChanged(bool widthChanged, bool heightChanged) {
     if (widthChanged) {
-      float tempTfPanelWidth = GetTagFramePanelWidth();
-      float tempTag = tagFilterInputPanel.sizeDelta.x;
-      tagFilterInputPanel.sizeDelta = new Vector2(GetTagInputPanelWidth(tempTfPanelWidth), tagFilterInputPanel.sizeDelta.y);
+      float tfPanelWidth = GetTagFramePanelWidth();
+      float oldTagInputWidth = tagFilterInputPanel.sizeDelta.x;
+      tagFilterInputPanel.sizeDelta = new Vector2(GetTagInputPanelWidth(tfPanelWidth), tagFilterInputPanel.sizeDelta.y);
       // The frame width is stored only when the clamped input width actually changed.
-      if (tagFilterInputPanel.sizeDelta.x != tempTag) {
-        tagFilterFramePanel.sizeDelta = new Vector2(tempTfPanelWidth, tagFilterFramePanel.sizeDelta.y);
+      if (tagFilterInputPanel.sizeDelta.x != oldTagInputWidth) {
+        tagFilterFramePanel.sizeDelta = new Vector2(tfPanelWidth, tagFilterFramePanel.sizeDelta.y);
       }
       UpdateAllFilterPanelPositions();
 
