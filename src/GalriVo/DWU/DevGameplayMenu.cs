@@ -61,8 +61,7 @@ public class DevGameplayMenu : MonoBehaviour {
             }
         }
         localeList.onValueChanged.AsObservable ().Subscribe (_ => {
-            string test = localeList.options[localeList.value].text;
-            LocaleTable.GetInstance ().SetLanguageCode (test);
+            LocaleTable.GetInstance ().SetLanguageCode (localeList.options[localeList.value].text);
         });
         GameObject.Find ("ReloadLocaleButton").GetComponent<Button> ().OnClickAsObservable ()
             .SelectMany (_ => LocaleTable.GetInstance ().Refresh ())
