@@ -213,9 +213,8 @@ namespace GalriVo.Utility {
             }
 
             DevConsoleComponent.Log( "Should exit game and present paymodal:"+args[0] );
-            GemBoard ctlr = GemBoard.GetInstance();
             // Subscribe starts the exit; the result and any error are ignored.
-            ctlr.ExitToPayModal( args[0] )
+            GemBoard.GetInstance().ExitToPayModal( args[0] )
                 .Subscribe();
         }
 
