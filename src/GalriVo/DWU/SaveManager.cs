@@ -56,7 +56,7 @@ public static class SaveManager
     /// The cloud save is started at once when this is called, but the PlayerPrefs write only runs
     /// when the returned observable is subscribed.
     /// </summary>
-    public static IObservable<UniRx.Unit> RxSave222(SaveData sd)
+    public static IObservable<UniRx.Unit> RxSave(SaveData sd)
     {
         sd.LastModifiedTick = System.DateTime.Now.Ticks ;
 
