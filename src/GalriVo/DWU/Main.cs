@@ -44,7 +44,7 @@ namespace GalriVo.DWU
 
 					for (int i = 0; i < pack.soundConfig.fabricPrefabs.Count; i++)
 					{
-						GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(pack.soundConfig.fabricPrefabs[i])) as GameObject;
+						GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(pack.soundConfig.fabricPrefabs[i]));
 						go.tag = "___DELETE_ME";
 						// DontDestoryOnLoad only works for root GameObjects or components on root GameObjects.
 						UnityEngine.Object.DontDestroyOnLoad(go);
@@ -233,7 +233,7 @@ namespace GalriVo.DWU
 				throw new Exception("Bootstrap could not be loaded.  Please check prefab path.");
 			}
 
-			bootstrapCanvas = GameObject.Instantiate(prefab) as GameObject;
+			bootstrapCanvas = GameObject.Instantiate(prefab);
 			bootstrapCanvas.name = "BootStrapCanvas";
 
 			bootstrapCanvas.SetActive(true);
@@ -262,7 +262,7 @@ namespace GalriVo.DWU
 			if (didLoadFabricPrefab)
 				return;
 
-			var go = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/PF_FabricMAnager")) as GameObject;
+			var go = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Audio/PF_FabricMAnager"));
 			go.SetActive(true);
 
 			// DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.
