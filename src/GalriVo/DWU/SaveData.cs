@@ -76,20 +76,17 @@ namespace GalriVo.DWU
         {
             if (String.IsNullOrEmpty(storypack))
             {
-                var ex = new Exception("storypack name cannot be null or empty");
-                throw ex;
+                throw new Exception("storypack name cannot be null or empty");
             }
 
             if (String.IsNullOrEmpty(folder))
             {
-                var ex = new Exception("folder name cannot be null or empty");
-                throw ex;
+                throw new Exception("folder name cannot be null or empty");
             }
 
             if (String.IsNullOrEmpty(level))
             {
-                var ex = new Exception("level name cannot be null or empty");
-                throw ex;
+                throw new Exception("level name cannot be null or empty");
             }
 
             if (!progress.ContainsKey(storypack))
