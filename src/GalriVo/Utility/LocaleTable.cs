@@ -40,9 +40,7 @@ namespace GalriVo.Utility
         public IObservable<Unit> Refresh()
         {
             // Reads only the bundled file. RefreshFromRemote must be called on its own.
-            IObservable<Unit> dataObservable;
-            dataObservable = RefreshFromLocal();
-            return dataObservable;
+            return RefreshFromLocal();
         }
         public IObservable<Unit> RefreshFromRemote()
         {
@@ -50,9 +48,7 @@ namespace GalriVo.Utility
                 {"id", localeSSID },
             };
 
-            IObservable<WWW> wwwObservable = SGAPI.Get("/locale", args);
-
-            return wwwObservable
+            return SGAPI.Get("/locale", args)
                 .CatchIgnore((WWWErrorException ex) =>
                 {
                     Debug.Log("GetWWW raw exception:" + ex.RawErrorMessage);
@@ -77,7 +73,7 @@ namespace GalriVo.Utility
 
         public IObservable<Unit> RefreshFromLocal()
         {
-            var dataObserable = ObservableWWW.GetWWW(Path.ReadSystem("Config/localization.bin"))
+            return ObservableWWW.GetWWW(Path.ReadSystem("Config/localization.bin"))
                 .CatchIgnore((WWWErrorException ex) =>
                 {
                     Debug.Log("GetWWW raw exception:" + ex.RawErrorMessage);
@@ -98,7 +94,6 @@ namespace GalriVo.Utility
                     SetLanguageCode(code);
                 })
                 .AsUnitObservable();
-            return dataObserable;
         }
 
         public Dictionary<string, Dictionary<string, string>> GetLocaleData() { return localeData; }
