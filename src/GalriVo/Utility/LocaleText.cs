@@ -17,7 +17,7 @@ namespace GalriVo.Utility {
 		protected string localeText = "INVALID_LOCALE";
         public string[] parameters = new string[0];
 		
-		protected IDisposable d1;
+		protected IDisposable disposable;
 
         public LocaleText() {
         }
@@ -25,7 +25,7 @@ namespace GalriVo.Utility {
 		private void Awake() {
 		  // Like SetLocaleID, this subscription ends with the object; SetLocaleID or a failed
 		  // refresh also disposes it.
-		  d1 = LocaleTable.GetInstance().Language(localeID).TakeUntilDestroy ( this.gameObject )
+		  disposable = LocaleTable.GetInstance().Language(localeID).TakeUntilDestroy ( this.gameObject )
 		    .Do( text => {
 		      localeText = text;
 		      RefreshUI();
@@ -37,13 +37,13 @@ namespace GalriVo.Utility {
 			
 		  // The old subscription is disposed first so a late value for the previous ID cannot
 		  // overwrite the new text.
-		  if ( d1 != null )
+		  if ( disposable != null )
 		  {
-		    d1.Dispose();
-		    d1 = null;
+		    disposable.Dispose();
+		    disposable = null;
 		  }
 		  localeID = id;
-		  d1 = LocaleTable.GetInstance().Language(localeID).TakeUntilDestroy ( this.gameObject )
+		  disposable = LocaleTable.GetInstance().Language(localeID).TakeUntilDestroy ( this.gameObject )
 		    .Do( text => {
 		      localeText = text;
 		      RefreshUI();
@@ -72,10 +72,10 @@ namespace GalriVo.Utility {
 		  {
 		    // Any other failure ends the subscription, so later language changes no longer update
 		    // this text.
-		    if ( d1 != null )
+		    if ( disposable != null )
 		    {
-		      d1.Dispose();
-		      d1 = null;
+		      disposable.Dispose();
+		      disposable = null;
 		    }
 		  }
 		}
