@@ -93,8 +93,7 @@ namespace GalriVo.Utility
             T[] components = gameObject.GetComponents<T>();
             foreach (T component in components)
             {
-                Component desComponent = component as Component;
-                MonoBehaviour.DestroyImmediate(desComponent);
+                MonoBehaviour.DestroyImmediate(component as Component);
             }
         }
 
