@@ -234,7 +234,7 @@ namespace GalriVo.DWU.DLC
 							// report is exactly 1.
 							if (v == 1f)
 								fakeSum = cnt;
-							f(obss.Count, info_.index, (float)cnt/(float)fakeSum);
+							f(obss.Count, info_.index, cnt/fakeSum);
 							
 						});
 
