@@ -59,7 +59,7 @@ namespace GalriVo.DWU.DLC {
 
             // pct is shared across repeats, which lets the progress value build up until it
             // reaches 1.
-            var obs = Observable.ReturnUnit().Delay(TimeSpan.FromSeconds(UnityEngine.Random.Range(0.3f, 0.9f))).Select((_) => {
+            return Observable.ReturnUnit().Delay(TimeSpan.FromSeconds(UnityEngine.Random.Range(0.3f, 0.9f))).Select((_) => {
                 pct += UnityEngine.Random.Range(0.1f, 0.3f);
                 if (progress != null) {
                     progress(pct);
@@ -68,9 +68,6 @@ namespace GalriVo.DWU.DLC {
             }).TakeWhile((p) => { return p < 1f; }).RepeatSafe().Select((_)=> {
                 return new byte[]{};
             });
-            
-
-            return obs;
         }
 
         public IObservable<string> GetToken(TokenRequest request) {
