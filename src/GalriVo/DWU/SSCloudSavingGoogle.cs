@@ -184,10 +184,10 @@ namespace GalriVo.DWU
                             observer.OnError(new Exception("open request status error:" + status.ToString()));
                             return;
                         }
-                        sgc.ReadBinaryData(meta, (SavedGameRequestStatus status2, byte[] bytes) => {
-                            UnityEngine.Debug.Log("read binary status:" + status2.ToString());
-                            if (status2 != SavedGameRequestStatus.Success) {
-                                observer.OnError(new Exception("read request status error:" + status2.ToString()));
+                        sgc.ReadBinaryData(meta, (SavedGameRequestStatus readStatus, byte[] bytes) => {
+                            UnityEngine.Debug.Log("read binary status:" + readStatus.ToString());
+                            if (readStatus != SavedGameRequestStatus.Success) {
+                                observer.OnError(new Exception("read request status error:" + readStatus.ToString()));
                                 return;
                             }
                             observer.OnNext(bytes);
@@ -251,13 +251,13 @@ namespace GalriVo.DWU
             sgc.OpenWithAutomaticConflictResolution(filename, DataSource.ReadCacheOrNetwork, 
                 ConflictResolutionStrategy.UseOriginal, (SavedGameRequestStatus status, ISavedGameMetadata meta) => {
                     UnityEngine.Debug.Log("read conflict status:" + status.ToString());
-                    sgc.ReadBinaryData(meta, (SavedGameRequestStatus status2, byte[] bytes) => {
-                        if (status2 == SavedGameRequestStatus.Success) {
+                    sgc.ReadBinaryData(meta, (SavedGameRequestStatus readStatus, byte[] bytes) => {
+                        if (readStatus == SavedGameRequestStatus.Success) {
                             // UTF-8 matches Write's encoding, so text saved by Write reads back
                             // unchanged.
                             callback(Encoding.UTF8.GetString(bytes));
                         } else {
-                            onError("read request status error:" + status2.ToString());
+                            onError("read request status error:" + readStatus.ToString());
                         }
                     });
                     
@@ -288,11 +288,11 @@ namespace GalriVo.DWU
 
                     // callback(true) runs only on Success. Any other status goes to onError with
                     // its name.
-                    sgc.CommitUpdate(meta, updatedMetadata, Encoding.UTF8.GetBytes(data), (SavedGameRequestStatus status2, ISavedGameMetadata meta2) => {
-                        if (status2 == SavedGameRequestStatus.Success) {
+                    sgc.CommitUpdate(meta, updatedMetadata, Encoding.UTF8.GetBytes(data), (SavedGameRequestStatus commitStatus, ISavedGameMetadata committedMeta) => {
+                        if (commitStatus == SavedGameRequestStatus.Success) {
                             callback(true);
                         } else {
-                            onError("write request status error:" + status2.ToString());
+                            onError("write request status error:" + commitStatus.ToString());
                         }
                     });
                 });
