@@ -26,7 +26,7 @@ namespace GalriVo.DWU {
         string button2)
         {
             var prefab = (GameObject) Resources.Load("Prefabs/UI/GameDialog");
-            GameObject instance = (GameObject) GameObject.Instantiate(prefab);
+            GameObject instance = GameObject.Instantiate(prefab);
 
             instance.transform.localScale = Vector3.one;
             var anchorPos = new Vector2(0.5f, 0.5f);
@@ -115,9 +115,9 @@ namespace GalriVo.DWU {
         // ダイアログアニメーション
         protected IObservable<Unit> OpenDialog()
         {
-            var close = GetComponent<UITween>().DoScale(0.3f, 1.0f, 1.0f, iTween.EaseType.easeOutBack);
-            var openStatus = GetComponent<UITween>().DoFade(0.3f, 1.0f, iTween.EaseType.easeInQuad);
-            return Observable.WhenAll(close, openStatus);//全部終わったら通知
+            var scale = GetComponent<UITween>().DoScale(0.3f, 1.0f, 1.0f, iTween.EaseType.easeOutBack);
+            var fade = GetComponent<UITween>().DoFade(0.3f, 1.0f, iTween.EaseType.easeInQuad);
+            return Observable.WhenAll(scale, fade);//全部終わったら通知
         }
 
         /// <summary>
