@@ -109,9 +109,9 @@ namespace GalriVo.DWU
             if (GemBoard.GetInstance().currentWaveIndex.Value == 0)
             {
                 // The display path is expected to be "pack/level"; a path without a '/' leaves
-                // arrs with one element and arrs[1] throws.
-                var arrs = StageManager.GetInstance().CurrentDisplayPath.Value.Split('/');
-                LevelInfo info = LevelAndAchievementSystem.Instance.GetLevelInfoByStoryPackNameAndLevelName(arrs[0], arrs[1]);
+                // pathParts with one element and pathParts[1] throws.
+                var pathParts = StageManager.GetInstance().CurrentDisplayPath.Value.Split('/');
+                LevelInfo info = LevelAndAchievementSystem.Instance.GetLevelInfoByStoryPackNameAndLevelName(pathParts[0], pathParts[1]);
                 SetUpAchievementComponent(info);
             }
             return Observable.ReturnUnit();
