@@ -191,19 +191,19 @@ namespace GalriVo.DWU
 
                 float from = 0f;
                 // A CanvasGroup is added if missing, and the fade starts from its current alpha.
-                CanvasGroup p = gameObject.GetComponent<CanvasGroup>();
-                if(p==null) p= gameObject.AddComponent<CanvasGroup>();
+                CanvasGroup canvasGroup = gameObject.GetComponent<CanvasGroup>();
+                if(canvasGroup==null) canvasGroup= gameObject.AddComponent<CanvasGroup>();
 
-                from = p.alpha;
+                from = canvasGroup.alpha;
 
                 iTween.ValueTo(gameObject, iTween.Hash("time", time, "from", from, "to", alpha, 
                     "easetype", easeType,
                     "onupdate", (Action<System.Object>)((System.Object value) => {
                         // Looked up on every update, so a CanvasGroup removed during the fade is
                         // skipped.
-                        p = gameObject.GetComponent<CanvasGroup>();
-                        if(p!=null){
-                            p.alpha = (float)value;
+                        canvasGroup = gameObject.GetComponent<CanvasGroup>();
+                        if(canvasGroup!=null){
+                            canvasGroup.alpha = (float)value;
                         }
                     }),
                     "oncomplete", (Action)(() => {
