@@ -36,7 +36,7 @@ public class FE_ShowTimerModal : MonoBehaviour
 	}
 
 	public void SetupModal (bool isActive) {
-		m_CurrentIndex = isActive ? 0 : 1;
+		m_CurrentIndex = isActive ? (int)Selection.On : (int)Selection.Off;
 		SetDesiredText (m_CurrentIndex);
 	}
 
