@@ -56,19 +56,19 @@ namespace FrontEnd.DWU
 
 			for(int i=0; i<languages.Length; ++i)
 			{
-				string s = languages[i];
-				LanguageCodes.Country c = LanguageCodes.ToCountry(s);
-				if(c == LanguageCodes.Country.Unknown)
+				string code = languages[i];
+				LanguageCodes.Country country = LanguageCodes.ToCountry(code);
+				if(country == LanguageCodes.Country.Unknown)
 				{
 					continue;
 				}
 
-				m_AvailableLanguages.Add(LanguageCodes.GetDefinition(c).Displayable, c);
+				m_AvailableLanguages.Add(LanguageCodes.GetDefinition(country).Displayable, country);
 
 				// The index points at the default's position among the accepted entries, not at
 				// its position in the input array. If the default is absent, the first entry is
 				// selected.
-				if(c == defaultLang)
+				if(country == defaultLang)
 				{
 					m_CurrentIndex = m_AvailableLanguages.Count-1;
 				}
