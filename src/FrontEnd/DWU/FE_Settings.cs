@@ -239,13 +239,13 @@ namespace FrontEnd.DWU
 				}
 				else if(controlPanelType == "display")
 				{
-					var pm = m_ControlPanelDisplay.GetComponent<FE_ResolutionModal>();
-					pm.SetState(FE_ResolutionModal.ModalState.Select);
+					var modal = m_ControlPanelDisplay.GetComponent<FE_ResolutionModal>();
+					modal.SetState(FE_ResolutionModal.ModalState.Select);
 
 				}
 				else if (controlPanelType == "language_save_and_exit") {
-					var pm = m_ControlPanelLanguage.GetComponent<FE_LanguageModal>();
-					pm.SetupModal( GalriVo.Utility.LocaleTable.GetInstance().LoadedLangauges(), m_CurrentLanguage, FE_LanguageModal.ExitMode.ApplyImmediate);
+					var modal = m_ControlPanelLanguage.GetComponent<FE_LanguageModal>();
+					modal.SetupModal( GalriVo.Utility.LocaleTable.GetInstance().LoadedLangauges(), m_CurrentLanguage, FE_LanguageModal.ExitMode.ApplyImmediate);
 					// Removed before it is added, so reopening a panel keeps one handler; HideSettings
 					// removes it.
 					FE_LanguageModal.onApplied -= playerChangedLanguage;
@@ -255,23 +255,23 @@ namespace FrontEnd.DWU
 				}
 				else if(controlPanelType == "language")
 				{
-					var pm = m_ControlPanelLanguage.GetComponent<FE_LanguageModal>();
-					pm.SetupModal(GalriVo.Utility.LocaleTable.GetInstance().LoadedLangauges(), m_CurrentLanguage, FE_LanguageModal.ExitMode.Apply);
+					var modal = m_ControlPanelLanguage.GetComponent<FE_LanguageModal>();
+					modal.SetupModal(GalriVo.Utility.LocaleTable.GetInstance().LoadedLangauges(), m_CurrentLanguage, FE_LanguageModal.ExitMode.Apply);
 					FE_LanguageModal.onApplied -= playerChangedLanguage;
 					FE_LanguageModal.onApplied += playerChangedLanguage;
 				}
 				else if(controlPanelType == "subtitle")
 				{
-					var pm = m_ControlPanelSubtitle.GetComponent<FE_SubtitleModal>();
-					pm.SetupModal (Main.ActiveSave.subtitleVisibled);
+					var modal = m_ControlPanelSubtitle.GetComponent<FE_SubtitleModal>();
+					modal.SetupModal (Main.ActiveSave.subtitleVisibled);
 					FE_SubtitleModal.onApplied -= playerChangedSubtitle;
 					FE_SubtitleModal.onApplied += playerChangedSubtitle;
 					m_ControlPanelCloseButton.SetActive(false);
 				}
 				else if(controlPanelType == "timer")
 				{
-					var pm = m_ControlPanelTimer.GetComponent<FE_ShowTimerModal>();
-					pm.SetupModal (Main.ActiveSave.timerVisibled);
+					var modal = m_ControlPanelTimer.GetComponent<FE_ShowTimerModal>();
+					modal.SetupModal (Main.ActiveSave.timerVisibled);
 					FE_ShowTimerModal.onApplied -= playerChangedShowTimer;
 					FE_ShowTimerModal.onApplied += playerChangedShowTimer;
 					m_ControlPanelCloseButton.SetActive(false);
