@@ -24,7 +24,7 @@ namespace FrontEnd.DWU
 			GameObject tempObject;
 			Vector3 defaultScale;
 
-			tempObject = Instantiate(m_StoryDetailHeader) as GameObject;
+			tempObject = Instantiate(m_StoryDetailHeader);
 			FE_StoryDetails_Header headerScript = tempObject.GetComponent<FE_StoryDetails_Header>();
 			headerScript.setup(packItem.m_PackKey, packItem.m_StoryDetails, packItem.m_PayDetails);
 			defaultScale = tempObject.transform.localScale;
@@ -35,7 +35,7 @@ namespace FrontEnd.DWU
 
 			foreach(StoryDetailContributor storyContributor in packItem.m_StoryDetails.m_Contributors)
 			{
-				tempObject = Instantiate(m_StoryDetailContributor) as GameObject;
+				tempObject = Instantiate(m_StoryDetailContributor);
 				FE_StoryDetails_Contributor contributorScript = tempObject.GetComponent<FE_StoryDetails_Contributor>();
 				contributorScript.setup(storyContributor);
 				defaultScale = tempObject.transform.localScale;
