@@ -64,7 +64,7 @@ public class FE_ShowTimerModal : MonoBehaviour
 	public void Apply () {
 		if (onApplied != null) {
 			// Any index other than Off reports true, so On is sent for index 0.
-			onApplied(m_CurrentIndex == ((int)Selection.Off) ? false : true);
+			onApplied(m_CurrentIndex != (int)Selection.Off);
 		}
 
 		var msg = GalriVo.Utility.LocaleTable.GetInstance().LanguageForced("id_fe_settings_showtimer_applied_toast");
