@@ -71,8 +71,7 @@ namespace GalriVo.DWU {
                     )
                 )
                 .FirstOrDefault()
-                .Do(_ => {transform.gameObject.SetActive(false);})
-                .Select(mode => mode);
+                .Do(_ => {transform.gameObject.SetActive(false);});
         }
 
     	/// <summary>
