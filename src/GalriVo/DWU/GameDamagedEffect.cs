@@ -20,7 +20,7 @@ namespace GalriVo.DWU
 
         public System.IObservable<UniRx.Unit> Cast(GameObject obj)
         {
-            IObservable<Unit> iob = Observable.ReturnUnit()
+            return Observable.ReturnUnit()
             .Do(_ => {
                 string effectName = "Prefabs/Effects/GemDamaged_Normal"; 
                 string soundName =  "gdc/OrangeLaser";
@@ -32,7 +32,6 @@ namespace GalriVo.DWU
                 SoundManager.GetInstance().Play (soundName);
                 EffectManager.GetInstance().Play(effectName, this.gameObject, 0,  this.gameObject);
             });
-            return iob;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace GalriVo.DWU
 
         public System.IObservable<UniRx.Unit> Cast(GameObject obj)
         {
-            IObservable<Unit> iob = Observable.ReturnUnit()
+            return Observable.ReturnUnit()
             .Do(_ => {
                 string effectName = "Prefabs/Effects/GemMatch_Destroy";
                 string soundName =  "game/global/gem/death/tardis";
@@ -32,7 +32,6 @@ namespace GalriVo.DWU
                 EffectManager.GetInstance().Play(effectName, this.gameObject, 1, this.gameObject);
             })
             .Delay(System.TimeSpan.FromSeconds(0.5));
-            return iob;
         }
     }
 }
