@@ -131,11 +131,11 @@ namespace GalriVo.DWU {
 					continue; // skip if it's self
 
 				val = component.GetProperty (qtyProperty);
-				int t_qty = (val == null) ? -1 : (int)val;
-				if (t_qty < 0)
+				int otherQty = (val == null) ? -1 : (int)val;
+				if (otherQty < 0)
 					continue;	// component without qty
 
-				if (t_qty > 0 && t_qty == currentQty) {
+				if (otherQty > 0 && otherQty == currentQty) {
 					// if has any local qty matched, then global qty will be ignored
 					return false;
 				}
@@ -174,7 +174,7 @@ namespace GalriVo.DWU {
 		/// </summary>
 		public static IObservable<Unit> DoRxComponentsBySequence<ComponentT, ReturnT>(this GameObject gameObject, string funcName, params object[] funcParams)
 		{
-			ComponentT[] components = (ComponentT[])(gameObject.GetComponents<ComponentT> ());
+			ComponentT[] components = gameObject.GetComponents<ComponentT> ();
 			List<IObservable<Unit>> tasks = new List<IObservable<Unit>> ();
 			if (components != null && components.Length > 0) {
 				foreach (var component in components) {
@@ -224,7 +224,7 @@ namespace GalriVo.DWU {
 		/// </summary>
 		public static IObservable<Unit> DoRxComponents<ComponentT, ReturnT>(this GameObject gameObject, string funcName, object[] funcParams = null)
 		{
-			ComponentT[] components = (ComponentT[])(gameObject.GetComponents<ComponentT> ());
+			ComponentT[] components = gameObject.GetComponents<ComponentT> ();
 			List<IObservable<ReturnT>> tasks = new List<IObservable<ReturnT>> ();
 			if (components != null && components.Length > 0) {
 				foreach (var component in components) {
@@ -247,59 +247,59 @@ namespace GalriVo.DWU {
 
 			// The type is a bit mask. ALL, or any set flag, selects a group. Objects are added in
 			// this fixed order, which sets the order of sequential runs.
-			bool all = ((int)gameObjectType & (int)GameObjectType.ALL) == (int)GameObjectType.ALL;
+			bool all = (gameObjectType & GameObjectType.ALL) == GameObjectType.ALL;
 			GameObject gameObj = null;
-			if (all || (((int)gameObjectType & (int)GameObjectType.GEM)==(int)GameObjectType.GEM) ) {
+			if (all || ((gameObjectType & GameObjectType.GEM)==GameObjectType.GEM) ) {
 				gameObjects.AddRange(GemBoard.GetInstance().gems);
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.GRID)==(int)GameObjectType.GRID) ) {
+			if (all || ((gameObjectType & GameObjectType.GRID)==GameObjectType.GRID) ) {
 				gameObjects.AddRange(GemBoard.GetInstance().grids);
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.GEM_BOARD)==(int)GameObjectType.GEM_BOARD) ) {
+			if (all || ((gameObjectType & GameObjectType.GEM_BOARD)==GameObjectType.GEM_BOARD) ) {
 				gameObjects.Add(GemBoard.GetInstance().gameObject);
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.WAVE)==(int)GameObjectType.WAVE) ) {
+			if (all || ((gameObjectType & GameObjectType.WAVE)==GameObjectType.WAVE) ) {
 				gameObjects.Add(GameWorld.GetInstance().Wave);
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.NEUTRAL_OBJECT)==(int)GameObjectType.NEUTRAL_OBJECT) ) {
-				GameObject[] tmps = GameObject.FindGameObjectsWithTag("AttachObject");
-				foreach (var tmp in tmps) {
+			if (all || ((gameObjectType & GameObjectType.NEUTRAL_OBJECT)==GameObjectType.NEUTRAL_OBJECT) ) {
+				GameObject[] attachObjects = GameObject.FindGameObjectsWithTag("AttachObject");
+				foreach (var attachObject in attachObjects) {
 					// Attached objects are matched by a name prefix at position 0, not by
 					// containment.
-					if(tmp.name.IndexOf("#PHASE#NEUTRAL#")==0){
-						gameObjects.Add(tmp);
+					if(attachObject.name.IndexOf("#PHASE#NEUTRAL#")==0){
+						gameObjects.Add(attachObject);
 					}
 				}
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.WAVE_SUCCESS_CONDITION)==(int)GameObjectType.WAVE_SUCCESS_CONDITION) ) {
+			if (all || ((gameObjectType & GameObjectType.WAVE_SUCCESS_CONDITION)==GameObjectType.WAVE_SUCCESS_CONDITION) ) {
 				gameObjects.Add(GameWorld.GetInstance().WaveSuccessCondition);
 				gameObjects.Add(GameWorld.GetInstance().WaveFailureCondition);
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.PLAYER)==(int)GameObjectType.PLAYER) ) {
+			if (all || ((gameObjectType & GameObjectType.PLAYER)==GameObjectType.PLAYER) ) {
 				gameObj = GameObject.Find("Player");
 				if(gameObj!=null){
 					gameObjects.Add(gameObj);
 				}
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.PLAYER_OBJECT)==(int)GameObjectType.PLAYER_OBJECT) ) {
-				GameObject[] tmps = GameObject.FindGameObjectsWithTag("AttachObject");
-				foreach (var tmp in tmps) {
-					if(tmp.name.IndexOf("#PHASE#PLAYER#")==0){
-						gameObjects.Add(tmp);
+			if (all || ((gameObjectType & GameObjectType.PLAYER_OBJECT)==GameObjectType.PLAYER_OBJECT) ) {
+				GameObject[] attachObjects = GameObject.FindGameObjectsWithTag("AttachObject");
+				foreach (var attachObject in attachObjects) {
+					if(attachObject.name.IndexOf("#PHASE#PLAYER#")==0){
+						gameObjects.Add(attachObject);
 					}
 				}
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.ENEMY)==(int)GameObjectType.ENEMY) ) {
+			if (all || ((gameObjectType & GameObjectType.ENEMY)==GameObjectType.ENEMY) ) {
 				gameObj = GameObject.Find("Enemy");
 				if(gameObj!=null){
 					gameObjects.Add(gameObj);
 				}
 			}
-			if (all || (((int)gameObjectType & (int)GameObjectType.ENEMY_OBJECT)==(int)GameObjectType.ENEMY_OBJECT) ) {
-				GameObject[] tmps = GameObject.FindGameObjectsWithTag("AttachObject");
-				foreach (var tmp in tmps) {
-					if(tmp.name.IndexOf("#PHASE#ENEMY#")==0){
-						gameObjects.Add(tmp);
+			if (all || ((gameObjectType & GameObjectType.ENEMY_OBJECT)==GameObjectType.ENEMY_OBJECT) ) {
+				GameObject[] attachObjects = GameObject.FindGameObjectsWithTag("AttachObject");
+				foreach (var attachObject in attachObjects) {
+					if(attachObject.name.IndexOf("#PHASE#ENEMY#")==0){
+						gameObjects.Add(attachObject);
 					}
 				}
 			}
