@@ -61,7 +61,7 @@ namespace GalriVo.DWU {
             else {
                 GameObject loaded = (GameObject)Resources.Load(resource);
                 if (loaded == null) return null;
-                effect = GameObject.Instantiate((GameObject)Resources.Load(resource));
+                effect = GameObject.Instantiate(loaded);
                 effect.AddComponent<ScaleParticles>();
                 effect.AddComponent<UITween>();
                 
@@ -123,10 +123,10 @@ namespace GalriVo.DWU {
             int length = 0;
             if (scaleRef != null)
             {
-                GemBoss abm = scaleRef.GetComponent<GemBoss>();
-                if (abm != null)
+                GemBoss boss = scaleRef.GetComponent<GemBoss>();
+                if (boss != null)
                 {
-                    length = abm.numCols;
+                    length = boss.numCols;
                 }
                 if (length == 0 && scaleRef.GetComponent<GemBase>() != null)
                 {
@@ -135,23 +135,23 @@ namespace GalriVo.DWU {
             }
 
 
-			float f = 1;
+			float scale = 1;
             // A single gem on a 6x6 board keeps scale 1.
             if (length != 0 && !(GemBoard.GetInstance().numCols == 6 && GemBoard.GetInstance().numRows == 6 && length == 1))
             {
-                float bw = GemBoard.GetInstance().GetGemBoardSize().x;
-                float e = GemBoard.GetInstance().GetGemBoardEdgeSize();
+                float boardWidth = GemBoard.GetInstance().GetGemBoardSize().x;
+                float edge = GemBoard.GetInstance().GetGemBoardEdgeSize();
                 var gap = GemBoard.GetInstance().GetGemGap();
-                var gww = (bw - e * 2 - 5 * gap) / 6;
+                var cellWidth = (boardWidth - edge * 2 - 5 * gap) / 6;
 
-                float tw = GemBoard.GetInstance().GetGemSize().x;
+                float targetWidth = GemBoard.GetInstance().GetGemSize().x;
 
-                tw = tw * length + (gap - 1) * length;
+                targetWidth = targetWidth * length + (gap - 1) * length;
 
-                f = tw/gww;
+                scale = targetWidth/cellWidth;
             }
 
-            obj.GetComponent<ScaleParticles>().Set(f);
+            obj.GetComponent<ScaleParticles>().Set(scale);
         }
 
         /// <summary>
