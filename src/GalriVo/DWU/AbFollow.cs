@@ -72,11 +72,11 @@ namespace GalriVo.DWU
                     }
                 }
 
-                Node startPath = NodeManager.instance.nodes[caster.GetComponent<GemGrid>().colIndex, caster.GetComponent<GemGrid>().rowIndex];
-                Node endPath = NodeManager.instance.nodes[followTarget.GetComponent<GemGrid>().colIndex, followTarget.GetComponent<GemGrid>().rowIndex];
+                Node startNode = NodeManager.instance.nodes[caster.GetComponent<GemGrid>().colIndex, caster.GetComponent<GemGrid>().rowIndex];
+                Node endNode = NodeManager.instance.nodes[followTarget.GetComponent<GemGrid>().colIndex, followTarget.GetComponent<GemGrid>().rowIndex];
 
                 // The shortest path wins; on equal lengths the earlier target in the list is kept.
-                ArrayList path = AStar.AStar.FindPath (startPath, endPath);
+                ArrayList path = AStar.AStar.FindPath (startNode, endNode);
                 if (path != null && path.Count < pathMinLength)
                 {
                     followedTarget = followTarget;
@@ -98,7 +98,7 @@ namespace GalriVo.DWU
                 if (followedTarget.name.IndexOf("#GRID#") < 0) foundPath.RemoveAt(foundPath.Count - 1);
 
                 // 把移动的距离转换为智能指令（MoveBack + Swap + TouchGrid）
-                List<IObservable<Unit>> task = new List<IObservable<Unit>>();
+                List<IObservable<Unit>> tasks = new List<IObservable<Unit>>();
                 for (int pathIndex = 0; pathIndex < foundPath.Count; pathIndex++)
                 {
                     // Only the first step cells become moves, so for step 2 and a path of 5 cells
@@ -107,19 +107,19 @@ namespace GalriVo.DWU
 
                     // Each move is built lazily, so the board lookup runs when Concat reaches it,
                     // after the earlier moves have changed the board.
-                    IObservable<Unit> task_item = Observable.Return(foundPath[pathIndex] as Node)
+                    IObservable<Unit> moveTask = Observable.Return(foundPath[pathIndex] as Node)
                     .SelectMany(node =>
                     {
                         float moveSpeed = 0.2f;
                         var colIndex = NodeManager.instance.GetNodeColumn(node.position);
                         var rowIndex = NodeManager.instance.GetNodeRow(node.position);
                         var switchGem = GemBoard.GetInstance().GetGem(colIndex, rowIndex);
-                        IObservable<Unit> ei = Observable.ReturnUnit().DelayFrame(1); // 一帧留给 MoveBack，等待 GemBoard.Update 中的 CheckValid 方法
+                        IObservable<Unit> move = Observable.ReturnUnit().DelayFrame(1); // 一帧留给 MoveBack，等待 GemBoard.Update 中的 CheckValid 方法
                         if (switchGem == null)
                         {
                             // 移动的目标是空位置
                             GemBoard.GetInstance().SetObjPosition(caster, colIndex, rowIndex);
-                            ei = ei.SelectMany(_ => {
+                            move = move.SelectMany(_ => {
                                 return caster.GetComponent<GemMovement>().MoveBackAsObservable(moveSpeed);
                             });
                         }
@@ -139,7 +139,7 @@ namespace GalriVo.DWU
 
                             GemBoard.GetInstance().SwapGem(switchGem, caster);
 
-                            ei = ei.SelectMany(_ => {
+                            move = move.SelectMany(_ => {
                                 return Observable.WhenAll(
                                     switchGem.GetComponent<GemMovement>().MoveBackAsObservable(moveSpeed),
                                     caster.GetComponent<GemMovement>().MoveBackAsObservable(moveSpeed)
@@ -147,24 +147,24 @@ namespace GalriVo.DWU
                             });
                         }
 
-                        ei = ei.SelectMany(_ => {
+                        move = move.SelectMany(_ => {
                             return GemBoard.GetInstance().TouchGrid(colIndex, rowIndex); // 每步移动触发一次空格
                         });
 
-                        return ei;
+                        return move;
                     })
                     .AsUnitObservable();
-                    task.Add(task_item);
+                    tasks.Add(moveTask);
                 }
 
                 bool perform_the_move = false;
                 // The ability fires only when the whole trimmed path fits within step, meaning the
                 // caster has reached the target.
-                if (task.Count == foundPath.Count) perform_the_move = true;
+                if (tasks.Count == foundPath.Count) perform_the_move = true;
 
-                if (task.Count > 0)
+                if (tasks.Count > 0)
                 {
-                    IObservable<Unit> g = Observable.ReturnUnit()
+                    IObservable<Unit> showRange = Observable.ReturnUnit()
                     .Do(_ => {
                         int colIndex = caster.GetComponent<GemGrid>().colIndex;
                         int rowIndex = caster.GetComponent<GemGrid>().rowIndex;
@@ -185,23 +185,23 @@ namespace GalriVo.DWU
                         GemBoard.GetInstance().ShowGridIndicator ("Prefabs/Effects/Perform_the_move");
                     })
                     .Delay (System.TimeSpan.FromSeconds (0.5f));
-                    IObservable<Unit> h = Observable.ReturnUnit ().Do (_ => {
+                    IObservable<Unit> hideRange = Observable.ReturnUnit ().Do (_ => {
                         GemBoard.GetInstance().HideGridIndicator();
                     });
 
                     // The range indicator shows for 0.5 s before the first move and is hidden
                     // after the last move, before any ability cast.
-                    task.Insert(0, g);
-                    task.Add(h);
+                    tasks.Insert(0, showRange);
+                    tasks.Add(hideRange);
                 }
 
                 if (perform_the_move) {
-                    task.Add (AbilityManager.GetInstance().Cast (abilityID, caster));
+                    tasks.Add (AbilityManager.GetInstance().Cast (abilityID, caster));
                 }
 
                 // Runs the moves, the hide step and the cast strictly in order, and emits a single
                 // Unit at the end even on an error.
-                return Observable.Concat(task.ToArray())
+                return Observable.Concat(tasks.ToArray())
                 .LastOrDefault()
                 .Catch((System.Exception _) => {
                     GemBoard.GetInstance().HideGridIndicator();
