@@ -43,35 +43,35 @@ namespace GalriVo.DWU
 
             IObservable<GameObject[]> iob = Observable.ReturnUnit()
             .SelectMany(_ => {
-                List<IObservable<GameObject>> task = new List<IObservable<GameObject>>();
+                List<IObservable<GameObject>> tasks = new List<IObservable<GameObject>>();
                 for (int targetIndex = 0; targetIndex < targets.Count; targetIndex++)
                 {
-                    IObservable<GameObject> task_item = Observable.Return(targets[targetIndex]);
+                    IObservable<GameObject> task = Observable.Return(targets[targetIndex]);
                     // Delays are staggered by index: with delayTime 1 the third target is hit 2 s
                     // after the cast begins.
-                    if (delayEnabled) task_item = task_item.Delay(System.TimeSpan.FromSeconds(targetIndex * delayTime));
+                    if (delayEnabled) task = task.Delay(System.TimeSpan.FromSeconds(targetIndex * delayTime));
                     if (effectEnabled && caster != null) {
                         // The effect plays only when the caster is a grid gem or a boss; any other
                         // caster just deals the damage.
                         if (caster.GetComponent<GemGrid>() != null || caster.GetComponent<GemBoss>() != null) {
-                            task_item = task_item.SelectMany(o => {
+                            task = task.SelectMany(o => {
                                 SoundManager.GetInstance().Play ("gdc/OrangeLaser");
                                 return EffectManager.GetInstance().PlayAbilityEffectToTarget("Prefabs/Effects/Gem_HPDamaged", caster, o)
                                 .Select(__ => o);
                             });
                         }
                     }
-                    task_item = task_item.SelectMany(o => {
+                    task = task.SelectMany(o => {
                         // A target that will die is taken off the board before DoHurt runs.
                         if (o.GetComponent<GameHP>().IsWillDie(damage)) GemBoard.GetInstance().RemoveObj(o);
                         return o.GetComponent<GameHP>().DoHurt(caster, damage)
                         .Select(__ => o);
                     });
-                    task.Add(task_item);
+                    tasks.Add(task);
                 }
                 // Completes once every target has been hurt; with no targets left WhenAll finishes
                 // with an empty array.
-                return Observable.WhenAll(task);
+                return Observable.WhenAll(tasks);
             });
             return iob.AsUnitObservable();
         }
