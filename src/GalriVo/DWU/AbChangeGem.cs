@@ -61,7 +61,7 @@ namespace GalriVo.DWU
                     // grids in this one.
                     bringHPDict.Clear ();
 
-                    List<IObservable<Unit>> _effects = new List<IObservable<Unit>> ();
+                    List<IObservable<Unit>> destroyTasks = new List<IObservable<Unit>> ();
 					foreach (var o in objs) {
 						GemGrid gemGrid = o.GetComponent<GemGrid>();
 						if(gemGrid == null)
@@ -78,7 +78,7 @@ namespace GalriVo.DWU
 							continue;
 						}
 
-						IObservable<Unit> _effect = Observable.Return(obj)
+						IObservable<Unit> destroyTask = Observable.Return(obj)
 						.Do(o_ =>{
 							string effect = "Prefabs/Effects/GemCreate_Ally";
 							string sound = "game/global/gem/Transform";
@@ -111,10 +111,10 @@ namespace GalriVo.DWU
 						.Do(o_ => GameObject.Destroy(o_))
 						.AsUnitObservable();
 						
-						_effects.Add(_effect);
+						destroyTasks.Add(destroyTask);
 					}
 
-					return _effects.WhenAll();
+					return destroyTasks.WhenAll();
 				});
 		}
 
@@ -122,7 +122,7 @@ namespace GalriVo.DWU
 		{
 			return Observable.Return (grids)
 				.SelectMany (objs => {
-					List<IObservable<Unit>> tweens_grid = new List<IObservable<Unit>>();
+					List<IObservable<Unit>> fadeIns = new List<IObservable<Unit>>();
 
 					foreach(var o in objs)
 					{
@@ -173,11 +173,11 @@ namespace GalriVo.DWU
 							}
 						}
 
-						IObservable<Unit> tween_grid = obj.GetComponent<UITween> ().DoFade (0.3f, 1f, iTween.EaseType.easeInQuad);
-						tweens_grid.Add (tween_grid);
+						IObservable<Unit> fadeIn = obj.GetComponent<UITween> ().DoFade (0.3f, 1f, iTween.EaseType.easeInQuad);
+						fadeIns.Add (fadeIn);
 					}
 
-					return tweens_grid.WhenAll();
+					return fadeIns.WhenAll();
 				});
 		}
 		#endregion
