@@ -26,8 +26,7 @@ namespace GalriVo.DWU
 			List<IObservable<Unit>> casts = new List<IObservable<Unit>> ();
 
 			for (int i = 0; i < targets.Count; i++) {
-				IObservable<Unit> cast = AbilityManager.GetInstance ().Cast (abilityID, targets [i]);
-				casts.Add (cast);
+				casts.Add (AbilityManager.GetInstance ().Cast (abilityID, targets [i]));
 			}
 
 			// Concat runs each target's cast one after another, and LastOrDefault emits only when
