@@ -25,22 +25,22 @@ namespace GalriVo.DWU
 
 		IObservable<Unit> IAbilityCastInterface.Init(GameObject caster)
 		{
-			var obss = new List<IObservable<Unit>>();
+			var casts = new List<IObservable<Unit>>();
 			// Each Cast call is made right here, when the returned stream is built, so every
 			// sub-cast is created up front in list order even in sequential mode.
-			abilities.ForEach(delegate(int id){obss.Add(AbilityManager.GetInstance().Cast(id, caster));});
+			abilities.ForEach(delegate(int id){casts.Add(AbilityManager.GetInstance().Cast(id, caster));});
 			var obs = Observable.ReturnUnit();
 			// Type 1 waits for all casts together; any other value concatenates them so each
 			// starts after the previous one completes.
 			if (this.type == 1)
 			{
-				obs = obs.SelectMany(_ => Observable.WhenAll(obss));
+				obs = obs.SelectMany(_ => Observable.WhenAll(casts));
 			}
 			else
 			{
 				// LastOrDefault collapses the concatenated stream to one Unit; an empty list still
 				// emits a default value.
-				obs = obs.SelectMany(_ => Observable.Concat(obss).LastOrDefault());
+				obs = obs.SelectMany(_ => Observable.Concat(casts).LastOrDefault());
 			}
 			return obs;
 		}

@@ -41,37 +41,37 @@ namespace GalriVo.DWU
         public IObservable<Unit> PreCast(AbilityConfig abilityConfig, GameObject caster)
         {
             return Observable.ReturnUnit().SelectMany(_ => {
-                List<IObservable<Unit>> obs_attrs = new List<IObservable<Unit>>();
+                List<IObservable<Unit>> attributeInits = new List<IObservable<Unit>>();
                 foreach (var attr in abilityConfig.attributes)
                 {
                     // Only AbCustomAbility attributes are attached here; other attribute names are
                     // ignored.
                     if (attr.name == "AbCustomAbility")
                     {
-                        obs_attrs.Add(gameObject.DoRxInitAttribute(attr));
+                        attributeInits.Add(gameObject.DoRxInitAttribute(attr));
                     }
                 }
                 // Components are attached one after another so they all exist before the next step
                 // reads them.
-                return Observable.Concat(obs_attrs).LastOrDefault();
+                return Observable.Concat(attributeInits).LastOrDefault();
             }).SelectMany(_ => {
                 // This reads every AbCustomAbility on the object, including any added by earlier
                 // PreCast calls.
-                var ccs = this.gameObject.GetComponents<AbCustomAbility>();
-                var obss = new List<IObservable<Unit>>();
-                foreach (var cc in ccs)
+                var customAbilities = this.gameObject.GetComponents<AbCustomAbility>();
+                var casts = new List<IObservable<Unit>>();
+                foreach (var customAbility in customAbilities)
                 {
-                    obss.Add(AbilityManager.GetInstance().Cast(cc.abilityConfig, caster));
+                    casts.Add(AbilityManager.GetInstance().Cast(customAbility.abilityConfig, caster));
                 }
 
                 // Type 1 runs the casts in parallel; any other value runs them one by one.
                 if (this.type == 1)
                 {
-                    return Observable.WhenAll(obss);
+                    return Observable.WhenAll(casts);
                 }
                 else
                 {
-                    return Observable.Concat(obss).LastOrDefault();
+                    return Observable.Concat(casts).LastOrDefault();
                 }
             });
         }

@@ -32,9 +32,9 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit()
                 .SelectMany(_ => GameRxUtil.DoRxInitAttributes(this.gameObject, this.attributes))
                 .SelectMany(_ => {
-                    var obss = this.gameObject.CallComponentsFuncAsObservables<IGemBoardFillInterface, bool>("FillGems", null, "self");
+                    var fills = this.gameObject.CallComponentsFuncAsObservables<IGemBoardFillInterface, bool>("FillGems", null, "self");
                     // Fill components run one after another in component order.
-                    return Observable.Concat(obss).LastOrDefault();
+                    return Observable.Concat(fills).LastOrDefault();
                 })
                 .AsUnitObservable();
 		}
