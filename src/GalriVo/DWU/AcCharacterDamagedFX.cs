@@ -29,20 +29,20 @@ namespace GalriVo.DWU
 			// Defer looks up the character when the cast is subscribed, not when it is built.
 			return Observable.Defer(
 				() => {
-					CharacterController cc = null;
+					CharacterController controller = null;
 					if (isPlayer)
 					{
-						cc = GamePlayer.GetInstance().GetComponent<CharacterController>();
+						controller = GamePlayer.GetInstance().GetComponent<CharacterController>();
 					}
 					else
 					{
-						cc = GameEnemy.GetInstance().GetComponent<CharacterController>();
+						controller = GameEnemy.GetInstance().GetComponent<CharacterController>();
 					}
 					// If the character has no CharacterController, the effect is skipped and the
 					// cast completes at once.
-					if (cc != null)
+					if (controller != null)
 					{
-						return cc.DoDamagedFX();
+						return controller.DoDamagedFX();
 					}
 					return Observable.ReturnUnit(); 
 				});
