@@ -49,8 +49,7 @@ namespace GalriVo.DWU
                 ui.GetComponent<RectTransform>().anchorMin = new Vector2(1, 0);
                 ui.GetComponent<RectTransform>().anchorMax = new Vector2(1, 0);
                 ui.GetComponent<RectTransform>().pivot = new Vector2(1, 0);
-                var size = GemBoard.GetInstance().GetGemSize();
-                ui.GetComponent<RectTransform>().sizeDelta = size;
+                ui.GetComponent<RectTransform>().sizeDelta = GemBoard.GetInstance().GetGemSize();
                 ui.transform.localPosition = Vector3.zero;
                 // worldPositionStays is false so the counter keeps its local layout under the gem
                 // instead of keeping its world position.
@@ -123,7 +122,7 @@ namespace GalriVo.DWU
                     IAbilityFXInterface[] fxs = gameObject.GetComponents<IAbilityFXInterface>();
                     foreach (var fx in fxs)
                     {
-                        GameObject.Destroy((Component)(object)fx);
+                        GameObject.Destroy((Component)fx);
                     }
                 })
                 .AsUnitObservable();
@@ -158,8 +157,6 @@ namespace GalriVo.DWU
             return Observable.ReturnUnit()
                     .SelectMany(_=> 
                     {
-                        var wilDie = IsWillDie(damage);
-
                         // Checked again because HP may have dropped between building this sequence
                         // and it being subscribed.
                         if (hp.Value <= 0)
@@ -176,18 +173,18 @@ namespace GalriVo.DWU
                             var damageToChar = this.GetComponent<GemDamagedToCharacter>();
                             if (damageToChar != null)
                             {
-                                CharacterController cc = null;
+                                CharacterController controller = null;
                                 if(damageToChar.IsPlayer())
                                 {
-                                    cc = GamePlayer.GetInstance().GetComponent<CharacterController>();
+                                    controller = GamePlayer.GetInstance().GetComponent<CharacterController>();
                                 }
                                 else
                                 {
-                                    cc = GameEnemy.GetInstance().GetComponent<CharacterController>();
+                                    controller = GameEnemy.GetInstance().GetComponent<CharacterController>();
                                 }
-                                if (cc != null)
+                                if (controller != null)
                                 {
-                                    cc.DoDamagedFX().Subscribe();
+                                    controller.DoDamagedFX().Subscribe();
                                 }
                             }
 
