@@ -37,11 +37,11 @@ namespace GalriVo.DWU
                 attribute.InitParameter<int> (4, ref firstCountDown);
                 attribute.InitParameter<bool> (5, ref visible);
             }
-            int countDownBuf = countDown;
+            int startCountDown = countDown;
             // A positive firstCountDown replaces countDown for the first cycle only; later cycles
             // reset to countDown.
-            if (firstCountDown > 0) countDownBuf = firstCountDown;
-            currentCountDown = new ReactiveProperty<int>(countDownBuf);
+            if (firstCountDown > 0) startCountDown = firstCountDown;
+            currentCountDown = new ReactiveProperty<int>(startCountDown);
             currentRepeatCount = new ReactiveProperty<int>(repeatCount);
             if (visible) {
                 // The countdown is shown only on an object that has GemBase or is one of the
@@ -68,8 +68,7 @@ namespace GalriVo.DWU
                 cdGameObject.GetComponent<RectTransform>().anchorMin = new Vector2(0, 1);
                 cdGameObject.GetComponent<RectTransform>().anchorMax = new Vector2(0, 1);
                 cdGameObject.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
-                Vector2 gameObjectSize = GemBoard.GetInstance().GetGemSize();
-                cdGameObject.GetComponent<RectTransform>().sizeDelta = gameObjectSize;
+                cdGameObject.GetComponent<RectTransform>().sizeDelta = GemBoard.GetInstance().GetGemSize();
                 cdGameObject.transform.localPosition = Vector3.zero;
                 cdGameObject.transform.SetParent(gameObject.transform, false);
                 // 监听倒计时变化，更新显示
