@@ -87,11 +87,10 @@ namespace GalriVo.DWU {
             // no banner.
             return Observable.ReturnUnit()
             .SelectMany((Unit x) => {
-                Character collection = characters[0];
-                GameObject obj1 = characters[0].obj;
+                GameObject frontObj = characters[0].obj;
                 GameObject characterObj = null;
-                if (obj1 != null && obj1.activeInHierarchy) {
-                    characterObj = obj1;
+                if (frontObj != null && frontObj.activeInHierarchy) {
+                    characterObj = frontObj;
                 }
                 IObservable<Unit> effObs = Observable.ReturnUnit();
                 if (characterObj != null) {
@@ -144,12 +143,11 @@ namespace GalriVo.DWU {
         public IObservable<Unit> DoDamagedFX() {
             return Observable.ReturnUnit()
             .SelectMany((_) => {
-                Character collection = characters[0];
-                GameObject obj1 = characters[0].obj;
-                if (obj1 != null && obj1.activeInHierarchy) {
-                    Image image = obj1.GetComponent<Image>();
+                GameObject frontObj = characters[0].obj;
+                if (frontObj != null && frontObj.activeInHierarchy) {
+                    Image image = frontObj.GetComponent<Image>();
 
-                    var shakeObs = obj1.GetComponent<UITween>().DoShake(0.3f, 20f, 5f).AsUnitObservable();
+                    var shakeObs = frontObj.GetComponent<UITween>().DoShake(0.3f, 20f, 5f).AsUnitObservable();
                     // Each cycle is 0.1s red then 0.05s white. Take(2) stops after two cycles
                     // (about 0.3s, the same as the shake), and the image always ends white.
                     var blinkObs = Observable.ReturnUnit()
@@ -241,19 +239,19 @@ namespace GalriVo.DWU {
                     // PlayNextCharacter.
                     character.obj.transform.localScale = character.scale;
                     character.obj.transform.localPosition = new Vector3(character.position.x, character.position.y, 0);
-                    Sprite s = null;
+                    Sprite sprite = null;
                     if (!string.IsNullOrEmpty(prevImages[i])) {
-                        s = Resources.Load<Sprite>(prevImages[i]);
+                        sprite = Resources.Load<Sprite>(prevImages[i]);
                     }
                     float newAlpha = 0;
                     // The spare last slot always stays transparent.
-                    if (s != null && visible && i < characters.Count - 1)
+                    if (sprite != null && visible && i < characters.Count - 1)
                         newAlpha = 1;
                     if (character.obj.GetComponent<CanvasGroup>().alpha != newAlpha)
                         character.obj.GetComponent<CanvasGroup>().alpha = newAlpha;
                     Image image = character.obj.GetComponent<Image>();
-                    if (s == null || image.sprite == null || image.sprite.name != s.name) {
-                        image.sprite = s;
+                    if (sprite == null || image.sprite == null || image.sprite.name != sprite.name) {
+                        image.sprite = sprite;
                     }
                 }
 
