@@ -357,8 +357,8 @@ namespace GalriVo.DWU
                     var posItem = item.transform.position;
                     var heightOffsetCoef = 1f;
 
-                    var o_gemGrid = o.GetComponent<GemGrid>();
-                    if (o_gemGrid != null && o_gemGrid.rowIndex == 0)
+                    var gemGrid = o.GetComponent<GemGrid>();
+                    if (gemGrid != null && gemGrid.rowIndex == 0)
                     {
                         // Pieces in row 0 arc downward and flatter: the midpoint is lifted by
                         // -0.45 to -0.75 instead of 1.5 to 2.5.

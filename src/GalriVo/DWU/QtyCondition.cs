@@ -148,7 +148,7 @@ namespace GalriVo.DWU
                 .SelectMany(_ =>
                 {
                     //检查每个
-                    List<GameObject> matchs = new List<GameObject>();
+                    List<GameObject> matches = new List<GameObject>();
                     var gemItems = GameRxUtil.GetGameObjects(GameObjectType.Gem | GameObjectType.Appendix);
                     foreach (var gemItem in gemItems)
                     {
@@ -161,23 +161,23 @@ namespace GalriVo.DWU
                         {
                             if (gemFlags.HasFlag(flag))
                             {
-                                matchs.Add(gemItem);
+                                matches.Add(gemItem);
                                 break;
                             }
                         }
                     }
 
-                    if (matchs.Count >= clearQty)
+                    if (matches.Count >= clearQty)
                     {
                         //try to play a sequence
-                        return PlayToCondition(matchs).Select(__ => true);
+                        return PlayToCondition(matches).Select(__ => true);
                     }
                     return Observable.ReturnUnit()
                             .Do(__ =>
                             {
                                 // Below the target the counter shows the live count, which may go
                                 // down as well as up.
-                                currentQty.Value = matchs.Count;
+                                currentQty.Value = matches.Count;
                             })
                             .Select(__ => false)
                             ;
@@ -198,8 +198,7 @@ namespace GalriVo.DWU
             List<IObservable<Unit>> observables = new List<IObservable<Unit>>();
             foreach (var obj in objs)
             {
-                var ob = PlayToCondition(obj);
-                observables.Add(ob);
+                observables.Add(PlayToCondition(obj));
             }
             // Waits until every effect has landed before playing the sound and setting the counter
             // to full.
@@ -245,8 +244,8 @@ namespace GalriVo.DWU
                     var posItem = item.transform.position;
                     var heightOffsetCoef = 1f;
 
-                    var o_gemGrid = o.GetComponent<GemGrid>();
-                    if (o_gemGrid != null && o_gemGrid.rowIndex == 0)
+                    var gemGrid = o.GetComponent<GemGrid>();
+                    if (gemGrid != null && gemGrid.rowIndex == 0)
                     {
                         heightOffsetCoef = -0.3f;
                     }
