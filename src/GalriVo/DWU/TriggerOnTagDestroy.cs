@@ -29,10 +29,10 @@ namespace GalriVo.DWU {
         }
         
         IObservable<Unit> IGameStatusAtDestroy.Trigger(GameObject obj) {
-            GameFlags flags = obj.GetComponent<GameFlags>();
+            GameFlags gameFlags = obj.GetComponent<GameFlags>();
             // qty is never 0 after ResetSetting, so qty != 0 only blocks events that come before
             // Init.
-            if (qty != 0 && !triggered && flags != null && flags.HasFlags(this.flags, true)) {
+            if (qty != 0 && !triggered && gameFlags != null && gameFlags.HasFlags(this.flags, true)) {
                 current++;
                 if (current >= qty) {
                     if (retrigger) {
