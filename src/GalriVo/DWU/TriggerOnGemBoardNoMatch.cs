@@ -25,29 +25,29 @@ namespace GalriVo.DWU {
         /// matched gem carries all the flags.
         /// </summary>
         IObservable<Unit> IGameStatusAtGemBoardCheckMatch.Trigger(OneMatchData matchData) {
-            bool isMatch = true;
+            bool passes = true;
             if (matchData.HasMatch()) {
                 if (flags != null) {
                     foreach (GameObject gem in matchData.gems) {
                         GameFlags gameFlags = gem.GetComponent<GameFlags>();
                         // A gem without GameFlags fails the filter, as does a null flag list.
                         if (gameFlags == null) {
-                            isMatch = false;
+                            passes = false;
                             break;
                         }
                         else if (!gameFlags.HasFlags(flags, true)) {
-                            isMatch = false;
+                            passes = false;
                             break;
                         }
                     }
                 }
                 else {
-                    isMatch = false;
+                    passes = false;
                 }
             }
 
             // currentQty only advances on passing checks, so qty counts those, not all checks.
-            if (isMatch) {
+            if (passes) {
                 currentQty++;
                 if (GameRxUtil.AllowTriggerFromQty(this, currentQty, "qty")) {
                     return AbilityManager.GetInstance().Cast(abilityID, gameObject);
