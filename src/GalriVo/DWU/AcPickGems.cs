@@ -49,11 +49,11 @@ namespace GalriVo.DWU
 
             var targetMaxFlagCount = 0;
             var targetFlagCount = 0;
-            var all = GemBoard.GetInstance().grids;
-            var r = new List<GameObject>();
+            var remainGrids = GemBoard.GetInstance().grids;
+            var targets = new List<GameObject>();
             // A base grid makes the required cells relative: they are shifted by the caster's cell
             // minus the base cell.
-            var baseGrid = data.baseGrid != null ? data.baseGrid : null;
+            var baseGrid = data.baseGrid;
 
             var mapMode = false;
             var baseCurrentX = 0;
@@ -78,13 +78,13 @@ namespace GalriVo.DWU
 
             // Each pass removes one cell from the list, so the loop ends once every cell has been
             // tried.
-            while(all.Count > 0)
+            while(remainGrids.Count > 0)
             {
-                var choice = UnityEngine.Random.Range(0, all.Count);
-                var state = false;
+                var choice = UnityEngine.Random.Range(0, remainGrids.Count);
+                var isRequired = false;
                 while(remainRequire.Count > 0)
                 {
-                    state = true;
+                    isRequired = true;
 
                     var pick = UnityEngine.Random.Range(0, remainRequire.Count);
                     int x = remainRequire[pick].colIndex;
@@ -102,34 +102,34 @@ namespace GalriVo.DWU
                     // Cells off the board are dropped and the next required cell is tried.
                     if(x < 0 || x >= GemBoard.GetInstance().numCols || y < 0 || y >= GemBoard.GetInstance().numRows)
                     {
-                        state = false;
+                        isRequired = false;
                         continue;
                     }
 
-                    var has = false;
-                    for(var i = 0; i < all.Count; i++)
+                    var found = false;
+                    for(var i = 0; i < remainGrids.Count; i++)
                     {
-                        if(all[i].GetComponent<GemGrid>().colIndex == x && all[i].GetComponent<GemGrid>().rowIndex == y)
+                        if(remainGrids[i].GetComponent<GemGrid>().colIndex == x && remainGrids[i].GetComponent<GemGrid>().rowIndex == y)
                         {
-                            has = true;
+                            found = true;
                             choice = i;
                             break;
                         }
                     }
 
-                    if(has) break;
+                    if(found) break;
 
-                    state = false;
+                    isRequired = false;
                     continue;
                 }
 
-                var choiceGridRender = all[choice];
-                var choiceGrid = all[choice].GetComponent<GemGrid>();
-                all.RemoveAt(choice);
+                var choiceGridRender = remainGrids[choice];
+                var choiceGrid = remainGrids[choice].GetComponent<GemGrid>();
+                remainGrids.RemoveAt(choice);
 
                 // When required cells were configured, the search stops once none of them can be
                 // matched, so random cells never get added.
-                if(hasGridRequire && !state) break;
+                if(hasGridRequire && !isRequired) break;
 
                 GameObject candidate = null;
 
@@ -154,7 +154,7 @@ namespace GalriVo.DWU
 
                 // In indicator mode the flag filters only apply to randomly chosen cells; required
                 // cells are always added.
-                if( (IndicatorMode && !state) || !IndicatorMode )
+                if( (IndicatorMode && !isRequired) || !IndicatorMode )
                 {
                     GameFlags candidateFlags = null;
                     if(candidate != null)
@@ -208,9 +208,9 @@ namespace GalriVo.DWU
                     }
 
                     var hasTarget = false;
-                    foreach(var i in r)
+                    foreach(var picked in targets)
                     {
-                        if(i == candidate)
+                        if(picked == candidate)
                         {
                             hasTarget = true;
                             break;
@@ -223,21 +223,21 @@ namespace GalriVo.DWU
                     {
                         // A candidate with more matching allow flags discards earlier picks and
                         // raises the bar.
-                        r.Clear();
+                        targets.Clear();
                         targetMaxFlagCount = targetFlagCount;
                     }
                 }
 
-                r.Add(candidate);
+                targets.Add(candidate);
             }
 
-            if(!IndicatorMode && r.Count > data.qty)
+            if(!IndicatorMode && targets.Count > data.qty)
             {
                 // Keeps the last qty picks in pick order; with qty 0 the list ends up empty.
-                r.RemoveRange(0, r.Count - data.qty);
+                targets.RemoveRange(0, targets.Count - data.qty);
             }
 
-            return Observable.Return(r);
+            return Observable.Return(targets);
         }
 
         protected bool CompareHasOneFlags(List<string> flags1, List<string> flags2)
