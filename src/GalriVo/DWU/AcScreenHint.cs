@@ -42,7 +42,7 @@ namespace GalriVo.DWU
 
                 if(visible) {
                     // create
-                    var containter = GameWorld.Find("HintUI");
+                    var container = GameWorld.Find("HintUI");
                     var resSprite = Resources.Load<Sprite>(resource);
 
                     // When the sprite fails to load, nothing is created or updated.
@@ -53,7 +53,7 @@ namespace GalriVo.DWU
                             hint = new GameObject("HINT#" + hintName, typeof(RectTransform));
                             hint.AddComponent<CanvasGroup>();
                             hint.AddComponent<UITween>();
-                            hint.transform.SetParent(containter.transform);
+                            hint.transform.SetParent(container.transform);
                             hint.GetComponent<RectTransform>().sizeDelta = new Vector2(resSprite.rect.width, resSprite.rect.height);
                             hint.GetComponent<RectTransform>().anchorMin = new Vector2(0.5f, 0.5f);
                             hint.GetComponent<RectTransform>().anchorMax = new Vector2(0.5f, 0.5f);
@@ -70,11 +70,11 @@ namespace GalriVo.DWU
                         // scale
                         hint.transform.localScale = new Vector3(scale, scale, 1);
 
-                        var obj = GameWorld.Find(attachObjectName);
+                        var attachObject = GameWorld.Find(attachObjectName);
 
                         var position = Vector3.zero;
-                        if(obj != null) {
-                            position = new Vector3(obj.transform.position.x, obj.transform.position.y, obj.transform.position.z);
+                        if(attachObject != null) {
+                            position = new Vector3(attachObject.transform.position.x, attachObject.transform.position.y, attachObject.transform.position.z);
                         }
                         // Moves to the world position of the attach object, or to the origin when
                         // none is found.
