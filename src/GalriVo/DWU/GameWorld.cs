@@ -53,17 +53,17 @@ namespace GalriVo.DWU {
 					return findDict[path];
 				}
 			}
-			var ss = path.Split('/');
+			var segments = path.Split('/');
 			GameObject go = null;
-			for (var i = 0; i < ss.Length; ++i) {
+			for (var i = 0; i < segments.Length; ++i) {
 				if (go == null) {
-					var o = GameObject.Find(ss[i]);
+					var o = GameObject.Find(segments[i]);
 					if (o == null) {
 						return null;
 					}
 					go = o;
 				} else {
-					var o = go.transform.Find(ss[i]);
+					var o = go.transform.Find(segments[i]);
 					if (o == null) {
 						return null;
 					}
