@@ -108,11 +108,9 @@ namespace GalriVo.DWU
 		public IObservable<Dictionary<string, SoundData>> RequestSoundTableFromLocal()
 		{
 			var filepath = Path.ReadSystem("Config/gameplay_sound.bin");
-			var observable = ObservableWWW.GetWWW(filepath).Select((www) => {
+			return ObservableWWW.GetWWW(filepath).Select((www) => {
 				return JsonConvert.DeserializeObject<Dictionary<string, SoundData>>(www.text);
 			});
-
-			return observable;
 		}
 
 		/// <summary>
@@ -145,14 +143,13 @@ namespace GalriVo.DWU
 		/// </summary>
 		protected List<string> GetArrayFieldFromColumn(string columnName, List<string> row, List<string> columns)
 		{
-			var str = this.GetStringFieldFromColumn(columnName, row, columns);
-			str = str.Replace("\r", string.Empty);
-			if (string.IsNullOrEmpty(str)) {
+			var cell = this.GetStringFieldFromColumn(columnName, row, columns);
+			cell = cell.Replace("\r", string.Empty);
+			if (string.IsNullOrEmpty(cell)) {
 				return new List<string>();
 			}
 
-			var array = str.Split('\n');
-			var list = new List<string>(array);
+			var list = new List<string>(cell.Split('\n'));
 			var i = 0;
 			while (i < list.Count) {
 				if (string.IsNullOrEmpty(list[i])) {
@@ -177,16 +174,15 @@ namespace GalriVo.DWU
 			// later Play returns false without searching again.
 			if (isSearchedFabric == false && (fabricObject == null)) {
 				isSearchedFabric = true;
-				var fm = GameObject.FindObjectOfType<Fabric.FabricManager>();
-				if (fm != null) {
-					fabricObject = fm.gameObject;
+				var fabricManager = GameObject.FindObjectOfType<Fabric.FabricManager>();
+				if (fabricManager != null) {
+					fabricObject = fabricManager.gameObject;
 				}
 			}
 			if (fabricObject != null) {
 				// Notify drives the reset of playingMusic and playingVO and the 30-second repeat
 				// window.
-				var result = Fabric.EventManager.Instance.PostEventNotify(eventName, fabricObject, Notify);
-				return result;
+				return Fabric.EventManager.Instance.PostEventNotify(eventName, fabricObject, Notify);
 			}
 
 			return false;
