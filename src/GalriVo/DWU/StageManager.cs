@@ -61,7 +61,7 @@ namespace GalriVo.DWU
 		{
 			// The stage list must be loaded first. GetStageListByPath and IsStageSync below read
 			// stageList.
-			var observable = Observable.ReturnUnit()
+			return Observable.ReturnUnit()
 				.SelectMany(_ => InitWithStageList(false))
 				/**
 				 * 共3種不同遊戲模式：
@@ -130,8 +130,8 @@ namespace GalriVo.DWU
 								}
 								var isPass = false;
 								if (progress != null) {
-									foreach (var ls in this.progress.clearLevels) {
-										if (node.name == ls) {
+									foreach (var clearLevel in this.progress.clearLevels) {
+										if (node.name == clearLevel) {
 											isPass = true;
 											break;
 										}
@@ -182,8 +182,6 @@ namespace GalriVo.DWU
 				.Catch((Exception err) => {
 					return Observable.Throw<Unit>(err);
 				});
-
-			return observable;
 		}
 
 		public IObservable<Unit> InitWithStageList(bool forceReload = false)
@@ -323,14 +321,14 @@ namespace GalriVo.DWU
 			this.currentPath.Value = path;
 
 
-			var strandPath = this.currentPath.Value;
-			strandPath = strandPath.Replace(".json", string.Empty);
-			strandPath = strandPath.Replace("Stages/", string.Empty);
+			var displayPath = this.currentPath.Value;
+			displayPath = displayPath.Replace(".json", string.Empty);
+			displayPath = displayPath.Replace("Stages/", string.Empty);
 			// The path must contain a "/" after stripping. Otherwise pos is -1 and Substring
 			// throws. "Stages/Story1Level/Story1_01.json" gives "Story1Level" and "Story1_01".
-			int pos = strandPath.LastIndexOf("/");
-			var folder = strandPath.Substring(0, pos);
-			var level = strandPath.Substring(pos + 1);
+			int pos = displayPath.LastIndexOf("/");
+			var folder = displayPath.Substring(0, pos);
+			var level = displayPath.Substring(pos + 1);
 			// progress is null in development and direct modes, so only story mode saves the
 			// position.
 			if (this.storyPack != null && Main.ActiveSave != null && this.progress != null) {
@@ -339,13 +337,11 @@ namespace GalriVo.DWU
 				SaveManager.SaveToPlayerPrefs(Main.ActiveSave).Subscribe();
 			}
 			path = Path.ReadSystem(path);
-			var observable = ObservableWWW.GetWWW(path)
+			return ObservableWWW.GetWWW(path)
 					.Select(www => {
 						this.gameConfig = JsonConvert.DeserializeObject<GameConfig>(www.text);
 						return this.gameConfig;
 					}).Catch<GameConfig, Exception>(e => Observable.Throw<GameConfig>(new Exception("Load stage config failure! Path:" + path)));
-
-			return observable;
 		}
 
 		public void ClearStage()
@@ -353,8 +349,8 @@ namespace GalriVo.DWU
 			// Counts only when progress belongs to this pack's folder. A stage already cleared is
 			// not added or saved again.
 			if (this.storyPack != null && Main.ActiveSave != null && this.progress != null && this.storyPack.m_Stage == this.progress.folder) {
-				foreach (var l in this.progress.clearLevels) {
-					if (l == this.progress.level) {
+				foreach (var clearLevel in this.progress.clearLevels) {
+					if (clearLevel == this.progress.level) {
 						return;
 					}
 				}
@@ -430,8 +426,8 @@ namespace GalriVo.DWU
 				var progress = Main.ActiveSave.GetProgress (tutorialPack);
 				if (progress != null) {
 					var isPass = false;
-					foreach (var l in progress.clearLevels) {
-						if (l == tutorialStage) {
+					foreach (var clearLevel in progress.clearLevels) {
+						if (clearLevel == tutorialStage) {
 							isPass = true;
 							break;
 						}
@@ -440,12 +436,12 @@ namespace GalriVo.DWU
 						// The synchronous list relies on stageList being loaded. If it is not,
 						// this list is empty.
 						var list = GetStageListByPathForced(tutorialFolder);
-						foreach(var ls in list) {
-							if (ls.name == tutorialStage) {
+						foreach(var node in list) {
+							if (node.name == tutorialStage) {
 								isPass = true;
 								break;
 							}
-							if (ls.name == progress.level) {
+							if (node.name == progress.level) {
 								break;
 							}
 						}
@@ -574,23 +570,23 @@ namespace GalriVo.DWU
 			}
 			var dict = new Dictionary<string, StageNode>();
 			if (this.stageList != null) {
-				foreach (var p in this.stageList) {
+				foreach (var stagePath in this.stageList) {
 					// The trailing "/" keeps "Stages/A" from matching "Stages/AB/...".
-					if (p.IndexOf(path + "/") == 0) {
-						var _str = p;
-						_str = _str.Replace(".json", string.Empty);
-						_str = _str.Replace(path + "/", string.Empty);
-						int pos = _str.IndexOf("/");
+					if (stagePath.IndexOf(path + "/") == 0) {
+						var nodeName = stagePath;
+						nodeName = nodeName.Replace(".json", string.Empty);
+						nodeName = nodeName.Replace(path + "/", string.Empty);
+						int pos = nodeName.IndexOf("/");
 						if (pos >= 0) { // is a folder
-							_str = _str.Substring(0, pos);
+							nodeName = nodeName.Substring(0, pos);
 						}
 						// A folder holding many stages yields one node, and the first occurrence
 						// is kept.
-						if (!dict.ContainsKey(_str)) {
-							var o = new StageNode();
-							o.path = path + "/" + _str;
-							o.name = _str;
-							dict[_str] = o;
+						if (!dict.ContainsKey(nodeName)) {
+							var node = new StageNode();
+							node.path = path + "/" + nodeName;
+							node.name = nodeName;
+							dict[nodeName] = node;
 						}
 					}
 				}
@@ -624,8 +620,8 @@ namespace GalriVo.DWU
 		public bool IsStageSync(string path)
 		{
 			// Throws if stageList is not loaded. Only an exact "path.json" entry matches.
-			foreach (var p in this.stageList) {
-				if (p == path + ".json") {
+			foreach (var stagePath in this.stageList) {
+				if (stagePath == path + ".json") {
 					return true;
 				}
 			}
