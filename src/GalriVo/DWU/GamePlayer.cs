@@ -129,10 +129,10 @@ namespace GalriVo.DWU {
 						// null.
 						Sprite resImage = null;
 						for (int i = 0; i < StageManager.GetInstance().GemBoardConfig.gems.Count; i++) {
-							var g = StageManager.GetInstance().GemBoardConfig.gems [i];
+							var gem = StageManager.GetInstance().GemBoardConfig.gems [i];
 							bool found = false;
-							for (int j = 0; j < g.colors.Count; j++) {
-								if (g.colors [j] == requireColor) {
+							for (int j = 0; j < gem.colors.Count; j++) {
+								if (gem.colors [j] == requireColor) {
 									found = true;
 									break;
 								}
@@ -140,14 +140,14 @@ namespace GalriVo.DWU {
 							if (!found)
 								continue;
 
-							for (int j = 0; j < g.attributes.Count; j++) {
-								var a = g.attributes [j];
-								if (a.name == "GameSkin") {
+							for (int j = 0; j < gem.attributes.Count; j++) {
+								var attribute = gem.attributes [j];
+								if (attribute.name == "GameSkin") {
 									string paramType = string.Empty;
 									string paramValue = string.Empty;
 									
-									a.InitParameter (0, ref paramType);
-									a.InitParameter (1, ref paramValue);
+									attribute.InitParameter (0, ref paramType);
+									attribute.InitParameter (1, ref paramValue);
 									if (paramType == "sprite") {
 										resImage = Resources.Load<Sprite> (paramValue);
 									}
