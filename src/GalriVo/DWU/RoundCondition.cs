@@ -47,17 +47,17 @@ namespace GalriVo.DWU
             {
                 // Shown round is clamped to 1..limit: round 0 shows "1/10", round 12 shows
                 // "10/10".
-                int num = round.Value;
-                if (num > value)
+                int shownRound = round.Value;
+                if (shownRound > value)
                 {
-                    num = value;
+                    shownRound = value;
                 }
-                if (num < 1)
+                if (shownRound < 1)
                 {
-                    num = 1;
+                    shownRound = 1;
                 }
                 // No sound or jump while the shown round is 1, including the initial 0.
-                if (num > 1)
+                if (shownRound > 1)
                 {
                     if (GemBoard.GetInstance().IsWinCondition(this))
                     {
@@ -69,7 +69,7 @@ namespace GalriVo.DWU
                     }
                     text.GetComponent<UITween>().DoJump(0.3f).Subscribe();
                 }
-                return num + "/" + value;
+                return shownRound + "/" + value;
             }).Do(delegate (string v)
             {
                 text.text = v;
