@@ -65,16 +65,16 @@ public class AbilityManager : MonoBehaviour {
       if (abilityConfig == null || abilityConfig.cast == null || abilityConfig.cast.name != "AcPickGems") {
         return Observable.ReturnUnit();
       }
-      var ac = new AcPickGems();
-      ac.IndicatorMode = true;
+      var preview = new AcPickGems();
+      preview.IndicatorMode = true;
       // A preview copy of AcPickGems runs only Init and Search to mark targets on the grid. It is
       // never cast.
       return Observable.ReturnUnit().SelectMany(__ => {
-        return ((IGameAttributeInterface)ac).Init(abilityConfig.cast);
+        return ((IGameAttributeInterface)preview).Init(abilityConfig.cast);
       }).SelectMany(__ => {
-        return ((IAbilityCastInterface)ac).Init(caster);
+        return ((IAbilityCastInterface)preview).Init(caster);
       }).SelectMany(__ => {
-        return ((IAbilityCastInterface)ac).Search(caster);
+        return ((IAbilityCastInterface)preview).Search(caster);
       }).Do(targets => {
         GemBoard.GetInstance().ResetGridIndicator();
         if (targets != null && targets.Count > 0) {
@@ -246,13 +246,12 @@ public class AbilityManager : MonoBehaviour {
       // search targets
       var cast = info.ability.GetComponent<IAbilityCastInterface>();
       if (cast != null) {
-        var ret = cast.Init(info.caster).SelectMany(_ => {
+        return cast.Init(info.caster).SelectMany(_ => {
           return cast.Search(info.caster).Select((targets) => {
             info.targets = targets;
             return info;
           });
         });
-        return ret;
       }
       info.targets = null;
       return Observable.Return(info);
