@@ -126,8 +126,8 @@ public class AbilityManager : MonoBehaviour {
       var gems = GemBoard.GetInstance().gems;
       int count = 0;
       for (int i = 0; i < gems.Count; i++) {
-        var flag = gems[i].GetComponent<GameFlags>();
-        if (flag != null && flag.HasFlags(abilityConfig.limitFlags, true)) {
+        var gameFlags = gems[i].GetComponent<GameFlags>();
+        if (gameFlags != null && gameFlags.HasFlags(abilityConfig.limitFlags, true)) {
           count++;
         }
       }
